@@ -829,7 +829,7 @@ namespace ObroVik.RegAddin
     }
 
     // ADXRegistry class keeps the chain of registry keys opened along a path and closes them on disposal
-    internal class ADXRegistry : IDisposable
+    public class ADXRegistry : IDisposable
     {
         private ArrayList keys = null;
         private RegistryKey rootKey = null;
