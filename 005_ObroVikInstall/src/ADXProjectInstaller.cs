@@ -6,6 +6,9 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections;
 using System.Runtime.InteropServices;
+using ObroVik.RegAddin;
+using RegistrationServices = ComStandIn.RegistrationServices;
+using Com = ComStandIn.Com;
 
 namespace ObroVik.Install
 {
@@ -134,7 +137,8 @@ namespace ObroVik.Install
 
 		/// <summary>
 		/// Reads the whole file into memory and loads it from bytes, so the file is closed again
-		/// before this returns.
+		/// before this returns. Reflection-only, so the LoadFrom that registers the add-in later gets
+		/// its own copy with its location (Mono would hand back this one).
 		/// </summary>
 		private Assembly LoadAssembly(String filename)
 		{
@@ -146,7 +150,7 @@ namespace ObroVik.Install
 				reader = new FileStream(filename,FileMode.Open);
 				buf = new Byte[reader.Length];
 				reader.Read(buf,0,buf.Length);
-				ret = Assembly.Load(buf);
+				ret = Assembly.ReflectionOnlyLoad(buf);
 			}
 			finally
 			{
@@ -257,11 +261,14 @@ namespace ObroVik.Install
 					regService.RegisterAssembly(assemblyADX, AssemblyRegistrationFlags.None);
 					// change path to the mscoree.dll
 					SetFullPathForMscoree(assemblyADX, regService, string.Empty);
-					// register the type library of the assembly 
-					TypelibExporter tlbExporter = new TypelibExporter();
+					// register the type library of the assembly; it is kept in the common files folder
+					// that RemoveFromGAC deletes
+					string tlbDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "ObroVik\\ObroVik .NET\\" + assemblyADX.FullName);
+					Directory.CreateDirectory(tlbDir);
+					TypelibExporter tlbExporter = new TypelibExporter(Path.Combine(tlbDir, assemblyADX.GetName().Name + ".tlb"));
 					UCOMITypeLib pUCOMITypeLib = tlbExporter.ExportAssembly(assemblyADX);
 					if(pUCOMITypeLib != null)
-						Win32.RegisterTypeLib(pUCOMITypeLib, tlbExporter.TLBName, Path.GetDirectoryName(tlbExporter.TLBName));
+						Win32.RegisterTypeLib(pUCOMITypeLib, tlbExporter.TlbFullName, Path.GetDirectoryName(tlbExporter.TlbFullName));
 				}
 			}
 			catch(Exception e)
@@ -412,7 +419,7 @@ namespace ObroVik.Install
 					// Unregister type library
 					try
 					{
-						Guid gu = Marshal.GetTypeLibGuidForAssembly(assemblyADX);
+						Guid gu = Com.GetTypeLibGuidForAssembly(assemblyADX);
 						try
 						{
 							// in .NET there is no managed function to uregister type library :-(
