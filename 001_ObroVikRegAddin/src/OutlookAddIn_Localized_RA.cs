@@ -8,6 +8,9 @@ using System.Security.Policy;
 using System.Globalization;
 using Microsoft.Win32;
 using System.ComponentModel;
+using RegistrationServices = ComStandIn.RegistrationServices;
+using TypeLibConverter = ComStandIn.TypeLibConverter;
+using Com = ComStandIn.Com;
 
 
 namespace ObroVik.RegAddin
@@ -45,38 +48,50 @@ namespace ObroVik.RegAddin
         void SaveAllChanges();
     }
 
-    // ADXPrimaryOutput class provides REGASM-like actions: exports .tlb file and registers add-in in the registry
-    internal class ADXPrimaryOutput : MarshalByRefObject
+    // Win32 holds the oleaut32 type library calls shared by the registration tool and the installer; where
+    // oleaut32 is missing (Mono) the COM stand-in does the same registry work
+    public static class Win32
     {
         /// <summary>
         /// PreserveSig = false turns a failing HRESULT into an exception, which ends
         /// RegisterPrimaryOutput and is printed by Main.
         /// </summary>
-        [DllImport("oleaut32.dll", CharSet = CharSet.Unicode, PreserveSig = false)]
-        private static extern void RegisterTypeLib(
+        [DllImport("oleaut32.dll", EntryPoint = "RegisterTypeLib", CharSet = CharSet.Unicode, PreserveSig = false)]
+        private static extern void OleRegisterTypeLib(
             UCOMITypeLib ptlib,
             [MarshalAs(UnmanagedType.LPWStr)] string szFullPath,
             [MarshalAs(UnmanagedType.LPWStr)] string szHelpDir);
 
-        [DllImport("oleaut32.dll", CharSet = CharSet.Unicode, PreserveSig = false)]
-        private static extern void UnRegisterTypeLib(
+        [DllImport("oleaut32.dll", EntryPoint = "UnRegisterTypeLib", CharSet = CharSet.Unicode, PreserveSig = false)]
+        private static extern void OleUnRegisterTypeLib(
             ref Guid g,
             ushort wVerMajor,
             ushort wVerMinor,
             int LCID,
             System.Runtime.InteropServices.SYSKIND syskind);
 
+        public static void RegisterTypeLib(UCOMITypeLib ptlib, string szFullPath, string szHelpDir)
+        {
+            try { OleRegisterTypeLib(ptlib, szFullPath, szHelpDir); }
+            catch (DllNotFoundException) { Com.RegisterTypeLib(ptlib, szFullPath, szHelpDir); }
+        }
+
+        public static void UnRegisterTypeLib(ref Guid g, ushort wVerMajor, ushort wVerMinor, int LCID, System.Runtime.InteropServices.SYSKIND syskind)
+        {
+            try { OleUnRegisterTypeLib(ref g, wVerMajor, wVerMinor, LCID, syskind); }
+            catch (DllNotFoundException) { Com.UnRegisterTypeLib(ref g, wVerMajor, wVerMinor, LCID, syskind); }
+        }
+    }
+
+    // ADXPrimaryOutput class provides REGASM-like actions: exports .tlb file and registers add-in in the registry
+    internal class ADXPrimaryOutput : MarshalByRefObject
+    {
         /// <summary>
         /// Derives from MarshalByRefObject so Execute can call it through a proxy in the separate
         /// domain. The add-in assembly loaded here stays in that domain and is released when it is
         /// unloaded.
         /// </summary>
         public ADXPrimaryOutput() { }
-
-        /// <summary>
-        /// Static so the static IndexOfADXString can use it.
-        /// </summary>
-        static CultureInfo wizardLocalization = CultureInfo.InvariantCulture;
 
         // performs add-in regsitration/unregistration
         public void RegisterPrimaryOutput(string primaryOutput, string tlbFullName, int opMode)
@@ -105,7 +120,7 @@ namespace ObroVik.RegAddin
                             TypelibExporter texp = new TypelibExporter(tlbFullName);
                             UCOMITypeLib tlb = texp.ExportAssembly(primaryOutputAssembly);
                             if (tlb != null)
-                                RegisterTypeLib(tlb, texp.TlbFullName, Path.GetDirectoryName(texp.TlbFullName));
+                                Win32.RegisterTypeLib(tlb, texp.TlbFullName, Path.GetDirectoryName(texp.TlbFullName));
                             break;
 
                         case Mode.adxUnregistration:
@@ -113,10 +128,10 @@ namespace ObroVik.RegAddin
                             // comes from the assembly, the version from its major and minor
                             // numbers, with LCID 0 and SYS_WIN32. The type library goes first,
                             // then the COM classes.
-                            Guid g = Marshal.GetTypeLibGuidForAssembly(primaryOutputAssembly);
+                            Guid g = Com.GetTypeLibGuidForAssembly(primaryOutputAssembly);
 
                             // unregister type library
-                            UnRegisterTypeLib(ref g,
+                            Win32.UnRegisterTypeLib(ref g,
                                 (ushort)primaryOutputAssembly.GetName().Version.Major,
                                 (ushort)primaryOutputAssembly.GetName().Version.Minor,
                                 0, System.Runtime.InteropServices.SYSKIND.SYS_WIN32);
@@ -133,24 +148,6 @@ namespace ObroVik.RegAddin
             {
                 primaryOutputAssembly = null;
             }
-        }
-
-        /// <summary>
-        /// Case-insensitive comparison using the invariant culture.
-        /// </summary>
-        private bool CompareADXStrings(string str1, string str2)
-        {
-            if (string.Compare(str1, str2, true, wizardLocalization) == 0)
-                return true;
-            return false;
-        }
-
-        /// <summary>
-        /// Returns -1 when str is not found.
-        /// </summary>
-        public static int IndexOfADXString(string source, string str)
-        {
-            return wizardLocalization.CompareInfo.IndexOf(source, str, CompareOptions.IgnoreCase);
         }
 
         private void SetFullPathForMscoree(Assembly assembly, RegistrationServices regService, string mscoreePath)
@@ -177,7 +174,7 @@ namespace ObroVik.RegAddin
                             if (baseKey1.CurrentKey != null)
                             {
                                 data = (string)baseKey1.CurrentKey.GetValue(string.Empty, string.Empty);
-                                if (CompareADXStrings(data, progID))
+                                if (Globals.CompareADXStrings(data, progID))
                                 {
                                     ADXRegistry baseKey2 = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + g.ToString() + @"}\InprocServer32", true);
                                     try
@@ -193,7 +190,7 @@ namespace ObroVik.RegAddin
                                             if (mscoreePath == string.Empty)
                                             {
                                                 data = (string)baseKey2.CurrentKey.GetValue(string.Empty, string.Empty);
-                                                if (data != null && data != string.Empty && !CompareADXStrings(Path.GetFileName(data), "adxloader.dll"))
+                                                if (data != null && data != string.Empty && !Globals.CompareADXStrings(Path.GetFileName(data), "adxloader.dll"))
                                                     baseKey2.CurrentKey.SetValue(string.Empty, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "mscoree.dll"));
                                             }
                                             else
@@ -224,7 +221,7 @@ namespace ObroVik.RegAddin
     }
 
     // TypelibExporter implements ITypeLibExporterNotifySink and ITypeLibExporterNameProvider interfaces
-    internal class TypelibExporter : MarshalByRefObject, ITypeLibExporterNotifySink, ITypeLibExporterNameProvider
+    public class TypelibExporter : MarshalByRefObject, ITypeLibExporterNotifySink, ITypeLibExporterNameProvider
     {
         private string tlbFullName;
         public TypelibExporter(string tlbFullName)
@@ -337,8 +334,6 @@ namespace ObroVik.RegAddin
     // HostRegistrationManager class provides the registration registering/unregistering add-ins in the registry
     internal class HostRegistrationManager
     {
-        // localization provider object
-        private CultureInfo wizardLocalization = CultureInfo.InvariantCulture;
         private const string adxAddInRegKey = @"Software\Microsoft\Office\{0}\AddIns\{1}";
         private const string adxMapPointAndVisioRegKey = @"Software\Microsoft\{0}\AddIns\{1}";
         private const string adxExcelAutomationAddInRegKey = @"Software\Microsoft\Office\{0}.0\Excel\Options";
@@ -391,13 +386,6 @@ namespace ObroVik.RegAddin
             mainWindow = new MainWindow();
         }
 
-        private bool CompareADXStrings(string str1, string str2)
-        {
-            if (string.Compare(str1, str2, true, wizardLocalization) == 0)
-                return true;
-            return false;
-        }
-
         private string GetErrorNumber(int number)
         {
             return " Error code is " + number.ToString() + ".";
@@ -431,7 +419,7 @@ namespace ObroVik.RegAddin
                                 try
                                 {
                                     // IADXAddinModule stuff
-                                    if (CompareADXStrings(type.BaseType.FullName, "ObroVik.MSO.ADXAddinModule"))
+                                    if (Globals.CompareADXStrings(type.BaseType.FullName, "ObroVik.MSO.ADXAddinModule"))
                                     {
                                         addinObj = Activator.CreateInstance(type);
                                         if (addinObj != null)
@@ -439,11 +427,11 @@ namespace ObroVik.RegAddin
                                             PerformAddinRegistration(addinObj, opMode);
                                         }
                                     }
-                                    else if (CompareADXStrings(type.BaseType.FullName, "ObroVik.RTD.ADXRTDServerModule"))
+                                    else if (Globals.CompareADXStrings(type.BaseType.FullName, "ObroVik.RTD.ADXRTDServerModule"))
                                     {
                                     }
                                     // IADXSmartTagAction stuff
-                                    else if (CompareADXStrings(type.BaseType.FullName, "ObroVik.SmartTag.ADXSmartTagActionImpl"))
+                                    else if (Globals.CompareADXStrings(type.BaseType.FullName, "ObroVik.SmartTag.ADXSmartTagActionImpl"))
                                     {
                                         addinObj = Activator.CreateInstance(type);
                                         if (addinObj != null)
@@ -452,7 +440,7 @@ namespace ObroVik.RegAddin
                                         }
                                     }
                                     // IADXSmartTagRecognizer stuff
-                                    else if (CompareADXStrings(type.BaseType.FullName, "ObroVik.SmartTag.ADXSmartTagRecognizerImpl"))
+                                    else if (Globals.CompareADXStrings(type.BaseType.FullName, "ObroVik.SmartTag.ADXSmartTagRecognizerImpl"))
                                     {
                                         addinObj = Activator.CreateInstance(type);
                                         if (addinObj != null)
@@ -525,7 +513,7 @@ namespace ObroVik.RegAddin
         private bool IsHostAppInstalled(ADXOfficeHostApp host)
         {
             // The version-independent ProgID is tried first.
-            Type type = System.Type.GetTypeFromProgID(adxOfficeProgIDs[IndexOfApp(host)], false);
+            Type type = Com.GetTypeFromProgID(adxOfficeProgIDs[IndexOfApp(host)], false);
             if (type == null)
             {
                 int i = 0;
@@ -555,7 +543,7 @@ namespace ObroVik.RegAddin
                                     maxVer = currVer;
                             }
                             if (maxVer != 0)
-                                type = System.Type.GetTypeFromProgID(adxOfficeProgIDs[IndexOfApp(host)] + "." + maxVer.ToString().Replace(",", "."), false);
+                                type = Com.GetTypeFromProgID(adxOfficeProgIDs[IndexOfApp(host)] + "." + maxVer.ToString().Replace(",", "."), false);
                         }
                     }
                 }
