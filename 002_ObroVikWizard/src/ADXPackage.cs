@@ -14,6 +14,9 @@ using System.Xml;
 using Microsoft.Win32;
 
 using EnvDTE;
+using Microsoft.VisualStudio.Shell.Interop;
+using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+using ObroVik.RegAddin;
 
 namespace ObroVik.Wizard
 {
@@ -26,6 +29,7 @@ namespace ObroVik.Wizard
     ADXInstalledProductRegistration(UseInterface = true),
     ADXProvideMenuResource(1000, 1),
     ADXRegisterAutoLoad("F1536EF8-92EC-443C-9ED7-FDADF150DA82"),
+    ADXPackageRegistration,
 
     Guid("5F3E14E2-C83A-47D7-9679-ACD08147E061")
     ]
@@ -112,7 +116,7 @@ namespace ObroVik.Wizard
             get
             {
                 // The main IDE window is used as the owner of message boxes.
-                return new IntPtr(application.MainWindow.HWnd);
+                return application.MainWindow.HWnd;
             }
         }
 
@@ -134,6 +138,12 @@ namespace ObroVik.Wizard
             using (ServiceProvider serviceProvider1 = new ServiceProvider(serviceProvider))
             {
                 this.application = serviceProvider1.GetService(typeof(_DTE)) as _DTE;
+            }
+            if (this.application != null)
+            {
+                this.buildEvents = this.application.Events.BuildEvents;
+                this.buildEvents.OnBuildBegin += new _dispBuildEvents_OnBuildBeginEventHandler(DoBeforeBuild);
+                this.buildEvents.OnBuildDone += new _dispBuildEvents_OnBuildDoneEventHandler(DoAfterBuild);
             }
 
             this.rootPath = Path.GetDirectoryName(this.GetType().Assembly.Location);
@@ -665,7 +675,7 @@ namespace ObroVik.Wizard
                                 this.progress.Update();
                             }
                             RegistrationRunner.Execute(this.primaryOutput, this.mode,
-                                this.currentProjectKind, this.currentConfigurationName, this.currentProjectFolder, this.application.MainWindow.HWnd);
+                                this.currentProjectKind, this.currentConfigurationName, this.currentProjectFolder, this.application.MainWindow.HWnd.ToInt32());
                             if (NativeMethods.CompareADXStrings(this.currentProjectKind, "{656346D9-4656-40DA-A068-22D5425D4639}"))
                             {
                                 string unpackFolder = Path.Combine(this.currentProjectFolder, "Temp");

@@ -6,6 +6,9 @@ using System.Globalization;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
+using ObroVik.RegAddin;
+using ComStandIn;
+using RegistrationServices = ComStandIn.RegistrationServices;
 
 namespace ObroVik.Wizard {
     /// <summary>
@@ -256,7 +259,7 @@ namespace ObroVik.Wizard {
         /// Registry errors mean not installed.
         /// </summary>
         private bool IsHostAppInstalled(ADXOfficeHostApp host) {
-            Type hostType = Type.GetTypeFromProgID(this.adxOfficeProgIDs[this.IndexOfApp(host)], false);
+            Type hostType = Com.GetTypeFromProgID(this.adxOfficeProgIDs[this.IndexOfApp(host)], false);
             if (hostType == null) {
                 try {
                     using (ADXRegistry rk = ADXRegistry.CurrentUser.OpenKey(@"Software\Microsoft\Office", false)) {
@@ -278,7 +281,7 @@ namespace ObroVik.Wizard {
                             // maxVersion.ToString uses the current culture, so 11.5 may come out
                             // as "11,5"; the comma is turned back into a dot.
                             if (maxVersion != 0)
-                                hostType = Type.GetTypeFromProgID(this.adxOfficeProgIDs[this.IndexOfApp(host)] + "." + maxVersion.ToString().Replace(",", "."), false);
+                                hostType = Com.GetTypeFromProgID(this.adxOfficeProgIDs[this.IndexOfApp(host)] + "." + maxVersion.ToString().Replace(",", "."), false);
                         }
                     }
                 }

@@ -27,8 +27,8 @@ namespace ObroVik.Wizard
 			// References are added through the VC project object only for the two versions tested
 			// here. For any other version this block is skipped and rendering continues without
 			// them.
-			if(NativeMethods.CompareOBDELIXStrings(vsVersion, "7.1") ||
-				NativeMethods.CompareOBDELIXStrings(vsVersion, "8.0"))
+			if(NativeMethods.CompareADXStrings(vsVersion, "7.1") ||
+				NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 			{
 				// Any failure while adding references is swallowed, so item creation goes on even
 				// if a reference could not be added or already existed.
@@ -64,11 +64,11 @@ namespace ObroVik.Wizard
 			int managedExtensions = System.Convert.ToInt32(mp0.GetType().InvokeMember("ManagedExtensions", System.Reflection.BindingFlags.GetProperty, null, mp0, null));
 
 			#region OLPROPERTYPAGEWIZ
-			if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
+			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
 			{
 				// Only the property-page wizard sets the GAC parameter, and it does so before
 				// rendering, so the templates see the updated project.
-				SetGACParameter(OBDELIXProjectLang.CPP, projectName, projectItems, vsVersion);
+				SetGACParameter(ADXProjectLang.CPP, projectName, projectItems, vsVersion);
 
 				// The two numbers passed to each renderer select a template range. The header and
 				// implementation use separate ranges that must stay paired for the same wizard and
@@ -91,7 +91,7 @@ namespace ObroVik.Wizard
 			#endregion OLPROPERTYPAGEWIZ
 
 			#region ADDINMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = ADDINMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADDINMODULEWIZ"))
 			{
 				// Ask for VC++ Shim
 				bool addShim = false;
@@ -120,7 +120,7 @@ namespace ObroVik.Wizard
 			#endregion ADDINMODULEWIZ
 
 			#region ADDINADDITIONALMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -142,7 +142,7 @@ namespace ObroVik.Wizard
 			#endregion ADDINADDITIONALMODULEWIZ
 
 			#region EXCELADDINMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -165,7 +165,7 @@ namespace ObroVik.Wizard
 			#endregion EXCELADDINMODULEWIZ
 
 			#region OLITEMSEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -185,7 +185,7 @@ namespace ObroVik.Wizard
 			#endregion OLITEMSEVENTSCLASSWIZ
 
 			#region OLFOLDERSEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -205,7 +205,7 @@ namespace ObroVik.Wizard
 			#endregion OLFOLDERSEVENTSCLASSWIZ
 
 			#region OLITEMEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -225,7 +225,7 @@ namespace ObroVik.Wizard
 			#endregion OLITEMEVENTSCLASSWIZ
 
 			#region XLWORKSHEETEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -245,7 +245,7 @@ namespace ObroVik.Wizard
 			#endregion XLWORKSHEETEVENTSCLASSWIZ
 
 			#region XLWORKSHEETMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -265,7 +265,7 @@ namespace ObroVik.Wizard
 			#endregion XLWORKSHEETMODULEWIZ
 
 			#region WDDOCUMENTMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
 			{
 				if(managedExtensions != 4)
 				{
@@ -327,11 +327,11 @@ namespace ObroVik.Wizard
 			string wizardName = ((string)customParams[0]).Trim();
 			
 			#region OLPROPERTYPAGEWIZ
-			if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
+			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
 			{
 				// As in the C++ path, the GAC parameter is set only for the property page, before
 				// its template is rendered.
-				SetGACParameter(OBDELIXProjectLang.JSharp, projectName, projectItems, vsVersion);
+				SetGACParameter(ADXProjectLang.JSharp, projectName, projectItems, vsVersion);
 				return AddProjectItem(RenderTemplateJSharp(15, 
 					"WIZARD_NAME = OLPROPERTYPAGEWIZ",
 					newItemName,
@@ -342,7 +342,7 @@ namespace ObroVik.Wizard
 			#endregion OLPROPERTYPAGEWIZ
 
 			#region ADDINMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = ADDINMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADDINMODULEWIZ"))
 			{				
 				// Ask for VC++ Shim
 				bool addShim = false;
@@ -362,7 +362,7 @@ namespace ObroVik.Wizard
 			#endregion ADDINMODULEWIZ
 
 			#region ADDINADDITIONALMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(93, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ",
 					newItemName,
@@ -373,7 +373,7 @@ namespace ObroVik.Wizard
 			#endregion ADDINADDITIONALMODULEWIZ
 
 			#region EXCELADDINMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(98, "WIZARD_NAME = EXCELADDINMODULEWIZ",
 					newItemName,
@@ -384,7 +384,7 @@ namespace ObroVik.Wizard
 			#endregion EXCELADDINMODULEWIZ
 
 			#region OLITEMSEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(111, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ",
 					newItemName,
@@ -395,7 +395,7 @@ namespace ObroVik.Wizard
 			#endregion OLITEMSEVENTSCLASSWIZ
 
 			#region OLFOLDERSEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(112, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ",
 					newItemName,
@@ -406,7 +406,7 @@ namespace ObroVik.Wizard
 			#endregion OLFOLDERSEVENTSCLASSWIZ
 
 			#region OLITEMEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(113, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ",
 					newItemName,
@@ -417,7 +417,7 @@ namespace ObroVik.Wizard
 			#endregion OLITEMEVENTSCLASSWIZ
 
 			#region XLWORKSHEETEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(118, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ",
 					newItemName,
@@ -428,7 +428,7 @@ namespace ObroVik.Wizard
 			#endregion XLWORKSHEETEVENTSCLASSWIZ
 
 			#region XLWORKSHEETMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(124, "WIZARD_NAME = XLWORKSHEETMODULEWIZ",
 					newItemName,
@@ -439,7 +439,7 @@ namespace ObroVik.Wizard
 			#endregion XLWORKSHEETMODULEWIZ
 
 			#region WDDOCUMENTMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
 			{
 				return AddProjectItem(RenderTemplateJSharp(131, "WIZARD_NAME = WDDOCUMENTMODULEWIZ",
 					newItemName,
@@ -481,11 +481,11 @@ namespace ObroVik.Wizard
 			string wizardName = ((string)customParams[0]).Trim();
 			
 			#region OLPROPERTYPAGEWIZ
-			if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
+			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
 			{
 				// The GAC parameter is set before rendering here as well, and only for the
 				// property-page item.
-				SetGACParameter(OBDELIXProjectLang.Chrome, projectName, projectItems, vsVersion);
+				SetGACParameter(ADXProjectLang.Chrome, projectName, projectItems, vsVersion);
 
 				return AddChromeProjectItem(
 					RenderTemplateChrome(166, "WIZARD_NAME = OLPROPERTYPAGEWIZ", 
@@ -495,7 +495,7 @@ namespace ObroVik.Wizard
 			#endregion OLPROPERTYPAGEWIZ
 
 			#region ADDINMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = ADDINMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADDINMODULEWIZ"))
 			{
 				// Ask for VC++ Shim
 				bool addShim = false;
@@ -512,7 +512,7 @@ namespace ObroVik.Wizard
 			#endregion ADDINMODULEWIZ
 
 			#region ADDINADDITIONALMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(162, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ",
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -520,7 +520,7 @@ namespace ObroVik.Wizard
 			#endregion ADDINADDITIONALMODULEWIZ
 
 			#region EXCELADDINMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(163, "WIZARD_NAME = EXCELADDINMODULEWIZ",
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -528,7 +528,7 @@ namespace ObroVik.Wizard
 			#endregion EXCELADDINMODULEWIZ
 
 			#region OLITEMSEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(169, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -536,7 +536,7 @@ namespace ObroVik.Wizard
 			#endregion OLITEMSEVENTSCLASSWIZ
 
 			#region OLFOLDERSEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(168, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -544,7 +544,7 @@ namespace ObroVik.Wizard
 			#endregion OLFOLDERSEVENTSCLASSWIZ
 
 			#region OLITEMEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(170, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -552,7 +552,7 @@ namespace ObroVik.Wizard
 			#endregion OLITEMEVENTSCLASSWIZ
 
 			#region XLWORKSHEETEVENTSCLASSWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(167, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -560,7 +560,7 @@ namespace ObroVik.Wizard
 			#endregion XLWORKSHEETEVENTSCLASSWIZ
 
 			#region XLWORKSHEETMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(164, "WIZARD_NAME = XLWORKSHEETMODULEWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -568,7 +568,7 @@ namespace ObroVik.Wizard
 			#endregion XLWORKSHEETMODULEWIZ
 
 			#region WDDOCUMENTMODULEWIZ
-			else if(NativeMethods.CompareOBDELIXStrings(wizardName, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
+			else if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
 			{
 				return AddChromeProjectItem(RenderTemplateChrome(165, "WIZARD_NAME = WDDOCUMENTMODULEWIZ", 
 					newItemName, newItemLocation, projectName, false, sdkRoot, vsVersion), projectItems);
@@ -641,8 +641,8 @@ namespace ObroVik.Wizard
 				EnvDTE.ProjectItem newProjectItemCpp = projectItems.AddFromFile(fileNameCpp);
 				EnvDTE.ProjectItem newProjectItemH = projectItems.AddFromFile(fileNameH);
 
-				if(NativeMethods.CompareOBDELIXStrings(vsVersion, "7.1") ||
-					NativeMethods.CompareOBDELIXStrings(vsVersion, "8.0"))
+				if(NativeMethods.CompareADXStrings(vsVersion, "7.1") ||
+					NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 				{
 					// FileType is changed on the header only when design support is requested and
 					// the version is 7.1 or 8.0. The same version test as the reference block

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Configuration.Install;
 using EnvDTE;
 using Microsoft.Win32;
+using ComStandIn;
 
 namespace ObroVik.Wizard
 {
@@ -26,7 +27,7 @@ namespace ObroVik.Wizard
 			{
 				// The generator is late-bound through its ProgID, so every call below goes through
 				// InvokeMember and is checked only at run time.
-				Type objClassType = Type.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
 				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
 				TemplateGenerator = Activator.CreateInstance(objClassType);
@@ -71,13 +72,13 @@ namespace ObroVik.Wizard
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								// Guid.NewGuid runs once per piece. Every %SAFE_GUID% on one line
 								// gets the same GUID, but GUIDs on different lines differ.
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								break;
 							case "WIZARD_NAME = ADDINMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_MODULE_NAME%", projectName);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								// The shim ProgID joins project and class with an underscore. For
 								// example, "MyAddin" and "Module1" give
@@ -96,13 +97,13 @@ namespace ObroVik.Wizard
 								break;
 							case "WIZARD_NAME = ADDINADDITIONALMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								break;
 							case "WIZARD_NAME = EXCELADDINMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace(Convert.ToChar(32) + "ExcelAddinModule", Convert.ToChar(32) + SAFE_CLASS_NAME);
 								break;
@@ -118,7 +119,7 @@ namespace ObroVik.Wizard
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								break;
 						}
 					}
@@ -137,7 +138,7 @@ namespace ObroVik.Wizard
 					// generated file is confirmed on disk.
 					if (shimed)
 						if (File.Exists(Path.Combine(destdir, newItemName)))
-							InsertShimProject(OBDELIXNewProjectType.Addin, OBDELIXProjectLang.CSharp, projectName, this.projectItems,
+							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.CSharp, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
 					return Path.Combine(destdir, newItemName);
 				}
@@ -149,7 +150,7 @@ namespace ObroVik.Wizard
 				// The error is reported before cleanup. The writer and stream are closed here only
 				// if they were already created.
 				NativeMethods.DoError(this, ex);
-				if (TemplateGenerator != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
+				if (TemplateGenerator != null && System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 				if (srOutput != null) srOutput.Close();
 				if (fsOutput != null) fsOutput.Close();
 			}
@@ -169,7 +170,7 @@ namespace ObroVik.Wizard
 
 			try
 			{
-				Type objClassType = Type.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
 				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
 				TemplateGenerator = Activator.CreateInstance(objClassType);
@@ -190,14 +191,14 @@ namespace ObroVik.Wizard
 						{
 							case "WIZARD_NAME = OLPROPERTYPAGEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								// For a VB property page the ProgID is built from the class name
 								// alone. For example, "Page1" gives "Page1.OutlookPage", and the
 								// project name is not used.
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", SAFE_CLASS_NAME + ".OutlookPage");
 								break;
 							case "WIZARD_NAME = ADDINMODULEWIZ":
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_MODULE_NAME%", projectName);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								if (shimed)
@@ -213,12 +214,12 @@ namespace ObroVik.Wizard
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_HOST_ACCESS%", string.Empty);
 								break;
 							case "WIZARD_NAME = ADDINADDITIONALMODULEWIZ":
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								break;
 							case "WIZARD_NAME = EXCELADDINMODULEWIZ":
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace(Convert.ToChar(32) + "ExcelAddinModule", Convert.ToChar(32) + SAFE_CLASS_NAME);
 								break;
@@ -230,7 +231,7 @@ namespace ObroVik.Wizard
 								break;
 							case "WIZARD_NAME = XLWORKSHEETMODULEWIZ":
 							case "WIZARD_NAME = WDDOCUMENTMODULEWIZ":
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								break;
@@ -246,7 +247,7 @@ namespace ObroVik.Wizard
 					fsOutput.Close();
 					if (shimed)
 						if (File.Exists(Path.Combine(destdir, newItemName)))
-							InsertShimProject(OBDELIXNewProjectType.Addin, OBDELIXProjectLang.VB, projectName, this.projectItems,
+							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.VB, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
 					return Path.Combine(destdir, newItemName);
 				}
@@ -256,7 +257,7 @@ namespace ObroVik.Wizard
 			catch(Exception ex)
 			{
 				NativeMethods.DoError(this, ex);
-				if (TemplateGenerator != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
+				if (TemplateGenerator != null && System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 				if (srOutput != null) srOutput.Close();
 				if (fsOutput != null) fsOutput.Close();
 			}
@@ -277,7 +278,7 @@ namespace ObroVik.Wizard
 
 			try
 			{
-				Type objClassType = Type.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
 				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
 				TemplateGenerator = Activator.CreateInstance(objClassType);
@@ -292,8 +293,8 @@ namespace ObroVik.Wizard
 				string[] strTemplate;
 				// A vsVersion of "7.1" or "8.0" selects template71. Any other version falls back
 				// to template70.
-				if (NativeMethods.CompareOBDELIXStrings(vsVersion, "7.1") ||
-					NativeMethods.CompareOBDELIXStrings(vsVersion, "8.0"))
+				if (NativeMethods.CompareADXStrings(vsVersion, "7.1") ||
+					NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 					strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
 						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template71})).Split('\'');
 				else
@@ -309,13 +310,13 @@ namespace ObroVik.Wizard
 							case "WIZARD_NAME = OLPROPERTYPAGEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								break;
 							case "WIZARD_NAME = ADDINMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_MODULE_NAME%", projectName);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								if (shimed)
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "this->ShimProgID = S\"" + projectName + "_" + SAFE_CLASS_NAME + "Shim.Proxy\";");
@@ -330,13 +331,13 @@ namespace ObroVik.Wizard
 								break;
 							case "WIZARD_NAME = ADDINADDITIONALMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								break;
 							case "WIZARD_NAME = EXCELADDINMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace(Convert.ToChar(32) + "ExcelAddinModule", Convert.ToChar(32) + SAFE_CLASS_NAME);
 								break;
@@ -350,7 +351,7 @@ namespace ObroVik.Wizard
 							case "WIZARD_NAME = XLWORKSHEETMODULEWIZ":
 							case "WIZARD_NAME = WDDOCUMENTMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
-								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperOBDELIXString(Guid.NewGuid().ToString()));
+								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_CLASS_NAME%", SAFE_CLASS_NAME);
 								break;
@@ -374,7 +375,7 @@ namespace ObroVik.Wizard
 			catch(Exception ex)
 			{
 				NativeMethods.DoError(this, ex);
-				if (TemplateGenerator != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
+				if (TemplateGenerator != null && System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 				if (srOutput != null) srOutput.Close();
 				if (fsOutput != null) fsOutput.Close();
 			}
@@ -394,7 +395,7 @@ namespace ObroVik.Wizard
 
 			try
 			{
-				Type objClassType = Type.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
 				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
 				TemplateGenerator = Activator.CreateInstance(objClassType);
@@ -405,8 +406,8 @@ namespace ObroVik.Wizard
 				string SAFE_NAMESPACE_NAME = projectName;
 				string SAFE_CLASS_NAME = Path.GetFileNameWithoutExtension(newItemName);
 				string[] strTemplate;
-				if (NativeMethods.CompareOBDELIXStrings(vsVersion, "7.1") ||
-					NativeMethods.CompareOBDELIXStrings(vsVersion, "8.0"))
+				if (NativeMethods.CompareADXStrings(vsVersion, "7.1") ||
+					NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 					strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
 						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template71})).Split('\'');
 				else
@@ -480,7 +481,7 @@ namespace ObroVik.Wizard
 					// file exists on disk.
 					if (shimed)
 						if (File.Exists(Path.Combine(destdir, newItemName)))
-							InsertShimProject(OBDELIXNewProjectType.Addin, OBDELIXProjectLang.CPP, projectName, this.projectItems,
+							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.CPP, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
 					return Path.Combine(destdir, newItemName);
 				}
@@ -490,7 +491,7 @@ namespace ObroVik.Wizard
 			catch(Exception ex)
 			{
 				NativeMethods.DoError(this, ex);
-				if (TemplateGenerator != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
+				if (TemplateGenerator != null && System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 				if (srOutput != null) srOutput.Close();
 				if (fsOutput != null) fsOutput.Close();
 			}

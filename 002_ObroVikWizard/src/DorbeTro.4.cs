@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using System.IO;
 using EnvDTE;
+using ObroVik.RegAddin;
+using ComStandIn;
 
 namespace ObroVik.Wizard
 {
@@ -33,7 +35,7 @@ namespace ObroVik.Wizard
 
 		  try
 		  {
-			TemplateGen= Type.GetTypeFromProgID("ADXUtils.TemplateGenerator",false);
+			TemplateGen= Com.GetTypeFromProgID("ADXUtils.TemplateGenerator",false);
 			if (TemplateGen == null)
 			{
 			  throw new Exception("Class TemplateGenerator is not registered.");
@@ -165,7 +167,7 @@ namespace ObroVik.Wizard
             // Errors are reported to the user rather than rethrown; the empty string returned
             // below tells the caller that no file was produced.
             NativeMethods.DoError(this, ex);
-			if (tGen != null) 
+			if (tGen != null && System.Runtime.InteropServices.Marshal.IsComObject(tGen)) 
 			{
 			  System.Runtime.InteropServices.Marshal.ReleaseComObject(tGen);
 			}
@@ -197,7 +199,7 @@ namespace ObroVik.Wizard
 
 		  try
 		  {
-			TemplateGen= Type.GetTypeFromProgID("ADXUtils.TemplateGenerator",false);
+			TemplateGen= Com.GetTypeFromProgID("ADXUtils.TemplateGenerator",false);
 			if (TemplateGen == null)
 			{
 			  throw new Exception("Class TemplateGenerator is not registered.");
@@ -318,7 +320,7 @@ namespace ObroVik.Wizard
 		  catch(Exception ex) 
 		  {
 		    NativeMethods.DoError(this, ex);
-			if (tGen != null) 
+			if (tGen != null && System.Runtime.InteropServices.Marshal.IsComObject(tGen)) 
 			{
 			  System.Runtime.InteropServices.Marshal.ReleaseComObject(tGen);
 			}
@@ -647,7 +649,8 @@ namespace ObroVik.Wizard
 					catch {}
 				}
 				System.Diagnostics.Process snProc = new System.Diagnostics.Process();
-				snProc.StartInfo.FileName = snPath;
+				// Without the SDK's sn.exe (as under Mono) the sn on the PATH makes the key.
+				snProc.StartInfo.FileName = File.Exists(snPath) ? snPath : "sn";
 				snProc.StartInfo.Arguments = "-k \"" + Path.Combine(projectLocation, projectName + ".snk") + "\"";
 				snProc.StartInfo.UseShellExecute = true;
 				snProc.StartInfo.RedirectStandardOutput = false;

@@ -26,7 +26,7 @@ namespace ObroVik.Wizard
         /// thrown error is passed to NativeMethods.DoError and goes no further. The files and
         /// project items written before a failure are left in place.
         /// </summary>
-        private Project AddShim(OBDELIXNewProjectType prjType, OBDELIXProjectLang prjLang, 
+        private Project AddShim(ADXNewProjectType prjType, ADXProjectLang prjLang, 
             string vsVersion, object utilsObj, 
             string mainProjectLocation, string mainProjectName, string moduleName, string createSolution)
         {
@@ -93,7 +93,7 @@ namespace ObroVik.Wizard
                         // identify the project
                         for (int i = 1; i <= sln.Projects.Count; i++)
                         {
-                            if (NativeMethods.CompareOBDELIXStrings(sln.Projects.Item(i).Name, prjName))
+                            if (NativeMethods.CompareADXStrings(sln.Projects.Item(i).Name, prjName))
                             {
                                 prj = sln.Projects.Item(i);
                                 break;
@@ -222,8 +222,8 @@ namespace ObroVik.Wizard
                                     // configurations. Any other language leaves CommandLine unset.
                                     switch (prjLang)
                                     {
-                                        case OBDELIXProjectLang.CSharp:
-                                        case OBDELIXProjectLang.JSharp:
+                                        case ADXProjectLang.CSharp:
+                                        case ADXProjectLang.JSharp:
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Debug")))
                                                 Directory.CreateDirectory(Path.Combine(mainProjectLocation, @"bin\Debug"));
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Release")))
@@ -235,7 +235,7 @@ namespace ObroVik.Wizard
                                                 tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool,
                                                     new object[] { resources.GetString("CppShimPreLinkToolSharpRelease").Replace(@"%CreateSolution%", createSolution) });
                                             break;
-                                        case OBDELIXProjectLang.VB:
+                                        case ADXProjectLang.VB:
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Debug")))
                                                 Directory.CreateDirectory(Path.Combine(mainProjectLocation, @"bin\Debug"));
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Release")))
@@ -247,7 +247,7 @@ namespace ObroVik.Wizard
                                                 tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool,                                                   
                                                     new object[] { resources.GetString("CppShimPreLinkToolVBRelease").Replace(@"%CreateSolution%", createSolution) });
                                             break;
-                                        case OBDELIXProjectLang.CPP:
+                                        case ADXProjectLang.CPP:
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"Debug")))
                                                 Directory.CreateDirectory(Path.Combine(mainProjectLocation, @"Debug"));
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"Release")))
@@ -259,7 +259,7 @@ namespace ObroVik.Wizard
                                                 tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool, 
                                                     new object[] {resources.GetString("CppShimPreLinkToolCPPRelease").Replace(@"%CreateSolution%", createSolution) });
                                             break;
-                                        case OBDELIXProjectLang.Chrome:
+                                        case ADXProjectLang.Chrome:
                                             tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool, 
                                                 new object[] {resources.GetString("CppShimPreLinkToolChrome").Replace(@"%CreateSolution%", createSolution)});
                                             break;
@@ -278,8 +278,8 @@ namespace ObroVik.Wizard
                                     // post-build resource strings.
                                     switch (prjLang)
                                     {
-                                        case OBDELIXProjectLang.CSharp:
-                                        case OBDELIXProjectLang.JSharp:
+                                        case ADXProjectLang.CSharp:
+                                        case ADXProjectLang.JSharp:
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Debug")))
                                                 Directory.CreateDirectory(Path.Combine(mainProjectLocation, @"bin\Debug"));
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Release")))
@@ -291,7 +291,7 @@ namespace ObroVik.Wizard
                                                 tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool, 
                                                     new object[] {resources.GetString("CppShimPostBuildToolSharpRelease").Replace(@"%CreateSolution%", createSolution) });
                                             break;
-                                        case OBDELIXProjectLang.VB:
+                                        case ADXProjectLang.VB:
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Debug")))
                                                 Directory.CreateDirectory(Path.Combine(mainProjectLocation, @"bin\Debug"));
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"bin\Release")))
@@ -303,7 +303,7 @@ namespace ObroVik.Wizard
                                                 tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool, 
                                                     new object[] {resources.GetString("CppShimPostBuildToolVBRelease").Replace(@"%CreateSolution%", createSolution) });
                                             break;
-                                        case OBDELIXProjectLang.CPP:
+                                        case ADXProjectLang.CPP:
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"Debug")))
                                                 Directory.CreateDirectory(Path.Combine(mainProjectLocation, @"Debug"));
                                             if (!Directory.Exists(Path.Combine(mainProjectLocation, @"Release")))
@@ -315,7 +315,7 @@ namespace ObroVik.Wizard
                                                 tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool, 
                                                     new object[] { resources.GetString("CppShimPostBuildToolCPPRelease").Replace(@"%CreateSolution%", createSolution) });
                                             break;
-                                        case OBDELIXProjectLang.Chrome:
+                                        case ADXProjectLang.Chrome:
                                             tool.GetType().InvokeMember("CommandLine", BindingFlags.SetProperty, null, tool, 
                                                 new object[] { resources.GetString("CppShimPostBuildToolChrome").Replace(@"%CreateSolution%", createSolution) });
                                             break;
@@ -399,15 +399,15 @@ namespace ObroVik.Wizard
                         // project.
                         switch (prjType)
                         {
-                            case OBDELIXNewProjectType.Addin:
+                            case ADXNewProjectType.Addin:
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 52 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
                                 // The type library GUID is fresh and used only in the .idl. The
                                 // proxy GUID is kept in projectUUID because the same value must
                                 // also appear in Proxy.rgs below; two separate GUIDs there would
                                 // register a class the type library does not describe.
-                                content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString()));
-                                projectUUID = NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
+                                projectUUID = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
                                 content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
 
                                 contentLines = content.Split('\'');
@@ -575,12 +575,12 @@ namespace ObroVik.Wizard
                             // The RTD server branch follows the add-in branch. The differences are
                             // that it reuses the shared Proxy.rgs, .rc and Resource.h templates
                             // (55, 60, 61) and uses a fixed "<main>.RTDServerModule" ProgID.
-                            case OBDELIXNewProjectType.RTDServer:
+                            case ADXNewProjectType.RTDServer:
                                 // Create the <project>.idl, Proxy.cpp, Proxy.h, Proxy.rgs, Config.cpp, Config.h, StdAfx.h and <project>.rc files for the RTD server
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 84 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
-                                content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString()));
-                                projectUUID = NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
+                                projectUUID = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
                                 content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
                                 contentLines = content.Split('\'');
 
@@ -723,14 +723,14 @@ namespace ObroVik.Wizard
                             // proxy GUIDs are generated. projectUUID goes into
                             // STRecognizerProxy.rgs and projectUUID2 into STActionProxy.rgs. Both
                             // must match the GUID1 and GUID2 tokens written into the .idl.
-                            case OBDELIXNewProjectType.SmartTags:
+                            case ADXNewProjectType.SmartTags:
                                 // Create the <project>.idl, STRecognizerProxy.cpp, STRecognizerProxy.h, STActionProxy.cpp, STActionProxy.h, STRecognizerProxy.rgs, STActionProxy.rgs, Config.cpp, Config.h, StdAfx.h and <project>.rc files for the smart tags
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 68 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
-                                content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString()));
-                                projectUUID = NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
+                                projectUUID = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
                                 content = content.Replace("%SAFE_PROXY_GUID1%", projectUUID);
-                                projectUUID2 = NativeMethods.ToUpperOBDELIXString(System.Guid.NewGuid().ToString());
+                                projectUUID2 = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
                                 content = content.Replace("%SAFE_PROXY_GUID2%", projectUUID2);
                                 contentLines = content.Split('\'');
                                 if (contentLines.Length > 0)

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Resources;
 using EnvDTE;
 using Microsoft.Win32;
+using ObroVik.RegAddin;
 using Process = System.Diagnostics.Process;
 
 namespace ObroVik.Wizard {
@@ -30,43 +31,15 @@ namespace ObroVik.Wizard {
 	                try
 	                {
 	                    StrongNameKeyPair snkp = new StrongNameKeyPair(fs);
-	                    IntPtr pTokenBuffer = IntPtr.Zero;
-	                    int tokenSize = 0;
-
-	                    // copy the public key data to an unmanaged buffer
-	                    IntPtr arrayPtr = Marshal.AllocHGlobal(snkp.PublicKey.Length);
-	                    Marshal.Copy(snkp.PublicKey, 0, arrayPtr, snkp.PublicKey.Length);
-
-	                    // compute the public key token
-	                    if (StrongNameTokenFromPublicKey(arrayPtr, snkp.PublicKey.Length, ref pTokenBuffer,
-	                                                     ref tokenSize))
+	                    // The token is the last 8 bytes of the key's SHA-1, reversed; AssemblyName computes
+	                    // it in managed code, as mscoree's strong-name calls do not exist under Mono.
+	                    AssemblyName keyName = new AssemblyName();
+	                    keyName.SetPublicKey(snkp.PublicKey);
+	                    byte[] tokenArray = keyName.GetPublicKeyToken();
+	                    for (int i = 0; i < tokenArray.Length; i++)
 	                    {
-	                        // copy the token data from unmanaged buffer into managed array
-	                        byte[] tokenArray = new byte[tokenSize];
-	                        Marshal.Copy(pTokenBuffer, tokenArray, 0, tokenSize);
-	                        for (int i = 0; i < tokenArray.Length; i++)
-	                        {
-	                            if (tokenArray[i] > WM_PAINT)
-	                            {
-	                                retVal += tokenArray[i].ToString("x");
-	                            }
-	                            else
-	                            {
-	                                retVal += "0" + tokenArray[i].ToString("x");
-	                            }
-	                        }
+	                        retVal += tokenArray[i].ToString("x2");
 	                    }
-	                    else
-	                    {
-	                        MessageBox.Show(this,
-	                                        "Public key token extracting error (ErrorCode: " +
-	                                        Marshal.GetLastWin32Error().ToString() + ").", "ObroVik .NET Wizard",
-	                                        MessageBoxButtons.OK, MessageBoxIcon.Error);
-	                    }
-
-	                    // free unmanaged buffers
-	                    Marshal.FreeHGlobal(arrayPtr);
-	                    StrongNameFreeBuffer(pTokenBuffer);
 	                    fs.Close();
 	                }
 	                catch (Exception ex)
@@ -388,7 +361,7 @@ namespace ObroVik.Wizard {
 		/// Adds interop assemblies for each selected host application. Returns the map of reference
 		/// names to paths. Hosts whose type library FindPIA does not find are skipped.
 		/// </summary>
-		private SortedList AddPIAs(ADXProjectLang lang, TargetApplications targetApps, object references, string snFullPath, bool allowSigh)
+		private SortedList AddPIAs(ADXProjectLang lang, ADXOfficeHostApp targetApps, object references, string snFullPath, bool allowSigh)
 		{
 			int major;
 			int minor;
@@ -398,70 +371,70 @@ namespace ObroVik.Wizard {
 			string tlbID;
 			string piaFullName;
 
-			if ((targetApps & TargetApplications.ohaExcel) == TargetApplications.ohaExcel)
+			if ((targetApps & ADXOfficeHostApp.ohaExcel) == ADXOfficeHostApp.ohaExcel)
 			{
 			    if (FindPIA("{00020813-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.Excel.dll", "Interop.Excel", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaWord) == TargetApplications.ohaWord)
+			if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 			{
 			    if (FindPIA("{00020905-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.Word.dll", "Interop.Word", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaOutlook) == TargetApplications.ohaOutlook)
+			if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 			{
 			    if (FindPIA("{00062FFF-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.Outlook.dll", "Interop.Outlook", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaPowerPoint) == TargetApplications.ohaPowerPoint)
+			if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 			{
 			    if (FindPIA("{91493440-5A91-11CF-8700-00AA0060263B}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.PowerPoint.dll", "Interop.PowerPoint", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaAccess) == TargetApplications.ohaAccess)
+			if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 			{
 			    if (FindPIA("{4AFFC9A0-5F99-101B-AF4E-00AA003F0F07}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.Access.dll", "Interop.Access", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaProject) == TargetApplications.ohaProject)
+			if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 			{
 			    if (FindPIA("{A7107640-94DF-1068-855E-00DD01075445}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.MSProject.dll", "Interop.MSProject", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaFrontPage) == TargetApplications.ohaFrontPage)
+			if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 			{
 			    if (FindPIA("{3824BCD5-7042-11CE-8E17-0020AF9F9648}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.FrontPage.dll", "Interop.FrontPage", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaMapPoint) == TargetApplications.ohaMapPoint)
+			if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 			{
 			    if (FindPIA("{15A40120-24D2-4FDB-8155-5F65FCE7017F}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.MapPoint.dll", "Interop.MapPoint", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaVisio) == TargetApplications.ohaVisio)
+			if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 			{
 			    if (FindPIA("{00021A98-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
 			        GeneratePIA("Interop.Visio.dll", "Interop.Visio", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
 			    }
 			}
-			if ((targetApps & TargetApplications.ohaPublisher) == TargetApplications.ohaPublisher)
+			if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 			{
 			    if (FindPIA("{0002123C-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
@@ -489,50 +462,50 @@ namespace ObroVik.Wizard {
 		/// Builds the SupportedApps assignment source line for the project language, joining one
 		/// enum member per selected host. Any other language gives an empty string.
 		/// </summary>
-		private string GenerateSupportedApps(ADXProjectLang lang, TargetApplications targetApps)
+		private string GenerateSupportedApps(ADXProjectLang lang, ADXOfficeHostApp targetApps)
 		{
 			string result = string.Empty;
 			switch(lang)
 			{
 				case ADXProjectLang.CSharp:
 					result = "this.SupportedApps = ((ObroVik.MSO.ADXOfficeHostApp)(";
-					if ((targetApps & TargetApplications.ohaExcel) == TargetApplications.ohaExcel)
+					if ((targetApps & ADXOfficeHostApp.ohaExcel) == ADXOfficeHostApp.ohaExcel)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaExcel |";
 					}
-					if ((targetApps & TargetApplications.ohaWord) == TargetApplications.ohaWord)
+					if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaWord |";
 					}
-					if ((targetApps & TargetApplications.ohaOutlook) == TargetApplications.ohaOutlook)
+					if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaOutlook |";
 					}
-					if ((targetApps & TargetApplications.ohaPowerPoint) == TargetApplications.ohaPowerPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPowerPoint |";
 					}
-					if ((targetApps & TargetApplications.ohaAccess) == TargetApplications.ohaAccess)
+					if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaAccess |";
 					}
-					if ((targetApps & TargetApplications.ohaProject) == TargetApplications.ohaProject)
+					if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaProject |";
 					}
-					if ((targetApps & TargetApplications.ohaFrontPage) == TargetApplications.ohaFrontPage)
+					if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaFrontPage |";
 					}
-					if ((targetApps & TargetApplications.ohaMapPoint) == TargetApplications.ohaMapPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 					{
 					    result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaMapPoint |";
 					}
-					if ((targetApps & TargetApplications.ohaVisio) == TargetApplications.ohaVisio)
+					if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaVisio |";
 					}
-					if ((targetApps & TargetApplications.ohaPublisher) == TargetApplications.ohaPublisher)
+					if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPublisher |";
 					}
@@ -549,43 +522,43 @@ namespace ObroVik.Wizard {
 					break;
 				case ADXProjectLang.VB:
 					result = "Me.SupportedApps = CType(( _";
-					if ((targetApps & TargetApplications.ohaExcel) == TargetApplications.ohaExcel)
+					if ((targetApps & ADXOfficeHostApp.ohaExcel) == ADXOfficeHostApp.ohaExcel)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaExcel Or _";
 					}
-					if ((targetApps & TargetApplications.ohaWord) == TargetApplications.ohaWord)
+					if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaWord Or _";
 					}
-					if ((targetApps & TargetApplications.ohaOutlook) == TargetApplications.ohaOutlook)
+					if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaOutlook Or _";
 					}
-					if ((targetApps & TargetApplications.ohaPowerPoint) == TargetApplications.ohaPowerPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPowerPoint Or _";
 					}
-					if ((targetApps & TargetApplications.ohaAccess) == TargetApplications.ohaAccess)
+					if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaAccess Or _";
 					}
-					if ((targetApps & TargetApplications.ohaProject) == TargetApplications.ohaProject)
+					if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaProject Or _";
 					}
-					if ((targetApps & TargetApplications.ohaFrontPage) == TargetApplications.ohaFrontPage)
+					if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaFrontPage Or _";
 					}
-					if ((targetApps & TargetApplications.ohaMapPoint) == TargetApplications.ohaMapPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaMapPoint Or _";
 					}
-					if ((targetApps & TargetApplications.ohaVisio) == TargetApplications.ohaVisio)
+					if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaVisio Or _";
 					}
-					if ((targetApps & TargetApplications.ohaPublisher) == TargetApplications.ohaPublisher)
+					if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPublisher Or _";
 					}
@@ -601,43 +574,43 @@ namespace ObroVik.Wizard {
 					break;
 				case ADXProjectLang.CPP:
 					result = "this->SupportedApps = ((ObroVik::MSO::ADXOfficeHostApp)(";
-					if ((targetApps & TargetApplications.ohaExcel) == TargetApplications.ohaExcel)
+					if ((targetApps & ADXOfficeHostApp.ohaExcel) == ADXOfficeHostApp.ohaExcel)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaExcel |";
 					}
-					if ((targetApps & TargetApplications.ohaWord) == TargetApplications.ohaWord)
+					if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaWord |";
 					}
-					if ((targetApps & TargetApplications.ohaOutlook) == TargetApplications.ohaOutlook)
+					if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaOutlook |";
 					}
-					if ((targetApps & TargetApplications.ohaPowerPoint) == TargetApplications.ohaPowerPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaPowerPoint |";
 					}
-					if ((targetApps & TargetApplications.ohaAccess) == TargetApplications.ohaAccess)
+					if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaAccess |";
 					}
-					if ((targetApps & TargetApplications.ohaProject) == TargetApplications.ohaProject)
+					if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaProject |";
 					}
-					if ((targetApps & TargetApplications.ohaFrontPage) == TargetApplications.ohaFrontPage)
+					if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaFrontPage |";
 					}
-					if ((targetApps & TargetApplications.ohaMapPoint) == TargetApplications.ohaMapPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaMapPoint |";
 					}
-					if ((targetApps & TargetApplications.ohaVisio) == TargetApplications.ohaVisio)
+					if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaVisio |";
 					}
-					if ((targetApps & TargetApplications.ohaPublisher) == TargetApplications.ohaPublisher)
+					if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 					{
 						result += "\r\n\t\t\t\tObroVik::MSO::ADXOfficeHostApp::ohaPublisher |";
 					}
@@ -652,43 +625,43 @@ namespace ObroVik.Wizard {
 					break;
 				case ADXProjectLang.JSharp:
 					result = "this.set_SupportedApps((ObroVik.MSO.ADXOfficeHostApp)(";
-					if ((targetApps & TargetApplications.ohaExcel) == TargetApplications.ohaExcel)
+					if ((targetApps & ADXOfficeHostApp.ohaExcel) == ADXOfficeHostApp.ohaExcel)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaExcel |";
 					}
-					if ((targetApps & TargetApplications.ohaWord) == TargetApplications.ohaWord)
+					if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaWord |";
 					}
-					if ((targetApps & TargetApplications.ohaOutlook) == TargetApplications.ohaOutlook)
+					if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaOutlook |";
 					}
-					if ((targetApps & TargetApplications.ohaPowerPoint) == TargetApplications.ohaPowerPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPowerPoint |";
 					}
-					if ((targetApps & TargetApplications.ohaAccess) == TargetApplications.ohaAccess)
+					if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaAccess |";
 					}
-					if ((targetApps & TargetApplications.ohaProject) == TargetApplications.ohaProject)
+					if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaProject |";
 					}
-					if ((targetApps & TargetApplications.ohaFrontPage) == TargetApplications.ohaFrontPage)
+					if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaFrontPage |";
 					}
-					if ((targetApps & TargetApplications.ohaMapPoint) == TargetApplications.ohaMapPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaMapPoint |";
 					}
-					if ((targetApps & TargetApplications.ohaVisio) == TargetApplications.ohaVisio)
+					if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaVisio |";
 					}
-					if ((targetApps & TargetApplications.ohaPublisher) == TargetApplications.ohaPublisher)
+					if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 					{
 						result += "\r\n\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPublisher |";
 					}
@@ -703,43 +676,43 @@ namespace ObroVik.Wizard {
 					break;
 				case ADXProjectLang.Chrome:
 					result = "self.SupportedApps := (";
-					if ((targetApps & TargetApplications.ohaExcel) == TargetApplications.ohaExcel)
+					if ((targetApps & ADXOfficeHostApp.ohaExcel) == ADXOfficeHostApp.ohaExcel)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaExcel or";
 					}
-					if ((targetApps & TargetApplications.ohaWord) == TargetApplications.ohaWord)
+					if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaWord or";
 					}
-					if ((targetApps & TargetApplications.ohaOutlook) == TargetApplications.ohaOutlook)
+					if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaOutlook or";
 					}
-					if ((targetApps & TargetApplications.ohaPowerPoint) == TargetApplications.ohaPowerPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPowerPoint or";
 					}
-					if ((targetApps & TargetApplications.ohaAccess) == TargetApplications.ohaAccess)
+					if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaAccess or";
 					}
-					if ((targetApps & TargetApplications.ohaProject) == TargetApplications.ohaProject)
+					if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaProject or";
 					}
-					if ((targetApps & TargetApplications.ohaFrontPage) == TargetApplications.ohaFrontPage)
+					if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaFrontPage or";
 					}
-					if ((targetApps & TargetApplications.ohaMapPoint) == TargetApplications.ohaMapPoint)
+					if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaMapPoint or";
 					}
-					if ((targetApps & TargetApplications.ohaVisio) == TargetApplications.ohaVisio)
+					if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaVisio or";
 					}
-					if ((targetApps & TargetApplications.ohaPublisher) == TargetApplications.ohaPublisher)
+					if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 					{
 						result += "\r\n\t\t\t\tObroVik.MSO.ADXOfficeHostApp.ohaPublisher or";
 					}

@@ -7,6 +7,7 @@ using System.Resources;
 using System.Reflection;
 using Microsoft.Win32;
 using System.Globalization;
+using ObroVik.RegAddin;
 
 namespace ObroVik.Wizard
 {
@@ -24,7 +25,7 @@ namespace ObroVik.Wizard
         ProjectItems projectItems = null;
 
         object[] activeContext = null;
-        int owner = 0;
+        IntPtr owner = IntPtr.Zero;
 
         bool wizard_UI = false;
         string wizard_Language = "";
@@ -78,7 +79,7 @@ namespace ObroVik.Wizard
         public IntPtr Handle
         {
             get { 
-                return new IntPtr(((_DTE)application).MainWindow.HWnd); 
+                return ((_DTE)application).MainWindow.HWnd; 
             }
         }
 
@@ -89,7 +90,7 @@ namespace ObroVik.Wizard
 
         #region IDTWizard Members
 
-        public void Execute(object Application, int hwndOwner, ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
+        public void Execute(object Application, IntPtr hwndOwner, ref object[] contextParams, ref object[] customParams, ref wizardResult retval)
         {
             application = (DTE)Application;
             activeContext = contextParams;
@@ -103,7 +104,7 @@ namespace ObroVik.Wizard
             string sdkRoot = "";
             try
             {
-                using (OBDELIXRegistry rk = OBDELIXRegistry.LocalMachine.OpenKey(
+                using (ADXRegistry rk = ADXRegistry.LocalMachine.OpenKey(
                     ((_DTE)application).RegistryRoot + @"\AssemblyFolders\PublicAssemblies",
                     false))
                 {
@@ -119,7 +120,7 @@ namespace ObroVik.Wizard
 
             try
             {
-                using (OBDELIXRegistry rk = OBDELIXRegistry.LocalMachine.OpenKey(
+                using (ADXRegistry rk = ADXRegistry.LocalMachine.OpenKey(
                     @"SOFTWARE\Microsoft\.NETFramework",
                     false))
                 {
@@ -132,7 +133,7 @@ namespace ObroVik.Wizard
                         vsVer = vsVer.Remove(0, vsVer.Length - 3);
                         // Only 7.1 and 8.0 are recognised. For any other version sdkRoot stays
                         // empty and is passed on that way.
-                        if (NativeMethods.CompareOBDELIXStrings(vsVer, "7.1"))
+                        if (NativeMethods.CompareADXStrings(vsVer, "7.1"))
                         {
                             sdkRoot = (string)rk.CurrentKey.GetValue("sdkInstallRootv1.1", string.Empty);
                             // For 7.1, a missing versioned value falls back to the unversioned
@@ -142,7 +143,7 @@ namespace ObroVik.Wizard
                                 sdkRoot = (string)rk.CurrentKey.GetValue("sdkInstallRoot", string.Empty);
                             }
                         }
-                        else if (NativeMethods.CompareOBDELIXStrings(vsVer, "8.0"))
+                        else if (NativeMethods.CompareADXStrings(vsVer, "8.0"))
                         {
                             sdkRoot = (string)rk.CurrentKey.GetValue("sdkInstallRootv2.0", string.Empty);
                         }
@@ -173,7 +174,7 @@ namespace ObroVik.Wizard
                         if (customParams.Length < 4)
                             throw new Exception("Wrong length of custom parameters.");
 
-                        if (NativeMethods.CompareOBDELIXStrings(((string)customParams[2]).Trim(), "WIZARD_UI = TRUE"))
+                        if (NativeMethods.CompareADXStrings(((string)customParams[2]).Trim(), "WIZARD_UI = TRUE"))
                             wizard_UI = true;
 
                         // With any other length wizard_Language stays empty. An unmatched language
@@ -181,15 +182,15 @@ namespace ObroVik.Wizard
                         if (customParams.Length == 5)
                         {
                             string l = ((string)customParams[4]).Trim();
-                            if (NativeMethods.CompareOBDELIXStrings(l, "WIZARD_LANGUAGE = VB"))
+                            if (NativeMethods.CompareADXStrings(l, "WIZARD_LANGUAGE = VB"))
                                 wizard_Language = "VB";
-                            else if (NativeMethods.CompareOBDELIXStrings(l, "WIZARD_LANGUAGE = VC"))
+                            else if (NativeMethods.CompareADXStrings(l, "WIZARD_LANGUAGE = VC"))
                                 wizard_Language = "VC";
-                            else if (NativeMethods.CompareOBDELIXStrings(l, "WIZARD_LANGUAGE = VC#"))
+                            else if (NativeMethods.CompareADXStrings(l, "WIZARD_LANGUAGE = VC#"))
                                 wizard_Language = "VC#";
-                            else if (NativeMethods.CompareOBDELIXStrings(l, "WIZARD_LANGUAGE = VJ#"))
+                            else if (NativeMethods.CompareADXStrings(l, "WIZARD_LANGUAGE = VJ#"))
                                 wizard_Language = "VJ#";
-                            else if (NativeMethods.CompareOBDELIXStrings(l, "WIZARD_LANGUAGE = Chrome"))
+                            else if (NativeMethods.CompareADXStrings(l, "WIZARD_LANGUAGE = Chrome"))
                                 wizard_Language = "Chrome";
                         }
 
@@ -202,12 +203,12 @@ namespace ObroVik.Wizard
 
                         // An unrecognised wizard name leaves retval as it was passed in. In that
                         // case the solution is not saved.
-                        if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADXWIZ"))
-                            retval = NewProject(OBDELIXNewProjectType.Addin, projectName, productInstallDirectory, templateDestDir, createNewDirectory, templatePath, clearTemplatePath, customParams, assemblyFolderPath, sdkRoot);
-                        else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADXRTDWIZ"))
-                            retval = NewProject(OBDELIXNewProjectType.RTDServer, projectName, productInstallDirectory, templateDestDir, createNewDirectory, templatePath, clearTemplatePath, customParams, assemblyFolderPath, sdkRoot);
-                        else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADXSTWIZ"))
-                            retval = NewProject(OBDELIXNewProjectType.SmartTags, projectName, productInstallDirectory, templateDestDir, createNewDirectory, templatePath, clearTemplatePath, customParams, assemblyFolderPath, sdkRoot);
+                        if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADXWIZ"))
+                            retval = NewProject(ADXNewProjectType.Addin, projectName, productInstallDirectory, templateDestDir, createNewDirectory, templatePath, clearTemplatePath, customParams, assemblyFolderPath, sdkRoot);
+                        else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADXRTDWIZ"))
+                            retval = NewProject(ADXNewProjectType.RTDServer, projectName, productInstallDirectory, templateDestDir, createNewDirectory, templatePath, clearTemplatePath, customParams, assemblyFolderPath, sdkRoot);
+                        else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADXSTWIZ"))
+                            retval = NewProject(ADXNewProjectType.SmartTags, projectName, productInstallDirectory, templateDestDir, createNewDirectory, templatePath, clearTemplatePath, customParams, assemblyFolderPath, sdkRoot);
 
                         // The solution is saved only when generation reports success.
                         if (retval == wizardResult.wizardResultSuccess)
@@ -246,7 +247,7 @@ namespace ObroVik.Wizard
                         if (customParams.Length < 2)
                             throw new Exception("Wrong length of custom parameters.");
 
-                        if (NativeMethods.CompareOBDELIXStrings(((string)customParams[1]).Trim(), "WIZARD_UI = TRUE"))
+                        if (NativeMethods.CompareADXStrings(((string)customParams[1]).Trim(), "WIZARD_UI = TRUE"))
                             wizard_UI = true;
 
                         string prjKind = "";
@@ -273,7 +274,7 @@ namespace ObroVik.Wizard
                         // The project kind GUID is upper-cased before matching, since the case
                         // labels are upper-case. If no project matched, prjKind is empty and falls
                         // into the default case.
-                        switch (NativeMethods.ToUpperOBDELIXString(prjKind))
+                        switch (NativeMethods.ToUpperADXString(prjKind))
                         {
                             //C#
                             case "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}":
@@ -326,6 +327,14 @@ namespace ObroVik.Wizard
 
         private bool CheckName(string itemName)
         {
+            // Letters and digits only. An item name keeps its file extension (e.g. "AddinModule1.cs"),
+            // so only the part before it is checked.
+            string name = System.IO.Path.GetFileNameWithoutExtension(itemName);
+            if (name.Length == 0)
+                return false;
+            foreach (char c in name)
+                if (!char.IsLetterOrDigit(c))
+                    return false;
             return true;
         }
 
@@ -371,14 +380,14 @@ namespace ObroVik.Wizard
             // The wizard name at customParams[0] picks the template id. Each id here pairs with a
             // different id in the VB path, for example 3 here and 4 in VB.
             string wizType = ((string)customParams[0]).Trim();
-            if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
+            if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
             {
                 // Only the property-page item calls SetGACParameter before rendering.
-                SetGACParameter(OBDELIXProjectLang.CSharp, projectName, projectItems, vsVer);
+                SetGACParameter(ADXProjectLang.CSharp, projectName, projectItems, vsVer);
                 return AddProjectItem(RenderTemplateCSharp(3, "WIZARD_NAME = OLPROPERTYPAGEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADDINMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADDINMODULEWIZ"))
             {
                 bool addShim = false;
                 // The shim prompt appears only when Visual C++ is detected for this version.
@@ -393,42 +402,42 @@ namespace ObroVik.Wizard
                 return AddProjectItem(RenderTemplateCSharp(1, "WIZARD_NAME = ADDINMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, addShim, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(87, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(94, "WIZARD_NAME = EXCELADDINMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(99, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(100, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(107, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(114, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(119, "WIZARD_NAME = XLWORKSHEETMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateCSharp(127, "WIZARD_NAME = WDDOCUMENTMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer, null), projectItems);
@@ -470,14 +479,14 @@ namespace ObroVik.Wizard
 
             string wizType = ((string)customParams[0]).Trim();
 
-            if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
+            if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
             {
                 // Only the property-page item calls SetGACParameter, using the VB language flag.
-                SetGACParameter(OBDELIXProjectLang.VB, projectName, projectItems, vsVer);
+                SetGACParameter(ADXProjectLang.VB, projectName, projectItems, vsVer);
                 return AddProjectItem(RenderTemplateVB(4, "WIZARD_NAME = OLPROPERTYPAGEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADDINMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADDINMODULEWIZ"))
             {
                 bool addShim = false;
                 // The shim prompt appears only when Visual C++ is detected for this version.
@@ -490,42 +499,42 @@ namespace ObroVik.Wizard
                 return AddProjectItem(RenderTemplateVB(2, "WIZARD_NAME = ADDINMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, addShim, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(88, "WIZARD_NAME = ADDINADDITIONALMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = EXCELADDINMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(95, "WIZARD_NAME = EXCELADDINMODULEWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(101, "WIZARD_NAME = OLITEMSEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(102, "WIZARD_NAME = OLFOLDERSEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(108, "WIZARD_NAME = OLITEMEVENTSCLASSWIZ", newItemName,  newItemLocation, 
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(115, "WIZARD_NAME = XLWORKSHEETEVENTSCLASSWIZ", newItemName, newItemLocation,
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = XLWORKSHEETMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(120, "WIZARD_NAME = XLWORKSHEETMODULEWIZ", newItemName, newItemLocation,
                     projectName, false, sdkRoot, vsVer), projectItems);
             }
-            else if (NativeMethods.CompareOBDELIXStrings(wizType, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
+            else if (NativeMethods.CompareADXStrings(wizType, "WIZARD_NAME = WDDOCUMENTMODULEWIZ"))
             {
                 return AddProjectItem(RenderTemplateVB(128, "WIZARD_NAME = WDDOCUMENTMODULEWIZ", newItemName, newItemLocation,
                     projectName, false, sdkRoot, vsVer), projectItems);

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using Microsoft.VisualStudio.OLE.Interop;
+using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
 namespace ObroVik.Wizard {
     /// <summary>

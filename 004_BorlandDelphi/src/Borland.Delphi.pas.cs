@@ -7,6 +7,7 @@ using Borland.Delphi.System;
 using D = Borland.Delphi.System;
 namespace Borland.Delphi
 {
+	/*Factory interface for text devices.*/
 	public interface ITextDeviceFactory
 	{
 		int Open(Text t, ushort Mode);

@@ -9,7 +9,7 @@ namespace DorbeTro
 	public class TADXUnitCreator : Borland.Studio.ToolsAPI.IOTAModuleCreator, Borland.Studio.ToolsAPI.IOTACreator
 	{
 		[System.CLSCompliantAttribute(false), System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public class Meta : Borland.Delphi.a
+		public class Meta : Borland.Delphi.TClass
 		{
 			/// <summary>
 			/// The single metaclass instance, set by the static constructor below.
@@ -40,7 +40,7 @@ namespace DorbeTro
 		internal string FUnitData;
 		/// <summary>
 		/// Numeric suffix that makes the unit file name unique. It is empty when the base name is
-		/// free, and it is recomputed by get_ImplFileName.
+		/// free, and it is recomputed by ImplFileName.
 		/// </summary>
 		internal string FNameSuffix;
 		internal string FLocation;
@@ -64,99 +64,135 @@ namespace DorbeTro
 				this.FUnitData = value;
 			}
 		}
-		public string get_CreatorType()
+		public string CreatorType
 		{
-			string Result = "Unit";
-			return Result;
-		}
-		public string get_FileSystem()
-		{
-			string Result = "";
-			return Result;
-		}
-		public bool get_Existing()
-		{
-			bool Result = false;
-			return Result;
-		}
-		public Borland.Studio.ToolsAPI.IOTAModule get_Owner()
-		{
-			Borland.Studio.ToolsAPI.IOTAModule Result;
-			// The owner is the active project of the main project group, so the new unit is added
-			// to whatever project is active at the moment it is created. If there is no project
-			// group, the owner is null.
-			Borland.Studio.ToolsAPI.IOTAProjectGroup projectGroup = ADXOTAUtils.Units.ADXOTAUtils.GetModuleServices().MainProjectGroup;
-			if (projectGroup != null)
+			get
 			{
-				Result = projectGroup.ActiveProject;
+				string Result = "Unit";
+				return Result;
 			}
-			else
+		}
+		public string FileSystem
+		{
+			get
 			{
-				Result = null;
+				string Result = "";
+				return Result;
 			}
-			return Result;
 		}
-		public bool get_Unnamed()
+		public bool Existing
 		{
-			bool Result = false;
-			return Result;
-		}
-		public string get_AncestorName()
-		{
-			string Result = "";
-			return Result;
-		}
-		public string get_ImplFileName()
-		{
-			string Result;
-			Borland.Studio.ToolsAPI.IOTAProject project = ADXOTAUtils.Units.ADXOTAUtils.GetActiveProject();
-			int counter = 0;
-			string extension = ".pas";
-			// The suffix is reset on every call so that a second query of the file name starts the
-			// search again from the bare name rather than from the previous suffix.
-			this.FNameSuffix = "";
-			while (true)
+			get
 			{
-				// Tries the base unit name first, then appends 1, 2, 3 … until the path is not in
-				// the active project. For example, if "Unit.pas" and "Unit1.pas" are already in
-				// the project, the result is "Unit2.pas". FWizard must be a valid index into
-				// WizardUnitNames.
-				Result = System.IO.Path.Combine(this.FLocation, DorbeTro.Units.DorbeTro.WizardUnitNames[this.FWizard] + this.FNameSuffix + extension);
-				// With no active project, any candidate is accepted, so the first name, with no
-				// suffix, is returned without checking for collisions.
-				if (project == null || !project.FileInProject(Result))
+				bool Result = false;
+				return Result;
+			}
+		}
+		public Borland.Studio.ToolsAPI.IOTAModule Owner
+		{
+			get
+			{
+				Borland.Studio.ToolsAPI.IOTAModule Result;
+				// The owner is the active project of the main project group, so the new unit is added
+				// to whatever project is active at the moment it is created. If there is no project
+				// group, the owner is null.
+				Borland.Studio.ToolsAPI.IOTAProjectGroup projectGroup = ADXOTAUtils.Units.ADXOTAUtils.GetModuleServices().MainProjectGroup;
+				if (projectGroup != null)
 				{
-					break;
+					Result = projectGroup.ActiveProject;
 				}
-				counter = counter + 1;
-				this.FNameSuffix = counter.ToString();
+				else
+				{
+					Result = null;
+				}
+				return Result;
 			}
-			return Result;
 		}
-		public string get_IntfFileName()
+		public bool Unnamed
 		{
-			string Result = "";
-			return Result;
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
 		}
-		public string get_FormName()
+		public string AncestorName
 		{
-			string Result = "";
-			return Result;
+			get
+			{
+				string Result = "";
+				return Result;
+			}
 		}
-		public bool get_MainForm()
+		public string ImplFileName
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				string Result;
+				Borland.Studio.ToolsAPI.IOTAProject project = ADXOTAUtils.Units.ADXOTAUtils.GetActiveProject();
+				int counter = 0;
+				string extension = ".pas";
+				// The suffix is reset on every call so that a second query of the file name starts the
+				// search again from the bare name rather than from the previous suffix.
+				this.FNameSuffix = "";
+				while (true)
+				{
+					// Tries the base unit name first, then appends 1, 2, 3 … until the path is not in
+					// the active project. For example, if "Unit.pas" and "Unit1.pas" are already in
+					// the project, the result is "Unit2.pas". FWizard must be a valid index into
+					// WizardUnitNames.
+					Result = System.IO.Path.Combine(this.FLocation, DorbeTro.Units.DorbeTro.WizardUnitNames[this.FWizard] + this.FNameSuffix + extension);
+					// With no active project, any candidate is accepted, so the first name, with no
+					// suffix, is returned without checking for collisions.
+					if (project == null || !project.FileInProject(Result))
+					{
+						break;
+					}
+					counter = counter + 1;
+					this.FNameSuffix = counter.ToString();
+				}
+				return Result;
+			}
 		}
-		public bool get_ShowForm()
+		public string IntfFileName
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				string Result = "";
+				return Result;
+			}
 		}
-		public bool get_ShowSource()
+		public string FormName
 		{
-			bool Result = true;
-			return Result;
+			get
+			{
+				string Result = "";
+				return Result;
+			}
+		}
+		public bool MainForm
+		{
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
+		}
+		public bool ShowForm
+		{
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
+		}
+		public bool ShowSource
+		{
+			get
+			{
+				bool Result = true;
+				return Result;
+			}
 		}
 		public Borland.Studio.ToolsAPI.IOTAFile NewFormFile(string formIdent, string ancestorIdent)
 		{
@@ -191,8 +227,8 @@ namespace DorbeTro
 			Borland.Delphi.TObjectHelper.Free(this);
 		}
 
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public Borland.Delphi.a ClassType()
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public Borland.Delphi.TClass ClassType()
 		{
 			return Borland.Delphi.TObjectHelper.ClassType(this);
 		}
@@ -210,8 +246,8 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public static Borland.Delphi.a ClassParent(DorbeTro.TADXUnitCreator.Meta Self)
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public static Borland.Delphi.TClass ClassParent(DorbeTro.TADXUnitCreator.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassParent(Self);
 		}
@@ -223,7 +259,7 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		public static bool InheritsFrom(DorbeTro.TADXUnitCreator.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))] Borland.Delphi.a AClass)
+		public static bool InheritsFrom(DorbeTro.TADXUnitCreator.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))] Borland.Delphi.TClass AClass)
 		{
 			return Borland.Delphi.TObjectHelper.InheritsFrom(Self, AClass);
 		}
@@ -259,7 +295,7 @@ namespace DorbeTro
 	public class TADXProjectGroupCreator : Borland.Studio.ToolsAPI.IOTAProjectGroupCreator, Borland.Studio.ToolsAPI.IOTACreator
 	{
 		[System.CLSCompliantAttribute(false), System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public class Meta : Borland.Delphi.a
+		public class Meta : Borland.Delphi.TClass
 		{
 			public static DorbeTro.TADXProjectGroupCreator.Meta Instance;
 			public Meta()
@@ -277,48 +313,69 @@ namespace DorbeTro
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(DorbeTro.TADXProjectGroupCreator).TypeHandle);
 			}
 		}
-		public string get_CreatorType()
+		public string CreatorType
 		{
-			string Result = Borland.Studio.ToolsAPI.OTACreatorTypes.sPackage;
-			return Result;
+			get
+			{
+				string Result = Borland.Studio.ToolsAPI.OTACreatorTypes.sPackage;
+				return Result;
+			}
 		}
-		public string get_FileSystem()
+		public string FileSystem
 		{
-			string Result = "";
-			return Result;
+			get
+			{
+				string Result = "";
+				return Result;
+			}
 		}
-		public bool get_Existing()
+		public bool Existing
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
 		}
-		public Borland.Studio.ToolsAPI.IOTAModule get_Owner()
+		public Borland.Studio.ToolsAPI.IOTAModule Owner
 		{
-			Borland.Studio.ToolsAPI.IOTAModule Result = null;
-			return Result;
+			get
+			{
+				Borland.Studio.ToolsAPI.IOTAModule Result = null;
+				return Result;
+			}
 		}
-		public bool get_Unnamed()
+		public bool Unnamed
 		{
-			bool Result = true;
-			return Result;
+			get
+			{
+				bool Result = true;
+				return Result;
+			}
 		}
-		public string get_FileName()
+		public string FileName
 		{
-			string Result = "";
-			return Result;
+			get
+			{
+				string Result = "";
+				return Result;
+			}
 		}
-		public bool get_ShowSource()
+		public bool ShowSource
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
 		}
 		public void Free()
 		{
 			Borland.Delphi.TObjectHelper.Free(this);
 		}
 
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public Borland.Delphi.a ClassType()
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public Borland.Delphi.TClass ClassType()
 		{
 			return Borland.Delphi.TObjectHelper.ClassType(this);
 		}
@@ -336,8 +393,8 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public static Borland.Delphi.a ClassParent(DorbeTro.TADXProjectGroupCreator.Meta Self)
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public static Borland.Delphi.TClass ClassParent(DorbeTro.TADXProjectGroupCreator.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassParent(Self);
 		}
@@ -349,7 +406,7 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		public static bool InheritsFrom(DorbeTro.TADXProjectGroupCreator.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))] Borland.Delphi.a AClass)
+		public static bool InheritsFrom(DorbeTro.TADXProjectGroupCreator.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))] Borland.Delphi.TClass AClass)
 		{
 			return Borland.Delphi.TObjectHelper.InheritsFrom(Self, AClass);
 		}
@@ -383,7 +440,7 @@ namespace DorbeTro
 	public class TADXProjectCreator : Borland.Studio.ToolsAPI.IOTAProjectCreator, Borland.Studio.ToolsAPI.IOTACreator
 	{
 		[System.CLSCompliantAttribute(false), System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public class Meta : Borland.Delphi.a
+		public class Meta : Borland.Delphi.TClass
 		{
 			public static DorbeTro.TADXProjectCreator.Meta Instance;
 			public Meta()
@@ -410,46 +467,70 @@ namespace DorbeTro
 			this.FLocation = Location;
 			this.FFileName = FileName;
 		}
-		public string get_CreatorType()
+		public string CreatorType
 		{
-			string Result = "library";
-			return Result;
+			get
+			{
+				string Result = "library";
+				return Result;
+			}
 		}
-		public string get_FileSystem()
+		public string FileSystem
 		{
-			string Result = "";
-			return Result;
+			get
+			{
+				string Result = "";
+				return Result;
+			}
 		}
-		public bool get_Existing()
+		public bool Existing
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
 		}
-		public Borland.Studio.ToolsAPI.IOTAModule get_Owner()
+		public Borland.Studio.ToolsAPI.IOTAModule Owner
 		{
-			Borland.Studio.ToolsAPI.IOTAModule Result = null;
-			return Result;
+			get
+			{
+				Borland.Studio.ToolsAPI.IOTAModule Result = null;
+				return Result;
+			}
 		}
-		public bool get_Unnamed()
+		public bool Unnamed
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
 		}
-		public string get_FileName()
+		public string FileName
 		{
-			// For example, Location "C:\Proj" and FileName "MyLib" give "C:\Proj\MyLib.dpr".
-			string Result = System.IO.Path.Combine(this.FLocation, this.FFileName + ".dpr");
-			return Result;
+			get
+			{
+				// For example, Location "C:\Proj" and FileName "MyLib" give "C:\Proj\MyLib.dpr".
+				string Result = System.IO.Path.Combine(this.FLocation, this.FFileName + ".dpr");
+				return Result;
+			}
 		}
-		public bool get_ShowSource()
+		public bool ShowSource
 		{
-			bool Result = true;
-			return Result;
+			get
+			{
+				bool Result = true;
+				return Result;
+			}
 		}
-		public string get_ProjectPersonality()
+		public string ProjectPersonality
 		{
-			string Result = Borland.Studio.ToolsAPI.OTAIDEPersonalities.sDelphiDotNetPersonality;
-			return Result;
+			get
+			{
+				string Result = Borland.Studio.ToolsAPI.OTAIDEPersonalities.sDelphiDotNetPersonality;
+				return Result;
+			}
 		}
 
 		public Borland.Studio.ToolsAPI.IOTAFile NewProjectSource(string projectName)
@@ -477,8 +558,8 @@ namespace DorbeTro
 			Borland.Delphi.TObjectHelper.Free(this);
 		}
 
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public Borland.Delphi.a ClassType()
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public Borland.Delphi.TClass ClassType()
 		{
 			return Borland.Delphi.TObjectHelper.ClassType(this);
 		}
@@ -496,8 +577,8 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public static Borland.Delphi.a ClassParent(DorbeTro.TADXProjectCreator.Meta Self)
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public static Borland.Delphi.TClass ClassParent(DorbeTro.TADXProjectCreator.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassParent(Self);
 		}
@@ -509,7 +590,7 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		public static bool InheritsFrom(DorbeTro.TADXProjectCreator.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))] Borland.Delphi.a AClass)
+		public static bool InheritsFrom(DorbeTro.TADXProjectCreator.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))] Borland.Delphi.TClass AClass)
 		{
 			return Borland.Delphi.TObjectHelper.InheritsFrom(Self, AClass);
 		}
@@ -543,7 +624,7 @@ namespace DorbeTro
 	public class TADXMenuWizard : Borland.Studio.ToolsAPI.IOTAMenuWizard, Borland.Studio.ToolsAPI.IOTAWizard
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public class Meta : Borland.Delphi.a
+		public class Meta : Borland.Delphi.TClass
 		{
 			public static DorbeTro.TADXMenuWizard.Meta Instance;
 			public Meta()
@@ -574,40 +655,55 @@ namespace DorbeTro
 				ADXOTAUtils.Units.ADXOTAUtils.GetWizardService().RemoveWizard(DorbeTro.Units.DorbeTro.MenuWizardID);
 			}
 		}
-		public string get_IDString()
+		public string IDString
 		{
-			// Must stay unique among installed wizards, since the IDE identifies the wizard by
-			// this string.
-			string Result = "OTA.HelloWizard";
-			return Result;
+			get
+			{
+				// Must stay unique among installed wizards, since the IDE identifies the wizard by
+				// this string.
+				string Result = "OTA.HelloWizard";
+				return Result;
+			}
 		}
-		public string get_Name()
+		public string Name
 		{
-			string Result = "Hello World Wizard";
-			return Result;
+			get
+			{
+				string Result = "Hello World Wizard";
+				return Result;
+			}
 		}
-		public string get_MenuText()
+		public string MenuText
 		{
-			string Result = "Hello World Wizard";
-			return Result;
+			get
+			{
+				string Result = "Hello World Wizard";
+				return Result;
+			}
 		}
-		public bool get_Checked()
+		public bool Checked
 		{
-			bool Result = false;
-			return Result;
+			get
+			{
+				bool Result = false;
+				return Result;
+			}
 		}
-		public bool get_Enabled()
+		public bool Enabled
 		{
-			bool Result = true;
-			return Result;
+			get
+			{
+				bool Result = true;
+				return Result;
+			}
 		}
 		public void Free()
 		{
 			Borland.Delphi.TObjectHelper.Free(this);
 		}
 
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public Borland.Delphi.a ClassType()
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public Borland.Delphi.TClass ClassType()
 		{
 			return Borland.Delphi.TObjectHelper.ClassType(this);
 		}
@@ -625,8 +721,8 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))]
-		public static Borland.Delphi.a ClassParent(DorbeTro.TADXMenuWizard.Meta Self)
+		[return: Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))]
+		public static Borland.Delphi.TClass ClassParent(DorbeTro.TADXMenuWizard.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassParent(Self);
 		}
@@ -638,7 +734,7 @@ namespace DorbeTro
 		}
 
 		[Borland.Delphi.TMethodAttribute(4u)]
-		public static bool InheritsFrom(DorbeTro.TADXMenuWizard.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.a))] Borland.Delphi.a AClass)
+		public static bool InheritsFrom(DorbeTro.TADXMenuWizard.Meta Self, [Borland.Delphi.TAliasType(typeof(Borland.Delphi.TClass))] Borland.Delphi.TClass AClass)
 		{
 			return Borland.Delphi.TObjectHelper.InheritsFrom(Self, AClass);
 		}

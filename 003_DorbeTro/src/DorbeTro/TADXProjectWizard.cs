@@ -10,6 +10,7 @@ namespace DorbeTro
     using System.IO;
  	using Borland.Studio.ToolsAPI;
     using ADXOTAUtils.Units;
+    using ComStandIn;
 	
 	public class TADXProjectWizard : IOTAProjectWizard, IOTARepositoryWizard, IOTAWizard
 	{
@@ -142,7 +143,7 @@ namespace DorbeTro
 		public void Execute()
 		{
 			TADXModuleWizForm OBDELIXModuleWizForm;
-			Type templateGeneratorType = Type.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+			Type templateGeneratorType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
 			object templateGenerator = Activator.CreateInstance(templateGeneratorType);
 			// A licence state of 2 stops every wizard. The message is shown first, then the
 			// exception ends Execute. Any other value lets it go on.
@@ -167,9 +168,9 @@ namespace DorbeTro
 						{
 							// The folder must exist before the project and unit files are saved
 							// into it.
-							if (!Directory.Exists(OBDELIXModuleWizForm.Location))
+							if (!Directory.Exists(OBDELIXModuleWizForm.get_Location()))
 							{
-								Directory.CreateDirectory(OBDELIXModuleWizForm.Location);
+								Directory.CreateDirectory(OBDELIXModuleWizForm.get_Location());
 							}
 							string unitData;
 							string arguments;
@@ -177,10 +178,10 @@ namespace DorbeTro
 							// "MyAddin", "[!Project]" becomes "MyAddin" in the project template.
 							unitData = GetTemplate(templateGenerator, ProjectTemplate);
 							arguments = GetTemplate(templateGenerator, AddinModuleTemplate);
-							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.Name);
-							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.Guid);
-							arguments = arguments.Replace("[!ModuleName]", OBDELIXModuleWizForm.Name);
-							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.ProgID);
+							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
+							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
+							arguments = arguments.Replace("[!ModuleName]", OBDELIXModuleWizForm.get_Name());
+							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
 							IOTAModuleServices moduleService = ADXOTAUtils.GetModuleServices();
 							if (moduleService == null)
 							{
@@ -199,7 +200,7 @@ namespace DorbeTro
 							}
 							// The references and file name below go to whatever ActiveProject is
 							// after this call.
-							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.Location, OBDELIXModuleWizForm.Name));
+							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
 							IOTAProjectGroup projectGroup = moduleService.MainProjectGroup;
 							IOTADotNetProject project;
 							if (projectGroup != null)
@@ -236,9 +237,9 @@ namespace DorbeTro
 							// "C:\Work\MyAddin.bdsproj".
 							if (projectGroup != null)
 							{
-								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.Location));
+								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.get_Location()));
 								UnitsAddIn.Save(false, true);
-								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.Location, OBDELIXModuleWizForm.Name + ".bdsproj");
+								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name() + ".bdsproj");
 								projectGroup.ActiveProject.Save(false, true);
 							}
 						}
@@ -292,17 +293,17 @@ namespace DorbeTro
 						OBDELIXModuleWizForm.DefaultProgID = "RTDServerModule";
 						if (OBDELIXModuleWizForm.ShowDialog() == DialogResult.OK)
 						{
-							if (!Directory.Exists(OBDELIXModuleWizForm.Location))
+							if (!Directory.Exists(OBDELIXModuleWizForm.get_Location()))
 							{
-								Directory.CreateDirectory(OBDELIXModuleWizForm.Location);
+								Directory.CreateDirectory(OBDELIXModuleWizForm.get_Location());
 							}
 							string unitData;
 							string arguments;
 							unitData = GetTemplate(templateGenerator, ProjectTemplate);
 							arguments = GetTemplate(templateGenerator, RTDModuleTemplate);
-							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.Name);
-							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.Guid);
-							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.ProgID);
+							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
+							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
+							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
 							IOTAModuleServices moduleService = ADXOTAUtils.GetModuleServices();
 							if (moduleService == null)
 							{
@@ -316,7 +317,7 @@ namespace DorbeTro
 									throw new System.ApplicationException(DorbeTro.Units.DorbeTro.WizardLongNames[this.FWizard] + " error. Failed to create a default project group.");
 								}
 							}
-							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.Location, OBDELIXModuleWizForm.Name));
+							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
 							IOTAProjectGroup projectGroup = moduleService.MainProjectGroup;
 							IOTADotNetProject project;
 							if (projectGroup != null)
@@ -345,9 +346,9 @@ namespace DorbeTro
 							}
 							if (projectGroup != null)
 							{
-								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.Location));
+								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.get_Location()));
 								UnitsAddIn.Save(false, true);
-								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.Location, OBDELIXModuleWizForm.Name + ".bdsproj");
+								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name() + ".bdsproj");
 								projectGroup.ActiveProject.Save(false, true);
 							}
 						}
@@ -372,9 +373,9 @@ namespace DorbeTro
 						OBDELIXModuleWizForm.DefaultProgID = "SmartTagModule";
 						if (OBDELIXModuleWizForm.ShowDialog() == DialogResult.OK)
 						{
-							if (!Directory.Exists(OBDELIXModuleWizForm.Location))
+							if (!Directory.Exists(OBDELIXModuleWizForm.get_Location()))
 							{
-								Directory.CreateDirectory(OBDELIXModuleWizForm.Location);
+								Directory.CreateDirectory(OBDELIXModuleWizForm.get_Location());
 							}
 							string unitData;
 							string arguments;
@@ -382,11 +383,11 @@ namespace DorbeTro
 							unitData = GetTemplate(templateGenerator, ProjectTemplate);
 							arguments = GetTemplate(templateGenerator, SmartTagModuleTemplate);
 							resources = GetTemplate(templateGenerator, SmartTagResourceTemplate);
-							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.Name);
-							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.Guid);
-							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.ProgID);
-							arguments = arguments.Replace("[!ProjectNameToLower]", OBDELIXModuleWizForm.Name.ToLower());
-							arguments = arguments.Replace("[!ProjectName]", OBDELIXModuleWizForm.Name);
+							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
+							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
+							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
+							arguments = arguments.Replace("[!ProjectNameToLower]", OBDELIXModuleWizForm.get_Name().ToLower());
+							arguments = arguments.Replace("[!ProjectName]", OBDELIXModuleWizForm.get_Name());
 							// Two separate calls give two different GUIDs for the two
 							// placeholders.
 							resources = resources.Replace("[!Guid1]", Guid.NewGuid().ToString().ToUpper());
@@ -404,7 +405,7 @@ namespace DorbeTro
 									throw new System.ApplicationException(DorbeTro.Units.DorbeTro.WizardLongNames[this.FWizard] + " error. Failed to create a default project group.");
 								}
 							}
-							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.Location, OBDELIXModuleWizForm.Name));
+							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
 							IOTAProjectGroup projectGroup = moduleService.MainProjectGroup;
 							IOTADotNetProject project;
 							if (projectGroup != null)
@@ -436,12 +437,12 @@ namespace DorbeTro
 								// The resource unit is built with FWizard + 1, which is 4, so the
 								// unit creator must accept that index as well. It is saved and
 								// closed before the main unit is created.
-								IOTAModule ResourcesAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard + 1, resources, OBDELIXModuleWizForm.Location));
+								IOTAModule ResourcesAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard + 1, resources, OBDELIXModuleWizForm.get_Location()));
 								ResourcesAddIn.Save(false, true);
 								ResourcesAddIn.Close(true);
-								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.Location));
+								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.get_Location()));
 								UnitsAddIn.Save(false, true);
-								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.Location, OBDELIXModuleWizForm.Name + ".bdsproj");
+								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name() + ".bdsproj");
 								projectGroup.ActiveProject.Save(false, true);
 								// Only the smart tag wizard brings its main unit to the front
 								// after saving.

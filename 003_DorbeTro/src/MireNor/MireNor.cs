@@ -113,7 +113,7 @@ namespace MireNor
 
 		[System.Runtime.InteropServices.ComVisible(false)]
 		[System.CLSCompliant(false)]
-		public class MetaClass : BorRTL.ObjectType
+		public class MetaClass : BorRTL.TClass
 		{
 			public static MetaClass Instance;
 			public MetaClass()
@@ -142,7 +142,7 @@ namespace Borland
 	namespace Delphi
 	{
 		[BorRTL.TUnitName("Borland.Delphi.System")]
-		public class TLibraryAttribute : System.Attribute
+		public class TLibraryAttribute : global::System.Attribute
 		{
 			#region Construction and Destruction
 
@@ -152,7 +152,7 @@ namespace Borland
 			/// </summary>
 			static TLibraryAttribute()
 			{
-				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.System).TypeHandle);
+				global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.System).TypeHandle);
 			}
 
 			public TLibraryAttribute()
@@ -162,9 +162,9 @@ namespace Borland
 			#endregion
 			#region Nested classes
 
-			[System.CLSCompliant(false)]
-			[System.Runtime.InteropServices.ComVisible(false)]
-			public class MetaClass : BorRTL.ObjectType
+			[global::System.CLSCompliant(false)]
+			[global::System.Runtime.InteropServices.ComVisible(false)]
+			public class MetaClass : BorRTL.TClass
 			{
 				public static MetaClass Instance;
 				public MetaClass()
@@ -174,11 +174,11 @@ namespace Borland
 				static MetaClass()
 				{
 					Instance = new MetaClass();
-					System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TLibraryAttribute).TypeHandle);
+					global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TLibraryAttribute).TypeHandle);
 				}
-				virtual public System.Object Create()
+				virtual public global::System.Object Create()
 				{
-					System.Object Result = default(System.Object);
+					global::System.Object Result = default(global::System.Object);
 
 					Result = new TLibraryAttribute();
 					return Result ;
@@ -197,14 +197,14 @@ namespace Borland
 		/// AttributeUsage restricts this attribute to enum declarations.
 		/// </summary>
 		[BorRTL.TUnitName("Borland.Delphi.System")]
-		[System.AttributeUsageAttribute(AttributeTargets.Enum)]
-		public class TSubrangeAttribute : System.Attribute
+		[global::System.AttributeUsageAttribute(AttributeTargets.Enum)]
+		public class TSubrangeAttribute : global::System.Attribute
 		{
 			#region Construction and Destruction
 
 			static TSubrangeAttribute()
 			{
-				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.System).TypeHandle);
+				global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.System).TypeHandle);
 			}
 
 			public TSubrangeAttribute()
@@ -214,9 +214,9 @@ namespace Borland
 			#endregion
 			#region Nested classes
 
-			[System.Runtime.InteropServices.ComVisible(false)]
-			[System.CLSCompliant(false)]
-			public class MetaClass : BorRTL.ObjectType
+			[global::System.Runtime.InteropServices.ComVisible(false)]
+			[global::System.CLSCompliant(false)]
+			public class MetaClass : BorRTL.TClass
 			{
 				public static MetaClass Instance;
 				public MetaClass()
@@ -226,11 +226,11 @@ namespace Borland
 				static MetaClass()
 				{
 					Instance = new MetaClass();
-					System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TSubrangeAttribute).TypeHandle);
+					global::System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TSubrangeAttribute).TypeHandle);
 				}
-				virtual public System.Object Create()
+				virtual public global::System.Object Create()
 				{
-					System.Object Result = default(System.Object);
+					global::System.Object Result = default(global::System.Object);
 
 					Result = new TSubrangeAttribute();
 					return Result ;

@@ -87,7 +87,7 @@ namespace SeltaRix
 		/// </summary>
 		[System.CLSCompliant(false)]
 		[System.Runtime.InteropServices.ComVisible(false)]
-		public class MetaClass : BorRTL.ObjectType
+		public class MetaClass : BorRTL.TClass
 		{
 			public static MetaClass Instance;
 			public MetaClass()
@@ -150,7 +150,7 @@ namespace SeltaRix
 
 		[System.CLSCompliant(false)]
 		[System.Runtime.InteropServices.ComVisible(false)]
-		public class MetaClass : BorRTL.ObjectType
+		public class MetaClass : BorRTL.TClass
 		{
 			public static MetaClass Instance;
 			public MetaClass()
@@ -238,8 +238,8 @@ namespace SeltaRix
 
 
 
-		[return: BorRTL.TAliasType(typeof(BorRTL.ObjectType))]
-		public BorRTL.ObjectType ClassType()
+		[return: BorRTL.TAliasType(typeof(BorRTL.TClass))]
+		public BorRTL.TClass ClassType()
 		{
 			return BorRTL.TObjectHelper.ClassType(this);
 		}
@@ -262,8 +262,8 @@ namespace SeltaRix
 		}
 
 		[BorRTL.TMethod(4u)]
-		[return: BorRTL.TAliasType(typeof(BorRTL.ObjectType))]
-		static public BorRTL.ObjectType ClassParent(TValidateFailedEventArgs.MetaClass Self)
+		[return: BorRTL.TAliasType(typeof(BorRTL.TClass))]
+		static public BorRTL.TClass ClassParent(TValidateFailedEventArgs.MetaClass Self)
 		{
 			return BorRTL.TObjectHelper.ClassParent(Self);
 		}
@@ -275,7 +275,7 @@ namespace SeltaRix
 		}
 
 		[BorRTL.TMethod(4u)]
-		static public bool InheritsFrom(TValidateFailedEventArgs.MetaClass Self, BorRTL.ObjectType AClass)
+		static public bool InheritsFrom(TValidateFailedEventArgs.MetaClass Self, BorRTL.TClass AClass)
 		{
 			return BorRTL.TObjectHelper.InheritsFrom(Self, AClass);
 		}
@@ -308,7 +308,7 @@ namespace SeltaRix
 
 		[System.Runtime.InteropServices.ComVisible(false)]
 		[System.CLSCompliant(false)]
-		public class MetaClass : BorRTL.ObjectType
+		public class MetaClass : BorRTL.TClass
 		{
 			public static MetaClass Instance;
 			public MetaClass()
@@ -411,8 +411,8 @@ namespace SeltaRix
 
 
 
-		[return: BorRTL.TAliasType(typeof(BorRTL.ObjectType))]
-		public BorRTL.ObjectType ClassType()
+		[return: BorRTL.TAliasType(typeof(BorRTL.TClass))]
+		public BorRTL.TClass ClassType()
 		{
 			return BorRTL.TObjectHelper.ClassType(this);
 		}
@@ -431,8 +431,8 @@ namespace SeltaRix
 		}
 
 		[BorRTL.TMethod(4u)]
-		[return: BorRTL.TAliasType(typeof(BorRTL.ObjectType))]
-		static public BorRTL.ObjectType ClassParent(TNullWindow.MetaClass Self)
+		[return: BorRTL.TAliasType(typeof(BorRTL.TClass))]
+		static public BorRTL.TClass ClassParent(TNullWindow.MetaClass Self)
 		{
 			return BorRTL.TObjectHelper.ClassParent(Self);
 		}
@@ -444,7 +444,7 @@ namespace SeltaRix
 		}
 
 		[BorRTL.TMethod(4u)]
-		static public bool InheritsFrom(TNullWindow.MetaClass Self, BorRTL.ObjectType AClass)
+		static public bool InheritsFrom(TNullWindow.MetaClass Self, BorRTL.TClass AClass)
 		{
 			return BorRTL.TObjectHelper.InheritsFrom(Self, AClass);
 		}
@@ -477,7 +477,7 @@ namespace SeltaRix
 
 		[System.CLSCompliant(false)]
 		[System.Runtime.InteropServices.ComVisible(false)]
-		public class MetaClass : BorRTL.ObjectType
+		public class MetaClass : BorRTL.TClass
 		{
 			public static MetaClass Instance;
 			public MetaClass()

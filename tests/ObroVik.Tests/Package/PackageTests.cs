@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ObroVik.Wizard;
+using VSStandIn;
+using Xunit;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace ObroVik.Tests.Package
+{
+    static class TestEnvironment
+    {
+        // Before any test touches the registry: the emulated HKLM/HKCR in a temp folder, which the programs the tests
+        // start (ObroVik.RegAddin.2005.exe) inherit. HKCU stays under the home Mono read at start-up (HOME set now
+        // would reach only the child processes).
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Init()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "obrovik-tests-registry"));
+        }
+    }
+
+    // The package (002 ADXPackage) as Visual Studio runs it, through the Visual Studio stand-in's start (package
+    // registration, the About box, a Register/Unregister command on one selected project), in-process, answering the
+    // package's message boxes, on a solution holding the example add-in as a C# and as a C++ project.
+    public class PackageTests : IDisposable
+    {
+        static readonly string Bin = Path.GetDirectoryName(typeof(PackageTests).Assembly.Location);
+        static readonly string Source = Path.GetFullPath(Path.Combine(Bin, @"../../../../examples/ExampleAddin/ExampleAddin.cs"));
+        const string CSharp = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", Cpp = "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}";
+        readonly string root = Path.Combine(Path.GetTempPath(), "obrovik-package-" + Guid.NewGuid().ToString("N"));
+        readonly string sln;
+        readonly List<string> messages = new List<string>();
+
+        public PackageTests()
+        {
+            foreach (string host in new[] { "Excel", "Word", "Outlook", "PowerPoint" })
+                Office.Setup.Install(host);
+            Start("regpkg");
+            sln = Path.Combine(root, "Example.sln");
+            Directory.CreateDirectory(root);
+            File.WriteAllText(sln, "<Solution>" + Project("ExampleAddin", CSharp, ".csproj", true) + Project("ExampleAddinCpp", Cpp, ".vcproj", true)
+                + Project("Plain", CSharp, ".csproj", false) + "</Solution>");
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(root, true); } catch { }
+        }
+
+        // A project in the stand-in's format with the example's source; runtime references only when asked.
+        string Project(string name, string kind, string ext, bool runtime)
+        {
+            string dir = Path.Combine(root, name);
+            Directory.CreateDirectory(dir);
+            File.Copy(Source, Path.Combine(dir, "ExampleAddin.cs"));
+            string refs = "<Reference Name=\"System\"/><Reference Name=\"Extensibility\" Path=\"" + Path.Combine(Bin, "Extensibility.dll") + "\" CopyLocal=\"True\"/>";
+            if (runtime)
+                refs += "<Reference Name=\"ObroVik.MSO.2005\" Path=\"" + Path.Combine(Bin, "ObroVik.MSO.dll") + "\" CopyLocal=\"True\"/>"
+                    + "<Reference Name=\"ObroVik.SmartTag.2005\" Path=\"" + Path.Combine(Bin, "ObroVik.SmartTag.dll") + "\" CopyLocal=\"True\"/>";
+            File.WriteAllText(Path.Combine(dir, name + ext), "<Project Name=\"" + name + "\" Kind=\"" + kind + "\"><Item Include=\"ExampleAddin.cs\"/>" + refs + "</Project>");
+            return "<Project Name=\"" + name + "\" Path=\"" + name + "/" + name + ext + "\"/>";
+        }
+
+        // Runs the action, closing each message box it shows and keeping its text.
+        void Answering(Action action)
+        {
+            FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            using (Timer timer = new Timer() { Interval = 200 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => text.DeclaringType.IsInstanceOfType(f)).ToArray())
+                    {
+                        messages.Add((string)text.GetValue(form));
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+        }
+
+        int Start(params string[] args)
+        {
+            int rc = 0;
+            Answering(() => rc = PackageStart.Run(new[] { "package" }.Concat(args).ToArray()));
+            return rc;
+        }
+
+        static object AddinValue(string host, string progID, string name)
+        {
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + host + @"\AddIns\" + progID))
+                return k == null ? null : k.GetValue(name);
+        }
+
+        static RegistryKey VsKey(string name)
+        {
+            return Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\8.0\" + name);
+        }
+
+        string ProjectFile(string name, string ext)
+        {
+            return File.ReadAllText(Path.Combine(root, name, name + ext));
+        }
+
+        [Fact]
+        public void RegisterAndUnregisterCSharpProjectThroughThePrimaryOutput()
+        {
+            Assert.Equal(0, Start("register", sln, "ExampleAddin"));
+            Assert.Equal(new[] { "The ADX project registration succeeded." }, messages);
+            Assert.Equal("Example Add-in", AddinValue("Excel", "ExampleAddin.AddinModule", "FriendlyName"));
+            Assert.Equal("FIRSTSTART", AddinValue("Outlook", "ExampleAddin.AddinModule", "ADXStartMode"));
+            Assert.Contains("RegisterForComInterop=\"True\"", ProjectFile("ExampleAddin", ".csproj"));
+
+            Assert.Equal(0, Start("unregister", sln, "ExampleAddin"));
+            Assert.Equal("The ADX project unregistration succeeded.", messages.Last());
+            Assert.Null(AddinValue("Excel", "ExampleAddin.AddinModule", "FriendlyName"));
+            Assert.Contains("<Configuration Name=\"Debug\" OutputPath=\"bin\\Debug\\\" RegisterForComInterop=\"False\"", ProjectFile("ExampleAddin", ".csproj"));
+        }
+
+        [Fact]
+        public void RegisterAndUnregisterCppProjectThroughTheRegistrationTool()
+        {
+            Assert.Equal(0, Start("register", sln, "ExampleAddinCpp"));
+            Assert.Equal(new[] { "The ADX project registration succeeded." }, messages);
+            Assert.Equal("Example Add-in for all users", AddinValue("PowerPoint", "ExampleAddin.AllUsersModule", "FriendlyName"));
+            Assert.Contains("Name=\"VCPostBuildEventTool\" ExcludedFromBuild=\"False\"", ProjectFile("ExampleAddinCpp", ".vcproj"));
+
+            Assert.Equal(0, Start("unregister", sln, "ExampleAddinCpp"));
+            Assert.Equal("The ADX project unregistration succeeded.", messages.Last());
+            Assert.Null(AddinValue("PowerPoint", "ExampleAddin.AllUsersModule", "FriendlyName"));
+            Assert.Contains("Name=\"VCPostBuildEventTool\" ExcludedFromBuild=\"True\"", ProjectFile("ExampleAddinCpp", ".vcproj"));
+        }
+
+        [Fact]
+        public void PackageRegistrationWritesAndRemovesThePackageKeys()
+        {
+            string pkg = typeof(ADXPackage).GUID.ToString("B");
+            using (RegistryKey k = VsKey(@"Packages\" + pkg))
+            {
+                Assert.Equal("ObroVik.Wizard.ADXPackage", k.GetValue("Class"));
+                Assert.Equal(Path.Combine(Bin, "ObroVik.Wizard.dll"), k.GetValue("CodeBase"));
+                Assert.Equal(207, k.GetValue("ID"));
+            }
+            using (RegistryKey k = VsKey(@"InstalledProducts\ObroVik .NET"))
+                Assert.Equal(pkg, k.GetValue("Package"));
+            using (RegistryKey k = VsKey("Menus"))
+                Assert.Equal(", 1000, 1", k.GetValue(pkg));
+            using (RegistryKey k = VsKey(@"AutoLoadPackages\{f1536ef8-92ec-443c-9ed7-fdadf150da82}"))
+                Assert.Equal(0, k.GetValue(pkg));
+
+            Assert.Equal(0, Start("unregpkg"));
+            Assert.Null(VsKey(@"Packages\" + pkg));
+            Assert.Null(VsKey(@"InstalledProducts\ObroVik .NET"));
+            using (RegistryKey k = VsKey("Menus"))
+                Assert.Null(k.GetValue(pkg));
+        }
+
+        [Fact]
+        public void AboutBoxWithoutTheResourceLibraryGivesEmptyStrings()
+        {
+            Assert.False(File.Exists(Path.Combine(Bin, "1033", "ObroVik.WizardUI.dll")));
+            using (Form main = new Form())
+            {
+                string[] product = new Dte(Bin, main).InstalledProducts().Single();
+                Assert.Equal(new[] { "", "", "", "108" }, product.Skip(1));
+            }
+            Assert.Empty(messages);
+        }
+
+        // The build produced nothing: the package reports the missing output instead of registering.
+        [Fact]
+        public void MissingOutputIsReported()
+        {
+            File.AppendAllText(Path.Combine(root, "ExampleAddin", "ExampleAddin.cs"), "not C#");
+            Start("register", sln, "ExampleAddin");
+            Assert.Equal("The '" + Path.Combine(root, "ExampleAddin", "bin/Debug", "ExampleAddin.dll") + "' assembly doesn't exist in the output directory.", messages.Single());
+            Assert.Null(AddinValue("Excel", "ExampleAddin.AddinModule", "FriendlyName"));
+        }
+
+        // Register is enabled for exactly one selected project that references an ObroVik runtime library.
+        [Fact]
+        public void CommandRunsOnlyForOneProjectReferencingTheRuntime()
+        {
+            using (Form main = new Form())
+            {
+                Dte dte = new Dte(Bin, main);
+                dte.SolutionObj.Open(sln);
+                dte.LoadAutoLoadPackages();
+                dte.Selection.Add(dte.SolutionObj.Projects.Item("Plain"));
+                Answering(() => dte.RunCommand(GuidList.guidADXPackageCmdSet, 256));
+                dte.Selection.Clear();
+                dte.Selection.Add(dte.SolutionObj.Projects.Item("ExampleAddin"));
+                dte.Selection.Add(dte.SolutionObj.Projects.Item("ExampleAddinCpp"));
+                Answering(() => dte.RunCommand(GuidList.guidADXPackageCmdSet, 256));
+                dte.ClosePackages();
+                Assert.Empty(dte.BuildLog);
+            }
+            Assert.Empty(messages);
+            Assert.Null(AddinValue("Excel", "ExampleAddin.AddinModule", "FriendlyName"));
+        }
+    }
+}
