@@ -415,12 +415,6 @@ namespace BorlandStudio
 			FActiveProject = project;
 			FIde.Service.Notify(OTAFileNotification.ofnActiveProjectChanged, project == null ? "" : project.FileName);
 		}
-
-		public override bool Save(bool changeName, bool forceSave)
-		{
-			new XDocument(new XElement("BorlandProject", Projects.Select(p => new XElement("Project", p.FileName)))).Save(FileName);
-			return true;
-		}
 	}
 
 	public class ModuleServices : IOTAModuleServices

@@ -52,6 +52,7 @@ namespace ObroVik.Tests.Delphi
         {
             List<string> messages = new List<string>();
             Queue<Action<Form>> queue = new Queue<Action<Form>>(steps);
+            int previous = new TemplateGenerator().IsRegistered();
             TemplateGenerator.SetLicenceStateForTest(licence);
             using (Timer timer = new Timer { Interval = 150 })
             {
@@ -66,12 +67,16 @@ namespace ObroVik.Tests.Delphi
                         box.Close();
                     }
                     else if (dialog != null && queue.Count > 0)
-                        queue.Dequeue()(dialog);
+                    {
+                        // posted, so that a message box it opens does not block this timer
+                        Action<Form> step = queue.Dequeue();
+                        dialog.BeginInvoke((Action)(() => step(dialog)));
+                    }
                 };
                 timer.Start();
                 try { Ide.Wizards.Items[index].Wizard.Execute(); }
                 catch (ApplicationException e) { messages.Add(e.Message); }
-                finally { TemplateGenerator.SetLicenceStateForTest(2); }
+                finally { TemplateGenerator.SetLicenceStateForTest(previous); }
             }
             return messages;
         }
@@ -232,22 +237,24 @@ namespace ObroVik.Tests.Delphi
             Assert.True(Ide.Menu.GetMenuItem("OBDELIXUnregister").Enabled);
         }
 
+        // The registration tool runs as a child process: it and the Office stand-in get a registry of their own.
         [Fact]
         public void RegisterAndUnregister_TheExampleAddinOutput()
         {
             string dir = NewFolder(), home = Path.Combine(dir, "home");
             string bin = Path.GetDirectoryName(typeof(TADXProjectWizard).Assembly.Location);
-            string oldHome = Environment.GetEnvironmentVariable("HOME");
+            RunWizard(0, 1, Finish(dir, "ExampleAddin"));
+            string output = Path.Combine(dir, "ExampleAddin", "bin");
+            Directory.CreateDirectory(output);
+            foreach (string file in new[] { "ExampleAddin.dll", "ObroVik.MSO.dll", "ObroVik.SmartTag.dll", "Extensibility.dll" })
+                File.Copy(Path.Combine(bin, file), Path.Combine(output, file));
+            Active.Options["OutputDir"] = "bin";
+            string oldHome = Environment.GetEnvironmentVariable("HOME"), oldRegistry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
             Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(dir, "registry"));
             try
             {
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(bin, "Office.exe"), "install Excel Word Outlook") { UseShellExecute = false }).WaitForExit();
-                RunWizard(0, 1, Finish(dir, "ExampleAddin"));
-                string output = Path.Combine(dir, "ExampleAddin", "bin");
-                Directory.CreateDirectory(output);
-                foreach (string file in new[] { "ExampleAddin.dll", "ObroVik.MSO.dll", "ObroVik.SmartTag.dll", "Extensibility.dll" })
-                    File.Copy(Path.Combine(bin, file), Path.Combine(output, file));
-                Active.Options["OutputDir"] = "bin";
                 string key = Path.Combine(home, ".mono/registry/CurrentUser/software/microsoft/office/excel/addins/exampleaddin.addinmodule");
                 Assert.True(((BorlandStudio.MenuItem)Ide.Menu.GetMenuItem("OBDELIXRegister")).Click());
                 Assert.True(Directory.Exists(key));
@@ -255,7 +262,11 @@ namespace ObroVik.Tests.Delphi
                 Assert.True(((BorlandStudio.MenuItem)Ide.Menu.GetMenuItem("OBDELIXUnregister")).Click());
                 Assert.False(Directory.Exists(key));
             }
-            finally { Environment.SetEnvironmentVariable("HOME", oldHome); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", oldHome);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", oldRegistry);
+            }
         }
 
         [Fact]
