@@ -149,8 +149,8 @@ namespace ObroVik.Tests.Delphi
             string project = Path.Combine(dir, "Tags");
             string module = Read(project, "SmartTagModule.pas");
             Assert.Contains("'urn:tags#tag'", module);
-            Assert.Contains("unit TagsSmartTagModule;", module);
-            string[] guids = Read(project, "SmartTagResources.pas").Split('\n').Skip(1).Select(l => l.Split('{', '}')[1]).ToArray();
+            Assert.Contains("SmartTagCaption = 'Tags'", module);
+            string[] guids = Read(project, "SmartTagResources.pas").Split('{').Skip(1).Select(l => l.Split('}')[0]).ToArray();
             Assert.NotEqual(guids[0], guids[1]);
             Assert.Contains("ObroVik.SmartTag.dll", Active.GetReferences());
             Assert.Equal(Path.Combine(project, "SmartTagModule.pas"), Ide.FrontModule.FileName);

@@ -9,27 +9,8 @@ using ObroVik.Wizard;
 using VSStandIn;
 using Xunit;
 
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method)]
-    sealed class ModuleInitializerAttribute : Attribute { }
-}
-
 namespace ObroVik.Tests.Package
 {
-    static class TestEnvironment
-    {
-        // Before any test touches the registry: the emulated HKLM/HKCR in a temp folder, which the programs the tests
-        // start (ObroVik.RegAddin.2005.exe) inherit. HKCU stays under the home Mono read at start-up (HOME set now
-        // would reach only the child processes).
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Init()
-        {
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "obrovik-tests-registry"));
-        }
-    }
-
     // The package (002 ADXPackage) as Visual Studio runs it, through the Visual Studio stand-in's start (package
     // registration, the About box, a Register/Unregister command on one selected project), in-process, answering the
     // package's message boxes, on a solution holding the example add-in as a C# and as a C++ project.
