@@ -23,7 +23,7 @@ namespace ObroVik.Wizard {
         /// entry at the same position in every array.
         /// </summary>
         [Flags]
-        private enum ADXOfficeHostApp {
+        internal enum ADXOfficeHostApp {
             ohaUnknown = 0,
             ohaExcel = 1,
             ohaWord = 2,

@@ -8,6 +8,7 @@ using System.Resources;
 using EnvDTE;
 using Microsoft.Win32;
 using ObroVik.RegAddin;
+using ADXOfficeHostApp = ObroVik.Wizard.ADXPrimaryOutput.ADXOfficeHostApp;
 using Process = System.Diagnostics.Process;
 
 namespace ObroVik.Wizard {

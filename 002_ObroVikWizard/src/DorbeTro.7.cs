@@ -9,6 +9,7 @@ using EnvDTE;
 using Microsoft.Win32;
 using ComStandIn;
 using ObroVik.RegAddin;
+using ADXOfficeHostApp = ObroVik.Wizard.ADXPrimaryOutput.ADXOfficeHostApp;
 
 namespace ObroVik.Wizard
 {

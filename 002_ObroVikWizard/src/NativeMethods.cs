@@ -51,25 +51,6 @@ namespace ObroVik.Wizard
         SmartTags
     };
 
-    /// <summary>
-    /// Office hosts as flags, in the order of obdelixOfficeAppNames.
-    /// </summary>
-    [Flags]
-    enum ADXOfficeHostApp
-    {
-        ohaUnknown = 0,
-        ohaExcel = 1,
-        ohaWord = 2,
-        ohaOutlook = 4,
-        ohaPowerPoint = 8,
-        ohaAccess = 16,
-        ohaProject = 32,
-        ohaFrontPage = 64,
-        ohaMapPoint = 128,
-        ohaVisio = 256,
-        ohaPublisher = 512
-    };
-
     // The VC project engine's tool interfaces. The code only tests tools against them with "is"
     // and reaches every member late-bound, so they carry no members here.
     [Guid("80b63513-3e87-44a5-8e12-4ba7f981153e")] public interface IVCCLCompilerTool { }
