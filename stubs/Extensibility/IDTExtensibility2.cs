@@ -1,17 +1,2 @@
-// Stand-in for Extensibility.dll: the connection interface an Office host calls on a COM add-in.
-using System;
-
-namespace Extensibility
-{
-    public enum ext_ConnectMode { ext_cm_AfterStartup = 0, ext_cm_Startup = 1, ext_cm_External = 2, ext_cm_CommandLine = 3 }
-    public enum ext_DisconnectMode { ext_dm_HostShutdown = 0, ext_dm_UserClosed = 1 }
-
-    public interface IDTExtensibility2
-    {
-        void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom);
-        void OnDisconnection(ext_DisconnectMode removeMode, ref Array custom);
-        void OnAddInsUpdate(ref Array custom);
-        void OnStartupComplete(ref Array custom);
-        void OnBeginShutdown(ref Array custom);
-    }
-}
+// Stand-in for Extensibility.dll, the assembly of the connection interface an Office host calls on a COM add-in.
+// Nothing here calls that interface; the installer's dependency check only needs the file beside ObroVik.MSO.dll.

@@ -24,6 +24,8 @@ namespace ObroVik.MSO
         public bool RegisterForAllUsers { get; set; }
         public ADXOfficeHostApp SupportedApps { get; set; }
         public int LoadBehavior { get; set; } = 3;
+        // the ProgID of the module's shim, which a generated module with a shim project sets
+        public string ShimProgID { get; set; } = "";
 
         // the [ProgId] of the add-in class, else its full name (as COM registration does)
         public string GetProgID()

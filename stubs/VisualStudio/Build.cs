@@ -1,12 +1,12 @@
 // Stand-in for Visual Studio's build (EnvDTE SolutionBuild, the Rebuild of a VC configuration and the build events).
 // A build is queued and runs after the command that asked for it, as in the IDE; it raises OnBuildBegin, compiles the
 // project's C# sources (the one compiler a Mono machine has, whatever the project's language) into the output the
-// project names, copies its copy-local references beside it, runs a C++ project's post-build event unless excluded
-// from the build, and raises OnBuildDone.
+// project names (a C++ project without them: a file standing for its native module), copies its copy-local references
+// beside it, runs a C++ project's pre-link and post-build events unless excluded from the build (through the cmd.exe
+// stand-in), and raises OnBuildDone.
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using EnvDTE;
@@ -132,6 +132,8 @@ namespace VSStandIn
             if (File.Exists(output))
                 File.Delete(output);
             Directory.CreateDirectory(Path.GetDirectoryName(output));
+            if (project.IsVC)
+                RunEvent<VCPreLinkEventTool>(project, configuration, output);
             if (sources.Count > 0)
             {
                 CompilerParameters cp = new CompilerParameters(references.ToArray(), output);
@@ -142,32 +144,33 @@ namespace VSStandIn
                 if (results.Errors.HasErrors)
                     throw new Exception("Build failed.");
             }
+            else if (project.IsVC)
+                // no C++ compiler here: the native module the compiler and linker make is a file naming its sources
+                File.WriteAllLines(output, project.Items.ConvertAll(i => i.Name).ToArray());
             // Copy-local under the assembly's own name, which the loader probes for (a runtime library installed
             // under its product file name, ObroVik.MSO.2005.dll, is the stand-in assembly ObroVik.MSO).
             foreach (string r in references)
                 if (Path.IsPathRooted(r) && File.Exists(r))
                     File.Copy(r, Path.Combine(Path.GetDirectoryName(output), AssemblyName.GetAssemblyName(r).Name + ".dll"), true);
             if (project.IsVC)
-                foreach (object tool in ((VCProject)project.LanguageObject).Configuration(configuration).ToolList)
-                {
-                    VCPostBuildEventTool post = tool as VCPostBuildEventTool;
-                    if (post != null && !Convert.ToBoolean(post.ExcludedFromBuild ?? false) && !string.IsNullOrEmpty(Convert.ToString(post.CommandLine)))
-                        RunEvent(project, Convert.ToString(post.CommandLine));
-                }
+                RunEvent<VCPostBuildEventTool>(project, configuration, output);
             Log(project.Name + " -> " + output);
         }
 
-        void RunEvent(VsProject project, string commandLine)
+        /// <summary>A C++ configuration's build event of type T, unless excluded from the build, with the IDE's macros expanded.</summary>
+        void RunEvent<T>(VsProject project, string configuration, string output) where T : VCBuildEventTool
         {
-            bool windows = Path.DirectorySeparatorChar == '\\';
-            ProcessStartInfo psi = new ProcessStartInfo(windows ? "cmd.exe" : "/bin/sh", (windows ? "/c " : "-c ") + "\"" + commandLine.Replace("\"", "\\\"") + "\"");
-            psi.UseShellExecute = false;
-            psi.WorkingDirectory = project.Directory;
-            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi))
+            foreach (object tool in ((VCProject)project.LanguageObject).Configuration(configuration).ToolList)
             {
-                p.WaitForExit();
-                if (p.ExitCode != 0)
-                    throw new Exception("Post-build event failed with exit code " + p.ExitCode + ".");
+                T e = tool as T;
+                if (e == null || Convert.ToBoolean(e.ExcludedFromBuild ?? false) || string.IsNullOrEmpty(Convert.ToString(e.CommandLine)))
+                    continue;
+                string commandLine = Convert.ToString(e.CommandLine).Replace("$(ProjectDir)", project.Directory + Path.DirectorySeparatorChar)
+                    .Replace("$(TargetPath)", output).Replace("$(ConfigurationName)", configuration);
+                Log(Convert.ToString(e.Description ?? typeof(T).Name));
+                int code = Cmd.Run(commandLine.Split('\n'), new string[0], project.Directory, InstallDir);
+                if (code != 0)
+                    throw new Exception(typeof(T).Name + " failed with exit code " + code + ".");
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's DTE (the IDE object a wizard gets): registry root, SuppressUI, the solution, the main
 // window, LaunchWizard of .vsz files (Visual Studio's own project engine for empty projects, any other wizard through
-// COM activation of its ProgID) and the machine set-up an installed IDE has (template folders, registry keys).
+// COM activation of its ProgID) and the machine set-up an installed IDE has (template folders, public assemblies,
+// registry keys).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -165,6 +166,13 @@ namespace VSStandIn
                 }
             }
             InstallNewProjectPieces();
+            // the IDE's public-assemblies folder, with the product's runtime library under its product file name
+            string pub = Path.Combine(InstallDir, "PublicAssemblies");
+            Directory.CreateDirectory(pub);
+            File.Copy(Path.Combine(InstallDir, "Extensibility.dll"), Path.Combine(pub, "Extensibility.dll"), true);
+            File.Copy(Path.Combine(InstallDir, "ObroVik.MSO.dll"), Path.Combine(pub, "ObroVik.MSO.2005.dll"), true);
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Root + @"\AssemblyFolders\PublicAssemblies"))
+                k.SetValue("", pub);
             RegistrationServices rs = new RegistrationServices();
             rs.RegisterAssembly(typeof(ObroVik.Wizard.DorbeTro).Assembly, AssemblyRegistrationFlags.SetCodeBase);
             rs.RegisterAssembly(typeof(TemplateGeneratorStandIn.TemplateGenerator).Assembly, AssemblyRegistrationFlags.SetCodeBase);

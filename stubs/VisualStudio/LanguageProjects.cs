@@ -67,7 +67,8 @@ namespace VSStandIn
             return r;
         }
 
-        // A bare file name is looked up in the IDE's public-assemblies folder, as the Add Reference dialog lists it.
+        // A bare file name is looked up in the IDE's public-assemblies folder, as the Add Reference dialog lists it; one not
+        // there (a framework assembly) stays a bare name.
         static string Resolve(string path)
         {
             if (System.IO.Path.IsPathRooted(path))
@@ -75,7 +76,7 @@ namespace VSStandIn
             using (RegistryKey k = Registry.LocalMachine.OpenSubKey(Dte.Root + @"\AssemblyFolders\PublicAssemblies"))
             {
                 string dir = k == null ? null : k.GetValue("") as string;
-                return string.IsNullOrEmpty(dir) ? path : System.IO.Path.Combine(dir, path);
+                return string.IsNullOrEmpty(dir) || !File.Exists(System.IO.Path.Combine(dir, path)) ? path : System.IO.Path.Combine(dir, path);
             }
         }
     }

@@ -103,6 +103,8 @@ namespace VSStandIn
             string info = Path.Combine(prj.Directory, "AssemblyInfo" + Dte.LanguageRow(lang, 4));
             File.WriteAllText(info, AssemblyInfo(Dte.LanguageRow(lang, 0)));
             prj.AddItem(info, null);
+            if (!prj.IsVC)
+                ((LangProject)prj.LanguageObject).References.Add("System.dll");
             if (oldSyntax)
                 foreach (VsConfiguration c in prj.ConfigurationManager.List)
                     ((VCConfiguration)c.Object).ManagedExtensions = 4;

@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's projects and their items (EnvDTE Project, ProjectItems, ProjectItem, Properties,
 // ConfigurationManager). A project is a small XML file on disk: its name, kind and properties, its items (files),
-// references and, for C++, the VC configurations, tools and filters; Save writes it.
+// references, its configurations (an Oxygene project's as MSBuild PropertyGroups, which the package parses) and, for
+// C++, the VC configurations, tools and filters; Save writes it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -97,6 +98,15 @@ namespace VSStandIn
             }
             foreach (VsConfiguration c in ConfigurationManager.List)
             {
+                // an Oxygene project file is an MSBuild file: a configuration's settings are the elements of its PropertyGroup
+                if (Kind == Dte.ChromeKind)
+                {
+                    XmlElement g = Add(root, "PropertyGroup", null);
+                    g.SetAttribute("Condition", " '$(Configuration)' == '" + c.ConfigurationName + "' ");
+                    foreach (VsProperty p in c.Properties.List)
+                        Add(g, p.Name, null).InnerText = Convert.ToString(p.Value);
+                    continue;
+                }
                 XmlElement e = Add(root, "Configuration", c.ConfigurationName);
                 foreach (VsProperty p in c.Properties.List)
                     e.SetAttribute(p.Name, Convert.ToString(p.Value));
@@ -122,6 +132,9 @@ namespace VSStandIn
                 foreach (XmlAttribute a in e.Attributes)
                     if (a.Name != "Name")
                         p.ConfigurationManager.Get(e.GetAttribute("Name")).Properties.Set(a.Name, a.Value == "True" || a.Value == "False" ? (object)(a.Value == "True") : a.Value);
+            foreach (XmlElement e in root.SelectNodes("PropertyGroup"))
+                foreach (XmlElement v in e.SelectNodes("*"))
+                    p.ConfigurationManager.Get(e.GetAttribute("Condition").Split('\'')[3]).Properties.Set(v.Name, v.InnerText == "True" || v.InnerText == "False" ? (object)(v.InnerText == "True") : v.InnerText);
             if (p.IsVC)
                 ((VCProject)p.LanguageObject).Read(root);
             else

@@ -13,12 +13,13 @@ namespace ObroVik.Tests.Package
 {
     // The package (002 ADXPackage) as Visual Studio runs it, through the Visual Studio stand-in's start (package
     // registration, the About box, a Register/Unregister command on one selected project), in-process, answering the
-    // package's message boxes, on a solution holding the example add-in as a C# and as a C++ project.
+    // package's message boxes, on a solution holding the example add-in as a C#, a C++ and a Chrome project.
     public class PackageTests : IDisposable
     {
         static readonly string Bin = Path.GetDirectoryName(typeof(PackageTests).Assembly.Location);
         static readonly string Source = Path.GetFullPath(Path.Combine(Bin, @"../../../../examples/ExampleAddin/ExampleAddin.cs"));
         const string CSharp = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}", Cpp = "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}";
+        const string Chrome = "{656346D9-4656-40DA-A068-22D5425D4639}";
         readonly string root = Path.Combine(Path.GetTempPath(), "obrovik-package-" + Guid.NewGuid().ToString("N"));
         readonly string sln;
         readonly List<string> messages = new List<string>();
@@ -31,11 +32,14 @@ namespace ObroVik.Tests.Package
             sln = Path.Combine(root, "Example.sln");
             Directory.CreateDirectory(root);
             File.WriteAllText(sln, "<Solution>" + Project("ExampleAddin", CSharp, ".csproj", true) + Project("ExampleAddinCpp", Cpp, ".vcproj", true)
-                + Project("Plain", CSharp, ".csproj", false) + "</Solution>");
+                + Project("ExampleAddinChrome", Chrome, ".chrome", true) + Project("Plain", CSharp, ".csproj", false) + "</Solution>");
         }
 
         public void Dispose()
         {
+            // the registry is the process's: the hosts go, so later tests see only the hosts they install
+            foreach (string host in new[] { "Excel", "Word", "Outlook", "PowerPoint" })
+                Office.Setup.Uninstall(host);
             try { Directory.Delete(root, true); } catch { }
         }
 
@@ -53,7 +57,7 @@ namespace ObroVik.Tests.Package
             return "<Project Name=\"" + name + "\" Path=\"" + name + "/" + name + ext + "\"/>";
         }
 
-        // Runs the action, closing each message box it shows and keeping its text.
+        // Runs the action, answering each message box it shows (Yes where it asks) and keeping its text.
         void Answering(Action action)
         {
             FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -64,7 +68,11 @@ namespace ObroVik.Tests.Package
                     foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => text.DeclaringType.IsInstanceOfType(f)).ToArray())
                     {
                         messages.Add((string)text.GetValue(form));
-                        form.Close();
+                        Button yes = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                        if (yes != null)
+                            yes.PerformClick();
+                        else
+                            form.Close();
                     }
                 };
                 timer.Start();
@@ -122,6 +130,52 @@ namespace ObroVik.Tests.Package
             Assert.Equal("The ADX project unregistration succeeded.", messages.Last());
             Assert.Null(AddinValue("PowerPoint", "ExampleAddin.AllUsersModule", "FriendlyName"));
             Assert.Contains("Name=\"VCPostBuildEventTool\" ExcludedFromBuild=\"True\"", ProjectFile("ExampleAddinCpp", ".vcproj"));
+        }
+
+        // Chrome: the output path comes from the project file's PropertyGroup, the add-in is registered for COM too, and
+        // the outputs are copied to the project's Temp folder.
+        [Fact]
+        public void RegisterAndUnregisterChromeProject()
+        {
+            Assert.Equal(0, Start("register", sln, "ExampleAddinChrome"));
+            Assert.Equal(new[] { "The ADX project registration succeeded." }, messages);
+            Assert.Equal("Example Add-in", AddinValue("Excel", "ExampleAddin.AddinModule", "FriendlyName"));
+            using (RegistryKey k = Registry.ClassesRoot.OpenSubKey(@"ExampleAddin.AddinModule\CLSID"))
+                Assert.NotNull(k);
+            Assert.True(File.Exists(Path.Combine(root, "ExampleAddinChrome", "Temp", "ExampleAddinChrome.dll")));
+
+            Assert.Equal(0, Start("unregister", sln, "ExampleAddinChrome"));
+            Assert.Equal("The ADX project unregistration succeeded.", messages.Last());
+            Assert.Null(AddinValue("Excel", "ExampleAddin.AddinModule", "FriendlyName"));
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(@"ExampleAddin.AddinModule\CLSID"));
+        }
+
+        // An add-in made by the wizard with its shim project: after the registration the shim is rebuilt, its post-build
+        // event copying it beside the add-in; on unregistration the event is excluded and no copy is left.
+        [Fact]
+        public void ShimProjectsAreRebuiltAfterTheRegistration()
+        {
+            string shimSln = Path.Combine(root, "Shim", "Sol.sln"), dir = Path.Combine(root, "Shim", "MyAddin");
+            TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(1);
+            try
+            {
+                Answering(() => VSStandIn.Program.Run(new[] { shimSln, "/project:MyAddin", "/item:AddinModule1.cs",
+                    "/param:WIZARD_NAME = ADDINMODULEWIZ", "/param:WIZARD_UI = FALSE" }));
+            }
+            finally { TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(2); }
+            // the user picks the module's host application
+            string module = Path.Combine(dir, "AddinModule1.cs"), shim = Path.Combine(dir, "bin/Debug", "MyAddin_AddinModule1Shim.dll");
+            File.WriteAllText(module, File.ReadAllText(module).Replace("this.AddinName", "this.SupportedApps = ObroVik.MSO.ADXOfficeHostApp.ohaExcel;\n this.AddinName"));
+
+            Assert.Equal(0, Start("register", shimSln, "MyAddin"));
+            Assert.Equal(new[] { "Would you like to add a new Visual C++ Shim Project?", "The ADX project registration succeeded." }, messages);
+            Assert.Equal("MyAddin", AddinValue("Excel", "MyAddin.AddinModule1", "FriendlyName"));
+            Assert.True(File.Exists(shim));
+
+            Assert.Equal(0, Start("unregister", shimSln, "MyAddin"));
+            Assert.Equal("The ADX project unregistration succeeded.", messages.Last());
+            Assert.Null(AddinValue("Excel", "MyAddin.AddinModule1", "FriendlyName"));
+            Assert.False(File.Exists(shim));
         }
 
         [Fact]

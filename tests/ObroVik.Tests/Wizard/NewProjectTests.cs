@@ -51,7 +51,8 @@ namespace ObroVik.Tests.Wizard
             string prj = host.File(@"MyAddin/MyAddin.csproj");
             foreach (string name in new[] { "Extensibility", "System.Configuration.Install", "Microsoft.Office.Interop.Excel", "Microsoft.Office.Interop.Word", "office", "Microsoft.Vbe.Interop" })
                 Assert.Contains("Name=\"" + name + "\"", prj);
-            Assert.Contains("Name=\"ObroVik.MSO.2005\" Path=\"ObroVik.MSO.2005.dll\" CopyLocal=\"False\" SpecificVersion=\"False\"", prj);
+            string library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PublicAssemblies", "ObroVik.MSO.2005.dll");
+            Assert.Contains("Name=\"ObroVik.MSO.2005\" Path=\"" + library + "\" CopyLocal=\"False\" SpecificVersion=\"False\"", prj);
             Assert.Contains("Include=\"AddinModule.cs\"", prj);
             Assert.Contains("Include=\"AssemblyInfo.cs\"", prj);
             Assert.True(host.Exists(@"MyAddin/OfficePIAs/Microsoft.Office.Interop.Excel.dll"));
