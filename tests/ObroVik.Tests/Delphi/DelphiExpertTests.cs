@@ -26,8 +26,6 @@ namespace ObroVik.Tests.Delphi
             {
                 if (ide == null)
                 {
-                    if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "obrovik-tests-registry"));
                     new ComStandIn.RegistrationServices().RegisterAssembly(typeof(TemplateGenerator).Assembly, AssemblyRegistrationFlags.SetCodeBase);
                     ide = new Ide();
                     ide.LoadExpert(typeof(TADXProjectWizard).Assembly.Location);

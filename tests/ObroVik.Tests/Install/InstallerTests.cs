@@ -17,7 +17,7 @@ namespace ObroVik.Tests.Install
     // in-process and answer the dialog.
     public class InstallerTests : IDisposable
     {
-        static readonly string Bin = Path.GetDirectoryName(typeof(InstallerTests).Assembly.Location);
+        static readonly string Bin = ChildRegistry.Bin;
         readonly string root = Path.Combine(Path.GetTempPath(), "obrovik-install-" + Guid.NewGuid().ToString("N"));
         readonly string sys;
         string output;
@@ -46,33 +46,17 @@ namespace ObroVik.Tests.Install
 
         int Host(params string[] args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "InstallHost.exe") + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            return ChildRegistry.Run(root, "InstallHost.exe", args, out output, psi =>
             {
-                UseShellExecute = false, WorkingDirectory = sys, RedirectStandardOutput = true, RedirectStandardError = true
-            };
-            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "reg");
-            psi.EnvironmentVariables["HOME"] = Path.Combine(root, "home");
-            psi.EnvironmentVariables.Remove("MONO_IOMAP");
-            psi.EnvironmentVariables.Remove("DISPLAY");
-            using (Process p = Process.Start(psi))
-            {
-                output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                Assert.True(p.WaitForExit(120000), "the host did not end");
-                return p.ExitCode;
-            }
+                psi.WorkingDirectory = sys;
+                psi.EnvironmentVariables.Remove("MONO_IOMAP");
+                psi.EnvironmentVariables.Remove("DISPLAY");
+            });
         }
 
-        // A value of the child's HKCR (Mono keeps each key as a folder with values.xml); null when absent.
-        string ClassesRoot(string key, string name = "")
-        {
-            string file = Path.Combine(new[] { root, "reg", "ClassesRoot" }.Concat(key.ToLowerInvariant().Split('\\')).Concat(new[] { "values.xml" }).ToArray());
-            return File.Exists(file) ? XDocument.Load(file).Root.Elements("value").Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault() : null;
-        }
+        string ClassesRoot(string key, string name = "") { return ChildRegistry.Value(root, "HKCR", key, name); }
 
-        bool KeyExists(string key)
-        {
-            return Directory.Exists(Path.Combine(new[] { root, "reg", "ClassesRoot" }.Concat(key.ToLowerInvariant().Split('\\')).ToArray()));
-        }
+        bool KeyExists(string key) { return Directory.Exists(ChildRegistry.KeyDir(root, "HKCR", key)); }
 
         static readonly Type AddinType = Assembly.LoadFrom(Path.Combine(Bin, "ExampleAddin.dll")).GetExportedTypes().First(t => t.BaseType.FullName == "ObroVik.MSO.ADXAddinModule");
         static readonly string AddinClsid = @"CLSID\" + AddinType.GUID.ToString("B");
@@ -160,8 +144,6 @@ namespace ObroVik.Tests.Install
         // In-process: answers the error dialog with the named button, giving back the details it showed.
         static int AnswerDialog(string button, out string details, params string[] args)
         {
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "obrovik-tests-registry"));
             string shown = null;
             using (Timer timer = new Timer() { Interval = 200 })
             {

@@ -15,7 +15,7 @@ namespace ObroVik.Tests.RegAddin
     // Mono's files.
     public class RegAddinTests : IDisposable
     {
-        static readonly string Bin = Path.GetDirectoryName(typeof(RegAddinTests).Assembly.Location);
+        static readonly string Bin = ChildRegistry.Bin;
         readonly string root = Path.Combine(Path.GetTempPath(), "obrovik-regaddin-" + Guid.NewGuid().ToString("N"));
         readonly string addin;
         string output;
@@ -41,38 +41,17 @@ namespace ObroVik.Tests.RegAddin
 
         void Run(string exe, params string[] args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, exe) + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
-            };
-            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(root, "reg");
-            psi.EnvironmentVariables["HOME"] = Path.Combine(root, "home");
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process p = Process.Start(psi))
-            {
-                output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                Assert.True(p.WaitForExit(120000), exe + " did not end");
-            }
+            ChildRegistry.Run(root, exe, args, out output, psi => psi.EnvironmentVariables["MONO_IOMAP"] = "all");
         }
 
         void RegAddin(params string[] args) { Run("ObroVik.RegAddin.2005.exe", args); }
         void Office(params string[] hosts) { Run("Office.exe", new[] { "install" }.Concat(hosts).ToArray()); }
 
-        // hive: HKCU, HKLM or HKCR
-        string Dir(string hive, string key)
-        {
-            string h = hive == "HKCU" ? Path.Combine(root, "home", ".mono", "registry", "CurrentUser")
-                : Path.Combine(root, "reg", hive == "HKLM" ? "LocalMachine" : "ClassesRoot");
-            return Path.Combine(new[] { h }.Concat(key.ToLowerInvariant().Split('\\')).ToArray());
-        }
+        string Dir(string hive, string key) { return ChildRegistry.KeyDir(root, hive, key); }
 
         bool Exists(string hive, string key) { return Directory.Exists(Dir(hive, key)); }
 
-        string Value(string hive, string key, string name = "")
-        {
-            string file = Path.Combine(Dir(hive, key), "values.xml");
-            return File.Exists(file) ? XDocument.Load(file).Root.Elements("value").Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault() : null;
-        }
+        string Value(string hive, string key, string name = "") { return ChildRegistry.Value(root, hive, key, name); }
 
         static string AddinKey(string host, string progID) { return @"Software\Microsoft\Office\" + host + @"\AddIns\" + progID; }
 
