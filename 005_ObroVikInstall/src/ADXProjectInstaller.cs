@@ -247,6 +247,14 @@ namespace ObroVik.Install
 				throw new FileNotFoundException("The '" + addinFullFileName + "' assembly doesn't exist in the specified directory.");
 		}
 
+		// The InteropServicesTypeLibConverter folder of a shared assembly, in the common files folder;
+		// it is named after the assembly's full display name.
+		private static string TypeLibFolder(Assembly assemblyADX)
+		{
+			string dir = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+			return Path.Combine(dir, "ObroVik\\ObroVik .NET\\" +  assemblyADX.FullName);
+		}
+
 		private void RegisterInGAC(RegistrationServices regService, String adxAssemblyName, string addinFullName, string installDir, string regasm)
 		{
 			try
@@ -263,7 +271,7 @@ namespace ObroVik.Install
 					SetFullPathForMscoree(assemblyADX, regService, string.Empty);
 					// register the type library of the assembly; it is kept in the common files folder
 					// that RemoveFromGAC deletes
-					string tlbDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "ObroVik\\ObroVik .NET\\" + assemblyADX.FullName);
+					string tlbDir = TypeLibFolder(assemblyADX);
 					Directory.CreateDirectory(tlbDir);
 					TypelibExporter tlbExporter = new TypelibExporter(Path.Combine(tlbDir, assemblyADX.GetName().Name + ".tlb"));
 					UCOMITypeLib pUCOMITypeLib = tlbExporter.ExportAssembly(assemblyADX);
@@ -429,9 +437,7 @@ namespace ObroVik.Install
 						{
 						}
 						// Remove InteropServicesTypeLibConverter folder
-						string dir = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
-						// The folder is named after the assembly's full display name.
-						dir = Path.Combine(dir, "ObroVik\\ObroVik .NET\\" +  assemblyADX.FullName);
+						string dir = TypeLibFolder(assemblyADX);
 						if(Directory.Exists(dir))
 							Directory.Delete(dir, true);
 						// Unregister assembly
