@@ -26,8 +26,7 @@ namespace ObroVik.Tests.Package
 
         public PackageTests()
         {
-            foreach (string host in new[] { "Excel", "Word", "Outlook", "PowerPoint" })
-                Office.Setup.Install(host);
+            Office("install");
             Start("regpkg");
             sln = Path.Combine(root, "Example.sln");
             Directory.CreateDirectory(root);
@@ -38,9 +37,15 @@ namespace ObroVik.Tests.Package
         public void Dispose()
         {
             // the registry is the process's: the hosts go, so later tests see only the hosts they install
-            foreach (string host in new[] { "Excel", "Word", "Outlook", "PowerPoint" })
-                Office.Setup.Uninstall(host);
+            Office("uninstall");
             try { Directory.Delete(root, true); } catch { }
+        }
+
+        // The Office stand-in in a process of its own, as a user runs it: the registration runs in another AppDomain or
+        // process, which reads the registry from disk, and Mono writes a process's registry values there only seconds later.
+        static void Office(string verb)
+        {
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(Bin, "Office.exe"), verb + " Excel Word Outlook PowerPoint") { UseShellExecute = false }).WaitForExit();
         }
 
         // A project in the stand-in's format with the example's source; runtime references only when asked.

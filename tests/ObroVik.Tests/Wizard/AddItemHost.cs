@@ -14,13 +14,6 @@ namespace ObroVik.Tests.Wizard
     /// </summary>
     public class AddItemHost : IDisposable
     {
-        static AddItemHost()
-        {
-            // takes effect when nothing in this process has touched the registry yet
-            string reg = Path.Combine(Path.GetTempPath(), "obrovik-additem-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(reg, "reg"));
-        }
-
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "obrovik-additem-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Messages = new List<string>();
         public DialogResult ShimAnswer = DialogResult.No;
