@@ -1,9 +1,9 @@
 // Stand-in for Visual Studio's build (EnvDTE SolutionBuild, the Rebuild of a VC configuration and the build events).
 // A build is queued and runs after the command that asked for it, as in the IDE; it raises OnBuildBegin, compiles the
 // project's C# sources (the one compiler a Mono machine has, whatever the project's language) into the output the
-// project names (a C++ project without them: a file standing for its native module), copies its copy-local references
-// beside it, runs a C++ project's pre-link and post-build events unless excluded from the build (through the cmd.exe
-// stand-in), and raises OnBuildDone.
+// project names (a C++ project without them: a file standing for its native module; any other project without them
+// fails), copies its copy-local references beside it, runs a C++ project's pre-link and post-build events unless
+// excluded from the build (through the cmd.exe stand-in), and raises OnBuildDone.
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -147,6 +147,8 @@ namespace VSStandIn
             else if (project.IsVC)
                 // no C++ compiler here: the native module the compiler and linker make is a file naming its sources
                 File.WriteAllLines(output, project.Items.ConvertAll(i => i.Name).ToArray());
+            else
+                throw new Exception("Build failed: the stand-in compiles C# sources only, and the project has none.");
             // Copy-local under the assembly's own name, which the loader probes for (a runtime library installed
             // under its product file name, ObroVik.MSO.2005.dll, is the stand-in assembly ObroVik.MSO).
             foreach (string r in references)

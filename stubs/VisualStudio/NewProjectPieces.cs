@@ -1,7 +1,7 @@
 // Stand-in for what a new project needs of an installed Visual Studio: the .NET Framework SDK it installs (its root,
 // HKLM\SOFTWARE\Microsoft\.NETFramework sdkInstallRootv2.0, is the Sdk folder next to the IDE stand-in, whose Bin
 // holds the tlbimp stand-in) and a class-library template per language (ClassLibrary.vsz, MC++ClassLibrary.vsz for
-// C++): the project engine's empty project plus the AssemblyInfo file of the language.
+// C++): the project engine's empty project plus the AssemblyInfo file of the language and, but for C++, System.dll.
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -27,6 +27,8 @@ namespace VSStandIn
             string lang = LanguageRow(prj.Kind, 0), info = Path.Combine(prj.Directory, "AssemblyInfo" + LanguageRow(lang, 4));
             File.WriteAllText(info, Program.AssemblyInfo(lang));
             prj.AddItem(info, null);
+            if (!prj.IsVC)
+                ((LangProject)prj.LanguageObject).References.Add("System.dll");
         }
     }
 }

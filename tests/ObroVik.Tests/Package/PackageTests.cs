@@ -183,6 +183,31 @@ namespace ObroVik.Tests.Package
             Assert.False(File.Exists(shim));
         }
 
+        // The chain a user runs: the wizard makes a C# add-in project and adds an Excel add-in module to it, then the
+        // package builds, registers and unregisters that project.
+        [Fact]
+        public void ProjectMadeByTheWizardRegistersAndUnregisters()
+        {
+            string madeSln = Path.Combine(root, "Made", "Sol.sln");
+            TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(1);
+            try
+            {
+                Answering(() => VSStandIn.Program.Run(new[] { madeSln, "/context:newproject", "/project:Made", "/param:WIZARD_NAME = ADXWIZ",
+                    "/param:", "/param:WIZARD_UI = FALSE", "/param:", "/param:WIZARD_LANGUAGE = VC#" }));
+                Answering(() => VSStandIn.Program.Run(new[] { madeSln, "/project:Made", "/item:XlModule.cs",
+                    "/param:WIZARD_NAME = EXCELADDINMODULEWIZ", "/param:WIZARD_UI = FALSE" }));
+            }
+            finally { TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(2); }
+
+            Assert.Equal(0, Start("register", madeSln, "Made"));
+            Assert.Equal(new[] { "The ADX project registration succeeded." }, messages);
+            Assert.Equal("Made", AddinValue("Excel", "Made.AddinModule", "FriendlyName"));
+
+            Assert.Equal(0, Start("unregister", madeSln, "Made"));
+            Assert.Equal("The ADX project unregistration succeeded.", messages.Last());
+            Assert.Null(AddinValue("Excel", "Made.AddinModule", "FriendlyName"));
+        }
+
         [Fact]
         public void PackageRegistrationWritesAndRemovesThePackageKeys()
         {
