@@ -92,6 +92,17 @@ namespace ObroVik.Tests.Package
             return rc;
         }
 
+        // The wizard through the Visual Studio stand-in's start, with the template library activated for this call only.
+        void Wizard(params string[] args)
+        {
+            TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(1);
+            try
+            {
+                Answering(() => VSStandIn.Program.Run(args));
+            }
+            finally { TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(2); }
+        }
+
         static object AddinValue(string host, string progID, string name)
         {
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + host + @"\AddIns\" + progID))
@@ -161,13 +172,7 @@ namespace ObroVik.Tests.Package
         public void ShimProjectsAreRebuiltAfterTheRegistration()
         {
             string shimSln = Path.Combine(root, "Shim", "Sol.sln"), dir = Path.Combine(root, "Shim", "MyAddin");
-            TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(1);
-            try
-            {
-                Answering(() => VSStandIn.Program.Run(new[] { shimSln, "/project:MyAddin", "/item:AddinModule1.cs",
-                    "/param:WIZARD_NAME = ADDINMODULEWIZ", "/param:WIZARD_UI = FALSE" }));
-            }
-            finally { TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(2); }
+            Wizard(shimSln, "/project:MyAddin", "/item:AddinModule1.cs", "/param:WIZARD_NAME = ADDINMODULEWIZ", "/param:WIZARD_UI = FALSE");
             // the user picks the module's host application
             string module = Path.Combine(dir, "AddinModule1.cs"), shim = Path.Combine(dir, "bin/Debug", "MyAddin_AddinModule1Shim.dll");
             File.WriteAllText(module, File.ReadAllText(module).Replace("this.AddinName", "this.SupportedApps = ObroVik.MSO.ADXOfficeHostApp.ohaExcel;\n this.AddinName"));
@@ -189,15 +194,9 @@ namespace ObroVik.Tests.Package
         public void ProjectMadeByTheWizardRegistersAndUnregisters()
         {
             string madeSln = Path.Combine(root, "Made", "Sol.sln");
-            TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(1);
-            try
-            {
-                Answering(() => VSStandIn.Program.Run(new[] { madeSln, "/context:newproject", "/project:Made", "/param:WIZARD_NAME = ADXWIZ",
-                    "/param:", "/param:WIZARD_UI = FALSE", "/param:", "/param:WIZARD_LANGUAGE = VC#" }));
-                Answering(() => VSStandIn.Program.Run(new[] { madeSln, "/project:Made", "/item:XlModule.cs",
-                    "/param:WIZARD_NAME = EXCELADDINMODULEWIZ", "/param:WIZARD_UI = FALSE" }));
-            }
-            finally { TemplateGeneratorStandIn.TemplateGenerator.SetLicenceStateForTest(2); }
+            Wizard(madeSln, "/context:newproject", "/project:Made", "/param:WIZARD_NAME = ADXWIZ", "/param:", "/param:WIZARD_UI = FALSE", "/param:",
+                "/param:WIZARD_LANGUAGE = VC#");
+            Wizard(madeSln, "/project:Made", "/item:XlModule.cs", "/param:WIZARD_NAME = EXCELADDINMODULEWIZ", "/param:WIZARD_UI = FALSE");
 
             Assert.Equal(0, Start("register", madeSln, "Made"));
             Assert.Equal(new[] { "The ADX project registration succeeded." }, messages);
