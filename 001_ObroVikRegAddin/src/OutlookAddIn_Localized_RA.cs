@@ -127,14 +127,19 @@ namespace ObroVik.RegAddin
                             // Unregistration must match what was registered: the library GUID
                             // comes from the assembly, the version from its major and minor
                             // numbers, with LCID 0 and SYS_WIN32. The type library goes first,
-                            // then the COM classes.
+                            // then the COM classes, which are unregistered even when the type
+                            // library is not registered.
                             Guid g = Com.GetTypeLibGuidForAssembly(primaryOutputAssembly);
 
                             // unregister type library
-                            Win32.UnRegisterTypeLib(ref g,
-                                (ushort)primaryOutputAssembly.GetName().Version.Major,
-                                (ushort)primaryOutputAssembly.GetName().Version.Minor,
-                                0, System.Runtime.InteropServices.SYSKIND.SYS_WIN32);
+                            try
+                            {
+                                Win32.UnRegisterTypeLib(ref g,
+                                    (ushort)primaryOutputAssembly.GetName().Version.Major,
+                                    (ushort)primaryOutputAssembly.GetName().Version.Minor,
+                                    0, System.Runtime.InteropServices.SYSKIND.SYS_WIN32);
+                            }
+                            catch (COMException) { }
 
 
                             // unregister add-ind
@@ -242,7 +247,11 @@ namespace ObroVik.RegAddin
         /// </summary>
         object ITypeLibExporterNotifySink.ResolveRef(Assembly asm)
         {
-            UCOMITypeLib ret = ExportAssembly(asm);
+            // A referenced assembly gets its own library beside this one, registered as this one is.
+            TypelibExporter refExporter = new TypelibExporter(Path.Combine(Path.GetDirectoryName(tlbFullName), asm.GetName().Name + ".tlb"));
+            UCOMITypeLib ret = refExporter.ExportAssembly(asm);
+            if (ret != null)
+                Win32.RegisterTypeLib(ret, refExporter.TlbFullName, Path.GetDirectoryName(refExporter.TlbFullName));
             return (ret);
         }
 
@@ -254,15 +263,16 @@ namespace ObroVik.RegAddin
                 try
                 {
                     ITypeLibConverter tlbconv = new TypeLibConverter();
-                    // Any failure here returns null. A failing SaveAllChanges is ignored, and the
-                    // unsaved library is still returned.
+                    // Any failure here returns null, a failing SaveAllChanges too. A library that
+                    // is no ICreateTypeLib (the COM stand-in's, already written) has nothing to save.
                     tlb = (UCOMITypeLib)tlbconv.ConvertAssemblyToTypeLib(asm, tlbFullName, TypeLibExporterFlags.None, this);
                     try
                     {
                         UCOMICreateITypeLib ct = (UCOMICreateITypeLib)tlb;
                         ct.SaveAllChanges();
                     }
-                    catch { }
+                    catch (InvalidCastException) { }
+                    catch { tlb = null; }
 
                 }
                 catch { }

@@ -125,6 +125,13 @@ namespace ObroVik.Tests.RegAddin
             Assert.False(Exists("HKCR", ModuleClsid));
             Assert.False(Exists("HKCR", Module));
             Assert.False(Exists("HKCR", LibId));
+
+            // a type library that is not registered leaves no COM classes behind either
+            RegAddin("/r", addin, tlb);
+            Directory.Delete(Dir("HKCR", LibId), true);
+            RegAddin("/u", addin, tlb);
+            Assert.Equal("", output);
+            Assert.False(Exists("HKCR", ModuleClsid));
         }
 
         [Fact]
