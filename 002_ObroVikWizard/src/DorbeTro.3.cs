@@ -140,6 +140,7 @@ namespace ObroVik.Wizard
 						if (File.Exists(Path.Combine(destdir, newItemName)))
 							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.CSharp, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 					return Path.Combine(destdir, newItemName);
 				}
 				else
@@ -249,6 +250,7 @@ namespace ObroVik.Wizard
 						if (File.Exists(Path.Combine(destdir, newItemName)))
 							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.VB, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 					return Path.Combine(destdir, newItemName);
 				}
 				else
@@ -367,6 +369,7 @@ namespace ObroVik.Wizard
 					}
 					srOutput.Close();
 					fsOutput.Close();
+					if (System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 					return Path.Combine(destdir, Path.GetFileNameWithoutExtension(newItemName) + ".h");
 				}
 				else
@@ -483,6 +486,7 @@ namespace ObroVik.Wizard
 						if (File.Exists(Path.Combine(destdir, newItemName)))
 							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.CPP, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(TemplateGenerator)) System.Runtime.InteropServices.Marshal.ReleaseComObject(TemplateGenerator);
 					return Path.Combine(destdir, newItemName);
 				}
 				else

@@ -151,10 +151,10 @@ namespace ObroVik.Wizard
 				// never produces a shim project.
 				if (shimed && File.Exists(Path.Combine(destdir, newItemName)))
 				{
-					// tGen is passed on to the shim code and is not released on the success path;
-					// only the error path releases it.
+					// tGen is passed on to the shim code, and released once that is done.
 					InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.JSharp, projectName, projectItems, outputFile, vsVersion, sdkRoot, tGen);
 				}	
+				if (System.Runtime.InteropServices.Marshal.IsComObject(tGen)) System.Runtime.InteropServices.Marshal.ReleaseComObject(tGen);
 				return Path.Combine(destdir, newItemName);
 			}
 			else
@@ -310,6 +310,7 @@ namespace ObroVik.Wizard
 					InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.Chrome, projectName, projectItems, outputFile, vsVersion, sdkRoot, tGen);
 				}	
 
+				if (System.Runtime.InteropServices.Marshal.IsComObject(tGen)) System.Runtime.InteropServices.Marshal.ReleaseComObject(tGen);
 				return Path.Combine(destdir, newItemName);
 			}
 			else

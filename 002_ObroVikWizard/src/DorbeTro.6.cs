@@ -45,6 +45,7 @@ namespace ObroVik.Wizard {
 	                }
 	                catch (Exception ex)
 	                {
+	                    fs.Close();
 	                    NativeMethods.DoError(this, ex);
 	                }
 	            }

@@ -34,6 +34,7 @@ namespace ObroVik.Wizard {
                 // output pipe.
                 string sOut = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
+                p.Close();
                 if (sOut != string.Empty) {
                     throw new Exception(sOut);
                 }
