@@ -47,6 +47,7 @@ namespace DorbeTro
 		private const byte SmartTagResourceTemplate = 47;
 		
 		internal int FWizard;
+		internal System.Drawing.Icon FGlyph;
 		
 		public  TADXProjectWizard(int Wizard)
 		{
@@ -122,7 +123,9 @@ namespace DorbeTro
 				if (Bitmap != null)
 				{
 					result = Bitmap.GetHbitmap();
+					Bitmap.Dispose();
 				}
+				wizImage.Close();
 			}
 			return result;
 		}
@@ -508,7 +511,8 @@ namespace DorbeTro
 		
 		/// <summary>
 		/// Returns IntPtr.Zero when the icon resource for this index is missing. Otherwise it
-		/// returns the handle of a new Icon on each read.
+		/// returns the handle of the Icon made on the first read, which the wizard keeps in FGlyph
+		/// so that the handle stays valid.
 		/// </summary>
 		public IntPtr Glyph
 		{
@@ -519,7 +523,8 @@ namespace DorbeTro
 				Stream wizImage = Assembly.GetExecutingAssembly().GetManifestResourceStream(DorbeTro.Units.DorbeTro.AddInWizBitmapsResource[this.FWizard]);
 				if (wizImage != null)
 				{
-					System.Drawing.Icon icon = new System.Drawing.Icon(wizImage);
+					System.Drawing.Icon icon = FGlyph ?? (FGlyph = new System.Drawing.Icon(wizImage));
+					wizImage.Close();
 					if (icon != null)
 					{
 						Icon = icon.Handle;

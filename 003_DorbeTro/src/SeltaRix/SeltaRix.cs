@@ -334,8 +334,8 @@ namespace SeltaRix
 	#region Supplementals
 
 	/// <summary>
-	/// Field order and types follow the shell BROWSEINFO structure, and the fields are marshalled
-	/// sequentially. Fields must not be reordered, added or retyped.
+	/// Field order and types follow the shell BROWSEINFO structure, down to its trailing image
+	/// index, and the fields are marshalled sequentially. Fields must not be reordered or retyped.
 	/// </summary>
 	public struct TBrowseInfo
 	{
@@ -353,6 +353,7 @@ namespace SeltaRix
 		[System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.FunctionPtr)]
 		public TBrowseCallBackProc Callback;
 		public IntPtr LParam;
+		public int Image;
 
 		static TBrowseInfo()
 		{

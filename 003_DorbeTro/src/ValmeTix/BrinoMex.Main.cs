@@ -415,7 +415,7 @@ namespace ValmeTix
 					System.Windows.Forms.MessageBox.Show("Project name is empty.", "ObroVik .NET", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 					e.Cancel = true;
 				}
-                else if (System.String.Compare(get_Location(), "") == 0)
+                else if (System.String.Compare(TbLocation.Text.Trim(), "") == 0)
 				{
 					System.Windows.Forms.MessageBox.Show("Project location is empty.", "ObroVik .NET", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 					e.Cancel = true;
@@ -461,10 +461,10 @@ namespace ValmeTix
 			int c = 1;
 			if (System.String.Compare(get_Location(), "") != 0)
 			{
-				string FPath = this.TbName.Text;
+				string FPath = get_Name();
 
-				// The loop always restarts from the current name, so an already numbered name
-				// gains a further suffix, e.g. "MyAddin1" becomes "MyAddin11".
+				// The loop always restarts from the current name less any extension, so an already
+				// numbered name gains a further suffix, e.g. "MyAddin1" becomes "MyAddin11".
 				while (System.IO.Directory.Exists(get_Location()))
 				{
 					TbName.Text = FPath + c.ToString();
@@ -505,8 +505,11 @@ namespace ValmeTix
         public string get_Name()
         {
             // Trims and drops any extension, so "Foo.Bar" yields "Foo"; Finish-time checks and the
-            // folder test both use this value, not the raw text.
-            string OBDELIXResult = System.IO.Path.GetFileNameWithoutExtension(TbName.Text.Trim());
+            // folder test both use this value, not the raw text. A name with characters that a path
+            // cannot hold yields "", an empty name.
+            string OBDELIXResult;
+            try { OBDELIXResult = System.IO.Path.GetFileNameWithoutExtension(TbName.Text.Trim()); }
+            catch (System.ArgumentException) { OBDELIXResult = ""; }
             return OBDELIXResult;
         }
 

@@ -182,13 +182,20 @@ namespace ObroVik.Tests.Delphi
             string dir = NewFolder();
             RunWizard(2, 1, Finish(dir, "First"));
             Directory.CreateDirectory(Path.Combine(dir, "MyRTDServer"));
-            string offeredLocation = null, offeredName = null;
+            string offeredLocation = null, offeredName = null, dottedName = null;
             bool stayedOpen = false;
             List<string> messages = RunWizard(2, 1,
-                f => { offeredLocation = C(f, "TbLocation").Text; offeredName = C(f, "TbName").Text; C(f, "TbName").Text = " "; ((Button)C(f, "BtnFinish")).PerformClick(); },
+                f =>
+                {
+                    offeredLocation = C(f, "TbLocation").Text; offeredName = C(f, "TbName").Text;
+                    // a name with an extension, numbered when the location is set again
+                    C(f, "TbName").Text = "MyRTDServer.Bar"; C(f, "TbLocation").Text = dir + Path.DirectorySeparatorChar; dottedName = C(f, "TbName").Text;
+                    C(f, "TbName").Text = " "; ((Button)C(f, "BtnFinish")).PerformClick();
+                },
                 f => { stayedOpen = f.Visible; ((Button)C(f, "BtnCancel")).PerformClick(); });
             Assert.Equal(dir, offeredLocation);
             Assert.Equal("MyRTDServer1", offeredName);
+            Assert.Equal("MyRTDServer1", dottedName);
             Assert.Equal(new[] { "Project name is empty." }, messages);
             Assert.True(stayedOpen);
             Assert.Equal(new[] { "First", "MyRTDServer" }, Directory.GetDirectories(dir).Select(Path.GetFileName).OrderBy(n => n));
