@@ -147,7 +147,7 @@ namespace ObroVik.Install
 			Byte[] buf = null;
 			try
 			{
-				reader = new FileStream(filename,FileMode.Open);
+				reader = new FileStream(filename,FileMode.Open,FileAccess.Read);
 				buf = new Byte[reader.Length];
 				reader.Read(buf,0,buf.Length);
 				ret = Assembly.ReflectionOnlyLoad(buf);
@@ -308,10 +308,20 @@ namespace ObroVik.Install
 				if(Globals.CompareADXStrings(adxAssemblyName, "regsvr32.exe"))
 				{
 					Process p = null;
+					// As for a managed add-in, OK in the error dialog goes on to the registration.
+					if(check != null && Globals.CompareADXStrings(check, "1"))
+					{
+						try
+						{
+							RunDependenciesChecker(addinFullName);
+						}
+						catch(Exception e)
+						{
+							DoError(this, e);
+						}
+					}
 					try
 					{
-						if(check != null && Globals.CompareADXStrings(check, "1"))
-							RunDependenciesChecker(addinFullName);
 						p = new Process();
 						p.StartInfo.FileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), adxAssemblyName);
 						p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
