@@ -304,22 +304,23 @@ namespace ObroVik.Install
 				string dir = String.Empty;
 				RegistrationServices regService = new RegistrationServices();
 				dir = Path.GetDirectoryName(addinFullName);
+				// For a shim and a managed add-in alike, OK in the check's error dialog goes on to
+				// the registration.
+				if(check != null && Globals.CompareADXStrings(check, "1"))
+				{
+					try
+					{
+						RunDependenciesChecker(addinFullName);
+					}
+					catch(Exception e)
+					{
+						DoError(this, e);
+					}
+				}
 				// Regsrcv32.exe is used as a Shim
 				if(Globals.CompareADXStrings(adxAssemblyName, "regsvr32.exe"))
 				{
 					Process p = null;
-					// As for a managed add-in, OK in the error dialog goes on to the registration.
-					if(check != null && Globals.CompareADXStrings(check, "1"))
-					{
-						try
-						{
-							RunDependenciesChecker(addinFullName);
-						}
-						catch(Exception e)
-						{
-							DoError(this, e);
-						}
-					}
 					try
 					{
 						p = new Process();
@@ -361,17 +362,6 @@ namespace ObroVik.Install
 				}
 				else
 				{
-					if(check != null && Globals.CompareADXStrings(check, "1"))
-					{
-						try
-						{
-							RunDependenciesChecker(addinFullName);
-						}
-						catch(Exception e)
-						{
-							DoError(this, e);
-						}
-					}
 					// The shared assembly goes into the cache before the add-in itself is loaded
 					// and registered.
 					if(gac != null)
