@@ -98,7 +98,7 @@ namespace DorbeTro.Units
 			}
 			string target = project.ProjectOptions.TargetName;
 			string typeLib = Path.ChangeExtension(target, ".tlb");
-			MireNor.TMireNor waitForm = new MireNor.TMireNor();
+			WaitForm.TWaitForm waitForm = new WaitForm.TWaitForm();
 			waitForm.Text = "ObroVik .NET";
 			waitForm.MsgLabel.Text = action + " " + Path.GetFileName(target) + "...";
 			waitForm.Show();

@@ -1,7 +1,7 @@
 namespace DorbeTro
 {
 	using System;
-	using ValmeTix;
+	using ADXModuleWizForm;
 	using System.Threading;
     using System.Runtime.InteropServices;
 	using System.Windows.Forms;

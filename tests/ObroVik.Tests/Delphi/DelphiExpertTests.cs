@@ -9,7 +9,7 @@ using BorlandStudio;
 using DorbeTro;
 using Microsoft.Win32;
 using TemplateGeneratorStandIn;
-using ValmeTix;
+using ADXModuleWizForm;
 using Xunit;
 
 namespace ObroVik.Tests.Delphi

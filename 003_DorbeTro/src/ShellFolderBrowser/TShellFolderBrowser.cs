@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using BorRTL = Borland.Delphi;
 
-namespace SeltaRix
+namespace ShellFolderBrowser
 {
 	/// <summary>The shell's BIF_ flags for the folder browser.</summary>
 	[Flags]
@@ -26,7 +26,7 @@ namespace SeltaRix
 	/// stands in: Title becomes its description, dlgAllowCreateDir its new-folder button, and the
 	/// selection set during Initialized is the folder it opens on.
 	/// </summary>
-	[BorRTL.TUnitName("SeltaRix")]
+	[BorRTL.TUnitName("ShellFolderBrowser")]
 	public class TShellFolderBrowser : Component
 	{
 		private const int BFFM_INITIALIZED = 1;
@@ -70,7 +70,7 @@ namespace SeltaRix
 			IntPtr pidl;
 			try
 			{
-				pidl = Units.SeltaRix.SHBrowseForFolder(ref info);
+				pidl = Units.ShellFolderBrowser.SHBrowseForFolder(ref info);
 			}
 			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
 			{
@@ -85,8 +85,8 @@ namespace SeltaRix
 				return false;
 			}
 			StringBuilder path = new StringBuilder(260);
-			Units.SeltaRix.SHGetPathFromIDList(pidl, path);
-			Units.SeltaRix.SHMemFree(pidl);
+			Units.ShellFolderBrowser.SHGetPathFromIDList(pidl, path);
+			Units.ShellFolderBrowser.SHMemFree(pidl);
 			FFolderPath = path.ToString();
 			return true;
 		}
@@ -136,25 +136,25 @@ namespace SeltaRix
 			else if (FHandle != IntPtr.Zero)
 			{
 				IntPtr text = Marshal.StringToHGlobalUni(path);
-				Units.SeltaRix.SendMessage(FHandle, BFFM_SETSELECTIONW, new IntPtr(1), text);
+				Units.ShellFolderBrowser.SendMessage(FHandle, BFFM_SETSELECTIONW, new IntPtr(1), text);
 				Marshal.FreeHGlobal(text);
 			}
 		}
 
 		static TShellFolderBrowser()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.SeltaRix).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.ShellFolderBrowser).TypeHandle);
 		}
 	}
 }
 
-namespace SeltaRix.Units
+namespace ShellFolderBrowser.Units
 {
-	/// <summary>The SeltaRix unit: the shell functions the browser and its event args call.</summary>
-	public class SeltaRix
+	/// <summary>The ShellFolderBrowser unit: the shell functions the browser and its event args call.</summary>
+	public class ShellFolderBrowser
 	{
 		[DllImport("shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHBrowseForFolderW")]
-		public static extern IntPtr SHBrowseForFolder(ref global::SeltaRix.TBrowseInfo lpbi);
+		public static extern IntPtr SHBrowseForFolder(ref global::ShellFolderBrowser.TBrowseInfo lpbi);
 
 		[DllImport("shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHGetPathFromIDListW")]
 		public static extern bool SHGetPathFromIDList(IntPtr pidl, StringBuilder pszPath);

@@ -7,14 +7,14 @@ using System.Windows.Forms;
 
 using BorRTL = Borland.Delphi;
 
-namespace MireNor
+namespace WaitForm
 {
 	/// <summary>
 	/// Fixed-size message box with no minimize or maximize box. MsgLabel fills the client area and
 	/// centres its text, and callers set MsgLabel.Text directly.
 	/// </summary>
-	[BorRTL.TUnitName("MireNor")]
-	public class TMireNor : System.Windows.Forms.Form
+	[BorRTL.TUnitName("WaitForm")]
+	public class TWaitForm : System.Windows.Forms.Form
 	{
 		#region Fields
 
@@ -42,7 +42,7 @@ namespace MireNor
 		#region Initialization
 
 		void InitializeComponent() {
-			System.Resources.ResourceManager ResourceRetriever = new System.Resources.ResourceManager(typeof(TMireNor));
+			System.Resources.ResourceManager ResourceRetriever = new System.Resources.ResourceManager(typeof(TWaitForm));
 			MsgLabel = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			this.MsgLabel.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -58,10 +58,10 @@ namespace MireNor
 			this.Icon = ((System.Drawing.Icon)(ResourceRetriever.GetObject("$this.Icon")));
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
-			this.Name = "TMireNor";
+			this.Name = "TWaitForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "WinForm";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.TMireNor_Closing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.TWaitForm_Closing);
 			this.ResumeLayout(false);
 		}
 
@@ -69,7 +69,7 @@ namespace MireNor
 		/// Cancels every close request, whether from the title bar, Alt+F4 or a call to Close,
 		/// until CanClose is true. Set CanClose before closing from code, or the form stays open.
 		/// </summary>
-		void TMireNor_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e) {
+		void TWaitForm_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e) {
 			e.Cancel = !FCanClose;
 		}
 
@@ -93,18 +93,18 @@ namespace MireNor
 		/// <summary>
 		/// FCanClose is set after InitializeComponent, so the form starts out unable to close.
 		/// </summary>
-		public TMireNor()
+		public TWaitForm()
 		{
 			InitializeComponent();
 			FCanClose = false;
 		}
 
 		/// <summary>
-		/// Runs the Units.MireNor class constructor before the form type is used.
+		/// Runs the Units.WaitForm class constructor before the form type is used.
 		/// </summary>
-		static TMireNor()
+		static TWaitForm()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.MireNor).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.WaitForm).TypeHandle);
 		}
 		#endregion
 		#endregion
@@ -118,18 +118,18 @@ namespace MireNor
 			public static MetaClass Instance;
 			public MetaClass()
 			{
-				this.FInstanceTypeHandle = typeof(TMireNor).TypeHandle;
+				this.FInstanceTypeHandle = typeof(TWaitForm).TypeHandle;
 			}
 			static MetaClass()
 			{
 				Instance = new MetaClass();
-				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TMireNor).TypeHandle);
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TWaitForm).TypeHandle);
 			}
 			virtual public System.Object Create()
 			{
 				System.Object Result = default(System.Object);
 
-				Result = new TMireNor();
+				Result = new TWaitForm();
 				return Result ;
 			}
 		}

@@ -4,9 +4,9 @@ using System.Windows.Forms;
 using Borland.Studio.ToolsAPI;
 using Borland.Delphi;
 
-namespace ValmeTix
+namespace ADXModuleWizForm
 {
-	[Borland.Delphi.TUnitName("ValmeTix")]
+	[Borland.Delphi.TUnitName("ADXModuleWizForm")]
 	public class TADXModuleWizForm: System.Windows.Forms.Form
 	{
 		
@@ -33,7 +33,7 @@ namespace ValmeTix
         private System.Windows.Forms.Label LbFullLocation;
         private System.Windows.Forms.Label Label7;
 		
-		internal SeltaRix.TShellFolderBrowser DirDialog;
+		internal ShellFolderBrowser.TShellFolderBrowser DirDialog;
 		internal string FDefaultName;
 		internal string FDefaultProgID;
 		public System.Windows.Forms.Label LbNote;
@@ -334,12 +334,12 @@ namespace ValmeTix
 		{
 			// A fresh browser is created per click and released afterwards, so no dialog state
 			// carries over between browses.
-			DirDialog = new SeltaRix.TShellFolderBrowser();
+			DirDialog = new ShellFolderBrowser.TShellFolderBrowser();
 			
 			DirDialog.Initialized += new System.EventHandler(FolderBrowser_Initialized);
 			DirDialog.Title = "Project Location";
-			DirDialog.BrowseFlags = SeltaRix.TBrowseFlags.dlgAllowCreateDir | SeltaRix.TBrowseFlags.dlgOnlyFileSystem | SeltaRix.TBrowseFlags.dlgEditBox | SeltaRix.TBrowseFlags.dlgShowWarning;
-			SeltaRix.TNullWindow FBrowserOwner = new SeltaRix.TNullWindow();
+			DirDialog.BrowseFlags = ShellFolderBrowser.TBrowseFlags.dlgAllowCreateDir | ShellFolderBrowser.TBrowseFlags.dlgOnlyFileSystem | ShellFolderBrowser.TBrowseFlags.dlgEditBox | ShellFolderBrowser.TBrowseFlags.dlgShowWarning;
+			ShellFolderBrowser.TNullWindow FBrowserOwner = new ShellFolderBrowser.TNullWindow();
 
             if (DirDialog.ShowDialog(FBrowserOwner))
             {

@@ -9,10 +9,10 @@ using Microsoft.Win32;
 using BorRTL = Borland.Delphi;
 
 
-namespace SeltaRix
+namespace ShellFolderBrowser
 {
 	//event args
-	[BorRTL.TUnitName("SeltaRix")]
+	[BorRTL.TUnitName("ShellFolderBrowser")]
 	public class TFolderSelChangedEventArgs : System.EventArgs, System.IDisposable
 	{
 		#region Fields
@@ -34,13 +34,13 @@ namespace SeltaRix
 		}
 
 		/// <summary>
-		/// Forces the class constructor of Units.SeltaRix to run before this type is used, so unit
+		/// Forces the class constructor of Units.ShellFolderBrowser to run before this type is used, so unit
 		/// initialization always comes before any member access. The other types here do the same
 		/// with their own unit.
 		/// </summary>
 		static TFolderSelChangedEventArgs()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.SeltaRix).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.ShellFolderBrowser).TypeHandle);
 		}
 
 		#endregion
@@ -65,7 +65,7 @@ namespace SeltaRix
 			// 260 characters matches the MAX_PATH buffer that SHGetPathFromIDList writes into. If
 			// the call writes nothing, the builder stays empty and the result is an empty string.
 			var Temp = new StringBuilder(260);
-			Units.SeltaRix.SHGetPathFromIDList(FPIdlNewSelect, Temp);
+			Units.ShellFolderBrowser.SHGetPathFromIDList(FPIdlNewSelect, Temp);
 			Result = Temp.ToString();
 
 			return Result ;
@@ -73,7 +73,7 @@ namespace SeltaRix
 
 		public void Dispose()
 		{
-			Units.SeltaRix.SHMemFree(FPIdlNewSelect);
+			Units.ShellFolderBrowser.SHMemFree(FPIdlNewSelect);
 		}
 
 		#endregion
@@ -110,7 +110,7 @@ namespace SeltaRix
 		#endregion
 	}
 
-	[BorRTL.TUnitName("SeltaRix")]
+	[BorRTL.TUnitName("ShellFolderBrowser")]
 	public class TIUnknownObtainedEventArgs : System.EventArgs
 	{
 		#region Fields
@@ -131,7 +131,7 @@ namespace SeltaRix
 
 		static TIUnknownObtainedEventArgs()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.SeltaRix).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.ShellFolderBrowser).TypeHandle);
 		}
 
 		#endregion
@@ -177,7 +177,7 @@ namespace SeltaRix
 	/// Not derived from EventArgs, unlike the other event args here. It carries the rejected text
 	/// and a writable flag.
 	/// </summary>
-	[BorRTL.TUnitName("SeltaRix")]
+	[BorRTL.TUnitName("ShellFolderBrowser")]
 	public class TValidateFailedEventArgs
 	{
 		#region Fields
@@ -200,7 +200,7 @@ namespace SeltaRix
 
 		static TValidateFailedEventArgs()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.SeltaRix).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.ShellFolderBrowser).TypeHandle);
 		}
 
 		#endregion
@@ -357,7 +357,7 @@ namespace SeltaRix
 
 		static TBrowseInfo()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.SeltaRix).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.ShellFolderBrowser).TypeHandle);
 		}
 	}
 	#endregion
@@ -366,7 +366,7 @@ namespace SeltaRix
 	/// Handle is always zero, so an instance stands for no owner window wherever an IWin32Window is
 	/// required.
 	/// </summary>
-	[BorRTL.TUnitName("SeltaRix")]
+	[BorRTL.TUnitName("ShellFolderBrowser")]
 	public class TNullWindow : System.Windows.Forms.IWin32Window
 	{
 		#region Fields
@@ -384,7 +384,7 @@ namespace SeltaRix
 
 		static TNullWindow()
 		{
-			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.SeltaRix).TypeHandle);
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Units.ShellFolderBrowser).TypeHandle);
 		}
 
 		#endregion
