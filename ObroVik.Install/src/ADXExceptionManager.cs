@@ -41,16 +41,16 @@ namespace ObroVik.Install
 				form.MaximizeBox = false;
 				form.ShowInTaskbar = false;
 
-				Icon image = null;
+				Icon systemIcon = null;
 				switch(icon)
 				{
-					case MessageBoxIcon.Error: image = SystemIcons.Error; break;
-					case MessageBoxIcon.Warning: image = SystemIcons.Warning; break;
-					case MessageBoxIcon.Information: image = SystemIcons.Information; break;
-					case MessageBoxIcon.Question: image = SystemIcons.Question; break;
+					case MessageBoxIcon.Error: systemIcon = SystemIcons.Error; break;
+					case MessageBoxIcon.Warning: systemIcon = SystemIcons.Warning; break;
+					case MessageBoxIcon.Information: systemIcon = SystemIcons.Information; break;
+					case MessageBoxIcon.Question: systemIcon = SystemIcons.Question; break;
 				}
-				if(image != null)
-					form.Controls.Add(new PictureBox() { Image = image.ToBitmap(), Bounds = new Rectangle(12, 12, 32, 32) });
+				if(systemIcon != null)
+					form.Controls.Add(new PictureBox() { Image = systemIcon.ToBitmap(), Bounds = new Rectangle(12, 12, 32, 32) });
 
 				form.Controls.Add(new Label() { Text = message, Bounds = new Rectangle(56, 12, 452, 60) });
 				form.Controls.Add(new Label() { Text = "Details:", Bounds = new Rectangle(12, 78, 200, 16) });

@@ -67,7 +67,7 @@ namespace ObroVik.Install
 		private void SetFullPathForMscoree(Assembly assembly, RegistrationServices regService, string mscoreePath)
 		{
 			string progID = String.Empty;
-			string val;
+			string registeredProgID;
 			Guid clsid = Guid.Empty;
 	
 			Type[] types = regService.GetRegistrableTypesInAssembly(assembly);
@@ -84,11 +84,11 @@ namespace ObroVik.Install
 						{
 							if(regKeyProgID.CurrentKey != null)
 							{
-								val = (string) regKeyProgID.CurrentKey.GetValue(String.Empty, String.Empty);
+								registeredProgID = (string) regKeyProgID.CurrentKey.GetValue(String.Empty, String.Empty);
 								// The InprocServer32 value is rewritten only when the registered
 								// ProgID matches this type, so a CLSID owned by another class is
 								// left alone.
-								if(Globals.CompareADXStrings(val, progID))
+								if(Globals.CompareADXStrings(registeredProgID, progID))
 								{
 									using(ADXRegistry regKeyInproc = ADXRegistry.ClassesRoot.OpenKey("CLSID\\{" + clsid.ToString() + "}\\InprocServer32", true))
 									{
@@ -161,11 +161,11 @@ namespace ObroVik.Install
 		}
 
 		/// <summary>
-		/// Walks references recursively. The paths list holds the simple names already scanned, so
+		/// Walks references recursively. The scannedNames list holds the simple names already scanned, so
 		/// each assembly is loaded once and reference cycles end. The three shared assemblies are
 		/// only checked for presence and are not scanned further.
 		/// </summary>
-		private void ScanReferencedAssemblies(string appDir, Assembly asm, SortedList paths)
+		private void ScanReferencedAssemblies(string appDir, Assembly asm, SortedList scannedNames)
 		{
 			string name;
 			Assembly asmRef = null;
@@ -193,11 +193,11 @@ namespace ObroVik.Install
 				}
 				else if(File.Exists(Path.Combine(appDir, refNames[i].Name + ".dll")))
 				{
-					if(!paths.Contains(refNames[i].Name))
+					if(!scannedNames.Contains(refNames[i].Name))
 					{
-						paths[refNames[i].Name] = 1;
+						scannedNames[refNames[i].Name] = 1;
 						asmRef = LoadAssembly(Path.Combine(appDir, refNames[i].Name + ".dll"));
-						ScanReferencedAssemblies(appDir, asmRef, paths);
+						ScanReferencedAssemblies(appDir, asmRef, scannedNames);
 					}
 				}
 				else
@@ -207,10 +207,10 @@ namespace ObroVik.Install
 					asmRef = Assembly.LoadWithPartialName(refNames[i].FullName);
 					if(asmRef != null)
 					{
-						if(!paths.Contains(refNames[i].Name))
+						if(!scannedNames.Contains(refNames[i].Name))
 						{
-							paths[refNames[i].Name] = 1;
-							ScanReferencedAssemblies(appDir, asmRef, paths);
+							scannedNames[refNames[i].Name] = 1;
+							ScanReferencedAssemblies(appDir, asmRef, scannedNames);
 						}
 					}
 					else
@@ -235,13 +235,12 @@ namespace ObroVik.Install
 				fileName = fileName.Remove(indexOfShim, 4);
 			}
 			// RegAsm default mode
-			SortedList paths = new SortedList();
+			SortedList scannedNames = new SortedList();
 			string dir = Path.GetDirectoryName(addinFullName);
 			string addinFullFileName = Path.Combine(dir, fileName);
 			if(File.Exists(addinFullFileName))
 			{
-				Assembly asm = LoadAssembly(addinFullFileName);
-				ScanReferencedAssemblies(dir, asm, paths);
+				ScanReferencedAssemblies(dir, LoadAssembly(addinFullFileName), scannedNames);
 			}
 			else
 				throw new FileNotFoundException("The '" + addinFullFileName + "' assembly doesn't exist in the specified directory.");
@@ -274,9 +273,9 @@ namespace ObroVik.Install
 					string tlbDir = TypeLibFolder(assemblyADX);
 					Directory.CreateDirectory(tlbDir);
 					TypelibExporter tlbExporter = new TypelibExporter(Path.Combine(tlbDir, assemblyADX.GetName().Name + ".tlb"));
-					UCOMITypeLib pUCOMITypeLib = tlbExporter.ExportAssembly(assemblyADX);
-					if(pUCOMITypeLib != null)
-						Win32.RegisterTypeLib(pUCOMITypeLib, tlbExporter.TlbFullName, Path.GetDirectoryName(tlbExporter.TlbFullName));
+					UCOMITypeLib typeLib = tlbExporter.ExportAssembly(assemblyADX);
+					if(typeLib != null)
+						Win32.RegisterTypeLib(typeLib, tlbExporter.TlbFullName, Path.GetDirectoryName(tlbExporter.TlbFullName));
 				}
 			}
 			catch(Exception e)
@@ -300,7 +299,7 @@ namespace ObroVik.Install
 		{
 			if(addinFullName != null && addinFullName != String.Empty)
 			{
-				Assembly a = null;
+				Assembly addinAssembly = null;
 				string dir = String.Empty;
 				RegistrationServices regService = new RegistrationServices();
 				dir = Path.GetDirectoryName(addinFullName);
@@ -375,13 +374,13 @@ namespace ObroVik.Install
 					}
 					try
 					{
-						a = Assembly.LoadFrom(addinFullName);
+						addinAssembly = Assembly.LoadFrom(addinFullName);
 						// SetCodeBase records the file location. A false return means the assembly
 						// has no types that can be registered.
-						if(regService.RegisterAssembly(a, AssemblyRegistrationFlags.SetCodeBase))
-							SetFullPathForMscoree(a, regService, string.Empty);
+						if(regService.RegisterAssembly(addinAssembly, AssemblyRegistrationFlags.SetCodeBase))
+							SetFullPathForMscoree(addinAssembly, regService, string.Empty);
 						else
-							throw new ApplicationException("The assembly " + a.FullName + " contains no eligible types.");
+							throw new ApplicationException("The assembly " + addinAssembly.FullName + " contains no eligible types.");
 					}
 					catch(Exception e)
 					{
@@ -427,11 +426,11 @@ namespace ObroVik.Install
 					// Unregister type library
 					try
 					{
-						Guid gu = Com.GetTypeLibGuidForAssembly(assemblyADX);
+						Guid typeLibGuid = Com.GetTypeLibGuidForAssembly(assemblyADX);
 						try
 						{
 							// in .NET there is no managed function to uregister type library :-(
-							Win32.UnRegisterTypeLib(ref gu, (ushort)assemblyADX.GetName().Version.Major, (ushort)assemblyADX.GetName().Version.Minor, 0, SYSKIND.SYS_WIN32);
+							Win32.UnRegisterTypeLib(ref typeLibGuid, (ushort)assemblyADX.GetName().Version.Major, (ushort)assemblyADX.GetName().Version.Minor, 0, SYSKIND.SYS_WIN32);
 						}
 						catch
 						{
@@ -508,8 +507,8 @@ namespace ObroVik.Install
 				{
 					try
 					{
-						Assembly a = Assembly.LoadFrom(addinFullName);
-						regService.UnregisterAssembly(a);
+						Assembly addinAssembly = Assembly.LoadFrom(addinFullName);
+						regService.UnregisterAssembly(addinAssembly);
 					}
 					catch
 					{

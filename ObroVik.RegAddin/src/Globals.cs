@@ -6,14 +6,14 @@ namespace ObroVik.RegAddin
     // It is not static, so that the wizard's NativeMethods can derive from it and offer them too.
     public class Globals
     {
-        static CultureInfo wizardLocalization = CultureInfo.InvariantCulture;
+        static CultureInfo invariantCulture = CultureInfo.InvariantCulture;
 
         /// <summary>
         /// Case-insensitive comparison using the invariant culture.
         /// </summary>
         public static bool CompareADXStrings(string str1, string str2)
         {
-            if (string.Compare(str1, str2, true, wizardLocalization) == 0)
+            if (string.Compare(str1, str2, true, invariantCulture) == 0)
                 return true;
             return false;
         }
@@ -23,12 +23,12 @@ namespace ObroVik.RegAddin
         /// </summary>
         public static int IndexOfADXString(string source, string str)
         {
-            return wizardLocalization.CompareInfo.IndexOf(source, str, CompareOptions.IgnoreCase);
+            return invariantCulture.CompareInfo.IndexOf(source, str, CompareOptions.IgnoreCase);
         }
 
         public static string ToUpperADXString(string str)
         {
-            return str.ToUpper(wizardLocalization);
+            return str.ToUpper(invariantCulture);
         }
     }
 }

@@ -117,10 +117,10 @@ namespace ObroVik.RegAddin
 
                             // The export runs after COM registration. When conversion fails the
                             // library is null and RegisterTypeLib is skipped without an error.
-                            TypelibExporter texp = new TypelibExporter(tlbFullName);
-                            UCOMITypeLib tlb = texp.ExportAssembly(primaryOutputAssembly);
+                            TypelibExporter tlbExporter = new TypelibExporter(tlbFullName);
+                            UCOMITypeLib tlb = tlbExporter.ExportAssembly(primaryOutputAssembly);
                             if (tlb != null)
-                                Win32.RegisterTypeLib(tlb, texp.TlbFullName, Path.GetDirectoryName(texp.TlbFullName));
+                                Win32.RegisterTypeLib(tlb, tlbExporter.TlbFullName, Path.GetDirectoryName(tlbExporter.TlbFullName));
                             break;
 
                         case Mode.adxUnregistration:
@@ -129,12 +129,12 @@ namespace ObroVik.RegAddin
                             // numbers, with LCID 0 and SYS_WIN32. The type library goes first,
                             // then the COM classes, which are unregistered even when the type
                             // library is not registered.
-                            Guid g = Com.GetTypeLibGuidForAssembly(primaryOutputAssembly);
+                            Guid typeLibGuid = Com.GetTypeLibGuidForAssembly(primaryOutputAssembly);
 
                             // unregister type library
                             try
                             {
-                                Win32.UnRegisterTypeLib(ref g,
+                                Win32.UnRegisterTypeLib(ref typeLibGuid,
                                     (ushort)primaryOutputAssembly.GetName().Version.Major,
                                     (ushort)primaryOutputAssembly.GetName().Version.Minor,
                                     0, System.Runtime.InteropServices.SYSKIND.SYS_WIN32);
@@ -142,7 +142,7 @@ namespace ObroVik.RegAddin
                             catch (COMException) { }
 
 
-                            // unregister add-ind
+                            // unregister add-in
                             reg.UnregisterAssembly(primaryOutputAssembly);
 
                             break;
@@ -157,7 +157,7 @@ namespace ObroVik.RegAddin
 
         private void SetFullPathForMscoree(Assembly assembly, RegistrationServices regService, string mscoreePath)
         {
-            Guid g = Guid.Empty;
+            Guid clsid = Guid.Empty;
             string progID, data;
             Type[] types = regService.GetRegistrableTypesInAssembly(assembly);
             foreach (Type t in types)
@@ -165,26 +165,26 @@ namespace ObroVik.RegAddin
                 // A failure for one type is swallowed so the remaining types are still processed.
                 try
                 {
-                    g = t.GUID;
+                    clsid = t.GUID;
                     progID = regService.GetProgIdForType(t);
 
-                    if (g != Guid.Empty && progID != string.Empty)
+                    if (clsid != Guid.Empty && progID != string.Empty)
                     {
                         // Only a CLSID whose ProgID default value matches this type's ProgID,
                         // ignoring case, is touched. A CLSID key that now names another ProgID is
                         // left alone.
-                        ADXRegistry baseKey1 = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + g.ToString() + @"}\ProgID", false);
+                        ADXRegistry progIdKey = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + clsid.ToString() + @"}\ProgID", false);
                         try
                         {
-                            if (baseKey1.CurrentKey != null)
+                            if (progIdKey.CurrentKey != null)
                             {
-                                data = (string)baseKey1.CurrentKey.GetValue(string.Empty, string.Empty);
+                                data = (string)progIdKey.CurrentKey.GetValue(string.Empty, string.Empty);
                                 if (Globals.CompareADXStrings(data, progID))
                                 {
-                                    ADXRegistry baseKey2 = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + g.ToString() + @"}\InprocServer32", true);
+                                    ADXRegistry inprocServerKey = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + clsid.ToString() + @"}\InprocServer32", true);
                                     try
                                     {
-                                        if (baseKey2.CurrentKey != null)
+                                        if (inprocServerKey.CurrentKey != null)
                                         {
                                             // With an empty mscoreePath, a non-empty
                                             // InprocServer32 value is replaced by mscoree.dll in
@@ -194,28 +194,28 @@ namespace ObroVik.RegAddin
                                             // overwrites the value with mscoreePath\mscoree.dll.
                                             if (mscoreePath == string.Empty)
                                             {
-                                                data = (string)baseKey2.CurrentKey.GetValue(string.Empty, string.Empty);
+                                                data = (string)inprocServerKey.CurrentKey.GetValue(string.Empty, string.Empty);
                                                 if (data != null && data != string.Empty && !Globals.CompareADXStrings(Path.GetFileName(data), "adxloader.dll"))
-                                                    baseKey2.CurrentKey.SetValue(string.Empty, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "mscoree.dll"));
+                                                    inprocServerKey.CurrentKey.SetValue(string.Empty, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "mscoree.dll"));
                                             }
                                             else
                                             {
-                                                baseKey2.CurrentKey.SetValue(string.Empty, Path.Combine(mscoreePath, "mscoree.dll"));
+                                                inprocServerKey.CurrentKey.SetValue(string.Empty, Path.Combine(mscoreePath, "mscoree.dll"));
                                             }
                                         }
                                     }
                                     finally
                                     {
-                                        if (baseKey2 != null)
-                                            ((IDisposable)baseKey2).Dispose();
+                                        if (inprocServerKey != null)
+                                            ((IDisposable)inprocServerKey).Dispose();
                                     }
                                 }
                             }
                         }
                         finally
                         {
-                            if (baseKey1 != null)
-                                ((IDisposable)baseKey1).Dispose();
+                            if (progIdKey != null)
+                                ((IDisposable)progIdKey).Dispose();
                         }
                     }
                 }
@@ -268,8 +268,7 @@ namespace ObroVik.RegAddin
                     tlb = (UCOMITypeLib)tlbconv.ConvertAssemblyToTypeLib(asm, tlbFullName, TypeLibExporterFlags.None, this);
                     try
                     {
-                        UCOMICreateITypeLib ct = (UCOMICreateITypeLib)tlb;
-                        ct.SaveAllChanges();
+                        ((UCOMICreateITypeLib)tlb).SaveAllChanges();
                     }
                     catch (InvalidCastException) { }
                     catch { tlb = null; }
@@ -294,10 +293,10 @@ namespace ObroVik.RegAddin
         // Execute method registers assembly - primary output - in the registry
         public static void Execute(string assemblyfile, string tlbFullName, Mode opMode)
         {
-            Evidence e = null;
+            Evidence evidence = null;
             ADXPrimaryOutput remoteHandler = null;
             AppDomain domain = null;
-            AppDomain d = null;
+            AppDomain currentDomain = null;
 
             // A GUID in the name keeps each run's domain name distinct.
             string domainName = "ADXAddinReg: " + Guid.NewGuid().ToString();
@@ -306,13 +305,13 @@ namespace ObroVik.RegAddin
             string assembly = Path.GetFullPath(assemblyfile);
             try
             {
-                d = AppDomain.CurrentDomain;
+                currentDomain = AppDomain.CurrentDomain;
                 // Unwrapping the proxy in this domain may need the helper's own assembly. The
                 // handler answers every failed resolution with it, whatever name was asked for,
                 // and is removed again in finally.
-                d.AssemblyResolve += new ResolveEventHandler(AssemblyResolveEventHandler);
+                currentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolveEventHandler);
 
-                domain = AppDomain.CreateDomain(domainName, e);
+                domain = AppDomain.CreateDomain(domainName, evidence);
                 if (domain == null)
                     throw new ApplicationException("Unable to create AppDomain for the assembly.");
 
@@ -325,8 +324,8 @@ namespace ObroVik.RegAddin
             }
             finally
             {
-                if (d != null)
-                    d.AssemblyResolve -= new ResolveEventHandler(AssemblyResolveEventHandler);
+                if (currentDomain != null)
+                    currentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolveEventHandler);
 
                 // Unloading the domain releases the add-in assembly loaded by LoadFrom inside it.
                 if (domain != null)
@@ -405,7 +404,7 @@ namespace ObroVik.RegAddin
         public Exception RegisterPrimaryOutput(string primaryOutput, string opMode)
         {
             Assembly primaryOutputAssembly = null;
-            Exception rex = null;
+            Exception lastError = null;
 
             try
             {
@@ -463,7 +462,7 @@ namespace ObroVik.RegAddin
                                 {
                                     // Only the message of the last failure is kept; later types
                                     // are still processed.
-                                    rex = new Exception(ex.Message);
+                                    lastError = new Exception(ex.Message);
                                 }
                                 finally
                                 {
@@ -484,14 +483,14 @@ namespace ObroVik.RegAddin
             catch (Exception ex)
             {
                 // Also catches failures of LoadFrom and GetTypes.
-                rex = new Exception(ex.Message);
+                lastError = new Exception(ex.Message);
             }
             finally
             {
                 primaryOutputAssembly = null;
             }
 
-            return rex;
+            return lastError;
         }
 
         // returns the index of the host application
@@ -571,12 +570,12 @@ namespace ObroVik.RegAddin
             string pID = Convert.ToString(addin.GetType().InvokeMember("GetProgID", BindingFlags.InvokeMethod, null, addin, null));
             if (pID != string.Empty)
             {
-                bool regForLocalUser = Convert.ToBoolean(addin.GetType().InvokeMember("RegisterForAllUsers", BindingFlags.GetProperty, null, addin, null));
+                bool registerForAllUsers = Convert.ToBoolean(addin.GetType().InvokeMember("RegisterForAllUsers", BindingFlags.GetProperty, null, addin, null));
                 // Walks the ten single-bit host values, 1 (Excel) to 0x200 (Publisher). For every
                 // installed host, existing keys are removed under HKCU, and also under HKLM when
                 // RegisterForAllUsers is true, whatever opMode is. A new registration therefore
                 // starts clean, and hosts dropped from SupportedApps lose their key.
-                for (int i = 1; i <= 0x200; i *= 2)
+                for (int i = (int)ADXOfficeHostApp.ohaExcel; i <= (int)ADXOfficeHostApp.ohaPublisher; i *= 2)
                 {
                     if (IsHostAppInstalled((ADXOfficeHostApp)i))
                     {
@@ -601,7 +600,7 @@ namespace ObroVik.RegAddin
                             }
                         }
                         catch { }
-                        if (regForLocalUser)
+                        if (registerForAllUsers)
                         {
                             try
                             {
@@ -639,7 +638,7 @@ namespace ObroVik.RegAddin
                                 string description = Convert.ToString(addin.GetType().InvokeMember("Description", BindingFlags.GetProperty, null, addin, null));
                                 int loadBehavior = Convert.ToInt32(addin.GetType().InvokeMember("LoadBehavior", BindingFlags.GetProperty, null, addin, null));
 
-                                for (int i = 1; i <= 0x200; i *= 2)
+                                for (int i = (int)ADXOfficeHostApp.ohaExcel; i <= (int)ADXOfficeHostApp.ohaPublisher; i *= 2)
                                 {
                                     if (((hostApps & i) == i) && IsHostAppInstalled((ADXOfficeHostApp)i))
                                     {
@@ -662,7 +661,7 @@ namespace ObroVik.RegAddin
                                         }
                                         catch { }
 
-                                        if (regForLocalUser)
+                                        if (registerForAllUsers)
                                         {
                                             try
                                             {
@@ -698,7 +697,7 @@ namespace ObroVik.RegAddin
         // registers SMART TAG - ADXSmartTagActionImpl
         private bool PerformSmartTagActionRegistration(object actionObj, Type actionType, string opMode)
         {
-            bool retValue = true, useShim = false;
+            bool useShim = false;
             object smartTagModule;
 
             #region Smart Tag Actions
@@ -754,13 +753,13 @@ namespace ObroVik.RegAddin
                     }
             }
 
-            return retValue;
+            return true;
         }
 
         // registers SMART TAG - ADXSmartTagRecognizerImpl
         private bool PerformSmartTagRecognizerRegistration(object recognizerObj, Type recognizerType, string opMode)
         {
-            bool retValue = true, useShim = false;
+            bool useShim = false;
             object smartTagModule;
 
             #region Smart Tag Recognizers
@@ -811,7 +810,7 @@ namespace ObroVik.RegAddin
                     }
             }
 
-            return retValue;
+            return true;
         }
 
         // window handle provider with an empty handle
@@ -892,7 +891,7 @@ namespace ObroVik.RegAddin
                 if (key != null)
                 {
                     key.Close();
-                    ((IDisposable)key).Dispose();
+                    key.Dispose();
                 }
             }
             keys.Clear();
@@ -907,14 +906,12 @@ namespace ObroVik.RegAddin
         {
             // The new wrapper is rooted at the parent's current key without owning it; that key
             // stays open until the parent is disposed.
-            ADXRegistry subKey = new ADXRegistry(rootKey.CurrentKey);
-            return subKey.OpenKey(name, writable);
+            return new ADXRegistry(rootKey.CurrentKey).OpenKey(name, writable);
         }
 
         public static ADXRegistry CreateSubKey(ADXRegistry rootKey, string name)
         {
-            ADXRegistry subKey = new ADXRegistry(rootKey.CurrentKey);
-            return subKey.CreateKey(name);
+            return new ADXRegistry(rootKey.CurrentKey).CreateKey(name);
         }
 
         // opens each key of the path in turn
@@ -998,8 +995,7 @@ namespace ObroVik.RegAddin
                 // IndexOutOfRangeException whose message is printed.
                 if (args[0] == "/regasm")
                 {
-                    HostRegistrationManager m = new HostRegistrationManager();
-                    Exception ex = m.RegisterPrimaryOutput(args[1], args[2]);
+                    Exception ex = new HostRegistrationManager().RegisterPrimaryOutput(args[1], args[2]);
                     if (ex != null)
                         throw ex;
                 }
