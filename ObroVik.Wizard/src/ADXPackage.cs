@@ -298,8 +298,8 @@ namespace ObroVik.Wizard
                             validConfiguration = false;
                             if (reader.HasAttributes)
                             {
-                            	string val = reader.GetAttribute("Condition");
-                                if (NativeMethods.IndexOfADXString(val, configuration) > 0)
+                            	string condition = reader.GetAttribute("Condition");
+                                if (NativeMethods.IndexOfADXString(condition, configuration) > 0)
                                     validConfiguration = true;
                             }
                         }
@@ -364,17 +364,17 @@ namespace ObroVik.Wizard
                 case "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}": // Visual C++
                     object vcProject = project.Object;
                     object configurations = vcProject.GetType().InvokeMember("Configurations", System.Reflection.BindingFlags.GetProperty, null, vcProject, null);
-                    int count1 = Convert.ToInt32(configurations.GetType().InvokeMember("Count", System.Reflection.BindingFlags.GetProperty, null, configurations, null));
-                    object objEnvironment;
+                    int configurationCount = Convert.ToInt32(configurations.GetType().InvokeMember("Count", System.Reflection.BindingFlags.GetProperty, null, configurations, null));
+                    object vcConfiguration;
                     string name;
-                    for (int i = 1; i <= count1; ++i)
+                    for (int i = 1; i <= configurationCount; ++i)
                     {
-                        objEnvironment = configurations.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, configurations, new object[]{i});
-                        name = Convert.ToString(objEnvironment.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, objEnvironment, null));
+                        vcConfiguration = configurations.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, configurations, new object[]{i});
+                        name = Convert.ToString(vcConfiguration.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, vcConfiguration, null));
                         // Substring match, so "Debug" also matches a name such as "Debug|Win32".
                         if (IndexOfADXString(name, solutionBuild.ActiveConfiguration.Name) >= 0)
                         {
-                            result = Convert.ToString(objEnvironment.GetType().InvokeMember("PrimaryOutput", BindingFlags.GetProperty, null, objEnvironment, null));
+                            result = Convert.ToString(vcConfiguration.GetType().InvokeMember("PrimaryOutput", BindingFlags.GetProperty, null, vcConfiguration, null));
                             break;
                         }
                     }
@@ -385,28 +385,28 @@ namespace ObroVik.Wizard
                     // file on disk.
                     try { project.Save(project.FullName); }
                     catch { }
-                    Property objProperty1 = null;
-                    string fullPath1 = string.Empty, fileName1 = string.Empty;
+                    Property chromeProperty = null;
+                    string chromeFullPath = string.Empty, assemblyName = string.Empty;
                     for (int i = 1; i <= project.Properties.Count; ++i)
                     {
-                        objProperty1 = project.Properties.Item(i);
-                        if (CompareADXStrings(objProperty1.Name, "FULLPATH"))
-                            fullPath1 = (string)objProperty1.Value;
-                        else if (CompareADXStrings(objProperty1.Name, "ASSEMBLYNAME"))
-                            fileName1 = (string)objProperty1.Value;
+                        chromeProperty = project.Properties.Item(i);
+                        if (CompareADXStrings(chromeProperty.Name, "FULLPATH"))
+                            chromeFullPath = (string)chromeProperty.Value;
+                        else if (CompareADXStrings(chromeProperty.Name, "ASSEMBLYNAME"))
+                            assemblyName = (string)chromeProperty.Value;
                     }
                     string chromeOutputPath = GetChromeOutputPath(project.FullName, project.ConfigurationManager.ActiveConfiguration.ConfigurationName);
                     if (chromeOutputPath != string.Empty)
                     {
                         if (Path.IsPathRooted(chromeOutputPath))
-                            result = Path.Combine(chromeOutputPath, Path.GetFileNameWithoutExtension(fileName1) + ".dll");
+                            result = Path.Combine(chromeOutputPath, Path.GetFileNameWithoutExtension(assemblyName) + ".dll");
                         else
                         {
-                            result = Path.GetFullPath(Path.Combine(fullPath1, chromeOutputPath));
-                            result = Path.Combine(result, Path.GetFileNameWithoutExtension(fileName1) + ".dll");
+                            result = Path.GetFullPath(Path.Combine(chromeFullPath, chromeOutputPath));
+                            result = Path.Combine(result, Path.GetFileNameWithoutExtension(assemblyName) + ".dll");
                         }
                     }
-                    else result = Path.Combine(fullPath1, fileName1);
+                    else result = Path.Combine(chromeFullPath, assemblyName);
                     break;
 
                 default:
@@ -478,25 +478,25 @@ namespace ObroVik.Wizard
         /// </summary>
         private void VCRebuild(Project currentProject, SolutionBuild solutionBuild)
         {
-            int count1 = 0;
-            object fileObject = null, toolObject = null;
+            int toolCount = 0;
+            object tools = null, toolObject = null;
 
             object vcProject = currentProject.Object;
             object configurations = vcProject.GetType().InvokeMember("Configurations", BindingFlags.GetProperty, null, vcProject, null);
-            int count = Convert.ToInt32(configurations.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, configurations, null));
-            object objEnvironment;
+            int configurationCount = Convert.ToInt32(configurations.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, configurations, null));
+            object vcConfiguration;
             string name;
-            for (int i = 1; i <= count; ++i)
+            for (int i = 1; i <= configurationCount; ++i)
             {
-                objEnvironment = configurations.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, configurations, new object[]{i});
-                name = Convert.ToString(objEnvironment.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, objEnvironment, null));
+                vcConfiguration = configurations.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, configurations, new object[]{i});
+                name = Convert.ToString(vcConfiguration.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, vcConfiguration, null));
                 if (IndexOfADXString(name, solutionBuild.ActiveConfiguration.Name) >= 0)
                 {
-                    fileObject = objEnvironment.GetType().InvokeMember("Tools", BindingFlags.GetProperty, null, objEnvironment, null);
-                    count1 = Convert.ToInt32(fileObject.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, fileObject, null));
-                    for (int j = 1; j <= count1; ++j)
+                    tools = vcConfiguration.GetType().InvokeMember("Tools", BindingFlags.GetProperty, null, vcConfiguration, null);
+                    toolCount = Convert.ToInt32(tools.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, tools, null));
+                    for (int j = 1; j <= toolCount; ++j)
                     {
-                        toolObject = fileObject.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, fileObject, new object[]{j});
+                        toolObject = tools.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, tools, new object[]{j});
                         if (toolObject is IVCPostBuildEventTool)
                         {
                             if (this.mode == ADXMode.Register)
@@ -516,7 +516,7 @@ namespace ObroVik.Wizard
 
                     vcProject.GetType().InvokeMember("Save", BindingFlags.InvokeMethod, null, vcProject, null);
 					this.registrationProcessStarted = true;
-                    objEnvironment.GetType().InvokeMember("Rebuild", BindingFlags.InvokeMethod, null, objEnvironment, null);
+                    vcConfiguration.GetType().InvokeMember("Rebuild", BindingFlags.InvokeMethod, null, vcConfiguration, null);
                     break;
                 }
             }
@@ -575,11 +575,11 @@ namespace ObroVik.Wizard
                 {
                     // The loader is placed beside the add-in output; any stale copy is deleted
                     // first so the current Loader folder copy wins.
-                    string pseudoReg = Path.GetDirectoryName(this.primaryOutput);
-                    pseudoReg = Path.Combine(pseudoReg, "adxloader.dll");
-                    if (File.Exists(pseudoReg))
+                    string targetLoaderPath = Path.GetDirectoryName(this.primaryOutput);
+                    targetLoaderPath = Path.Combine(targetLoaderPath, "adxloader.dll");
+                    if (File.Exists(targetLoaderPath))
                     {
-                        try { File.Delete(pseudoReg); }
+                        try { File.Delete(targetLoaderPath); }
                         catch { }
                     }
 
@@ -608,14 +608,14 @@ namespace ObroVik.Wizard
                             throw new Exception("Unsupported project type.");
                     }
                     string loaderPath = Path.Combine(this.currentProjectFolder, @"Loader\adxloader.dll");
-                    if (File.Exists(loaderPath) && !File.Exists(pseudoReg))
+                    if (File.Exists(loaderPath) && !File.Exists(targetLoaderPath))
                     {
                         try
                         {
-                            var directoryPath = Path.GetDirectoryName(pseudoReg);
+                            var directoryPath = Path.GetDirectoryName(targetLoaderPath);
                             if (!Directory.Exists(directoryPath))
                                 Directory.CreateDirectory(directoryPath);
-                            File.Copy(loaderPath, pseudoReg);
+                            File.Copy(loaderPath, targetLoaderPath);
                         }
                         catch { }
                     }
@@ -948,12 +948,12 @@ namespace ObroVik.Wizard
                 {
                     // A string table block holds 16 strings and block IDs start at 1, so string 37
                     // lives in block 37/16+1 = 3 at slot 37%16 = 5.
-                    int Id = Convert.ToInt32(id), nRelativePos = Id % 16;
-                    IntPtr hResource = FindResource(this.hDllModule, new IntPtr((Id / 16) + 1), ADXPackage.RT_STRING);
+                    int stringId = Convert.ToInt32(id), slot = stringId % 16;
+                    IntPtr hResource = FindResource(this.hDllModule, new IntPtr((stringId / 16) + 1), ADXPackage.RT_STRING);
                     if (hResource != IntPtr.Zero)
                     {
                         IntPtr pResource = LoadResource(this.hDllModule, hResource);
-                        int byteLength;
+                        int charCount;
                         bool Result = false;
                         IntPtr pStr = pResource;
                         // Each slot is a 16-bit character count followed by that many UTF-16
@@ -963,15 +963,15 @@ namespace ObroVik.Wizard
                         {
                             if (Marshal.ReadInt16(pStr) > 0)
                             {
-                                byteLength = Marshal.ReadInt16(pStr);
-                                if (i == nRelativePos)
+                                charCount = Marshal.ReadInt16(pStr);
+                                if (i == slot)
                                 {
                                     Result = true;
                                     break;
                                 }
                                 // Skip this slot: count * 2 bytes of text plus the 2-byte length
                                 // prefix, e.g. a 10-character string advances 22 bytes.
-                                pStr = new IntPtr(pStr.ToInt32() + byteLength * 2 + 2);
+                                pStr = new IntPtr(pStr.ToInt32() + charCount * 2 + 2);
                             }
                             else pStr = new IntPtr(pStr.ToInt32() + 2);
                         }
@@ -1082,32 +1082,32 @@ namespace ObroVik.Wizard
                 if (this.hDllModule != IntPtr.Zero)
                 {
                     // Same block/slot split as IsStringExists: ID 201 maps to block 13, slot 9.
-                    int val = Convert.ToInt32(id), nRelativePos = val % 16;
-                    IntPtr hResource = FindResource(this.hDllModule, new IntPtr((val / 16) + 1), ADXPackage.RT_STRING);
+                    int stringId = Convert.ToInt32(id), slot = stringId % 16;
+                    IntPtr hResource = FindResource(this.hDllModule, new IntPtr((stringId / 16) + 1), ADXPackage.RT_STRING);
                     if (hResource != IntPtr.Zero)
                     {
                         IntPtr pResource = LoadResource(this.hDllModule, hResource);
-                        int byteLength;
+                        int charCount;
                         IntPtr pStr = pResource;
                         for (int i = 0; i < 16; ++i)
                         {
                             if (Marshal.ReadInt16(pStr) > 0)
                             {
-                                byteLength = Marshal.ReadInt16(pStr);
+                                charCount = Marshal.ReadInt16(pStr);
                                 // Step past the length prefix so pStr points at the first
                                 // character of this slot.
                                 pStr = new IntPtr(pStr.ToInt32() + 2);
-                                if (i == nRelativePos)
+                                if (i == slot)
                                 {
                                     // The count is in characters, so the byte buffer is twice as
                                     // long; resource strings carry no terminator, so the whole
                                     // buffer is the string.
-                                    byte[] buff = new byte[byteLength * 2];
+                                    byte[] buff = new byte[charCount * 2];
                                     Marshal.Copy(pStr, buff, 0, buff.Length);
                                     Result = Encoding.Unicode.GetString(buff, 0, buff.Length);
                                     break;
                                 }
-                                pStr = new IntPtr(pStr.ToInt32() + byteLength * 2);
+                                pStr = new IntPtr(pStr.ToInt32() + charCount * 2);
                             }
                             else pStr = new IntPtr(pStr.ToInt32() + 2);
                         }
@@ -1148,17 +1148,17 @@ namespace ObroVik.Wizard
                     if (hResource != IntPtr.Zero)
                     {
                         IntPtr pResource = LoadResource(this.hDllModule, hResource);
-                        int byteLength;
+                        int charCount;
                         IntPtr pStr = pResource;
                         for (int i = 0; i < 16; ++i)
                         {
                             if (Marshal.ReadInt16(pStr) > 0)
                             {
-                                byteLength = Marshal.ReadInt16(pStr);
+                                charCount = Marshal.ReadInt16(pStr);
                                 // Rebuild the string ID from block and slot: block 3, slot 5 gives
                                 // (3 - 1) * 16 + 5 = 37. Only non-empty slots are listed.
                                 this.objectList.Add(((pName.ToInt32() - 1) * 16 + i).ToString());
-                                pStr = new IntPtr(pStr.ToInt32() + byteLength * 2 + 2);
+                                pStr = new IntPtr(pStr.ToInt32() + charCount * 2 + 2);
                             }
                             else pStr = new IntPtr(pStr.ToInt32() + 2);
                         }
@@ -1205,8 +1205,7 @@ namespace ObroVik.Wizard
             ADXRegisterAutoLoadAttribute autoLoadKey = null;
             ADXInstalledProductRegistrationAttribute installedProduct = null;
 
-            object[] attrs = t.GetCustomAttributes(true);
-            foreach (object attr in attrs)
+            foreach (object attr in t.GetCustomAttributes(true))
             {
                 if (attr is ADXInstalledProductRegistrationAttribute)
                     installedProduct = attr as ADXInstalledProductRegistrationAttribute;
@@ -1250,8 +1249,7 @@ namespace ObroVik.Wizard
             ADXRegisterAutoLoadAttribute autoLoadKey = null;
             ADXInstalledProductRegistrationAttribute installedProduct = null;
 
-            object[] attrs = t.GetCustomAttributes(true);
-            foreach (object attr in attrs)
+            foreach (object attr in t.GetCustomAttributes(true))
             {
                 if (attr is ADXInstalledProductRegistrationAttribute)
                     installedProduct = attr as ADXInstalledProductRegistrationAttribute;
@@ -1398,10 +1396,10 @@ namespace ObroVik.Wizard
             string componentShortName = string.Empty;
             TextWriter log;
 
-            internal RegPkgContext(Hive hive, RegistrationMethod registraterUsing)
+            internal RegPkgContext(Hive hive, RegistrationMethod registrationMethod)
             {
                 this.hive = hive;
-                this.registrationMethod = registraterUsing;
+                this.registrationMethod = registrationMethod;
             }
 
             public override string ComponentPath
@@ -1444,8 +1442,7 @@ namespace ObroVik.Wizard
                 {
 					if (this.codeBase == string.Empty && this.componentType != null)
                     {
-                        Uri codeBasePath = new Uri(this.componentType.Assembly.CodeBase);
-                        this.codeBase = EscapePath(codeBasePath.LocalPath);
+                        this.codeBase = EscapePath(new Uri(this.componentType.Assembly.CodeBase).LocalPath);
                     }
                     return this.codeBase;
                 }

@@ -126,8 +126,7 @@ namespace ObroVik.Wizard {
                                                 string tempFileName = System.IO.Path.Combine(tempFolder, System.IO.Path.GetFileName(primaryOutput));
                                                 if (System.IO.File.Exists(tempFileName)) {
                                                     try {
-                                                        System.Reflection.Assembly assemblyToCheck = System.Reflection.Assembly.LoadFrom(tempFileName);
-                                                        regService.UnregisterAssembly(assemblyToCheck);
+                                                        regService.UnregisterAssembly(System.Reflection.Assembly.LoadFrom(tempFileName));
                                                     }
                                                     catch {
                                                     }
@@ -202,23 +201,23 @@ namespace ObroVik.Wizard {
                     typeGUID = typeToRegister.GUID;
                     progID = regService.GetProgIdForType(typeToRegister);
                     if (typeGUID != System.Guid.Empty && progID != string.Empty) {
-                        using (ADXRegistry rkTypes = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + typeGUID.ToString() + @"}\ProgID", false)) {
-                            if (rkTypes.CurrentKey != null) {
-                                string typeKey_progID = (string)rkTypes.CurrentKey.GetValue(string.Empty, string.Empty);
+                        using (ADXRegistry progIdKey = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + typeGUID.ToString() + @"}\ProgID", false)) {
+                            if (progIdKey.CurrentKey != null) {
+                                string registeredProgID = (string)progIdKey.CurrentKey.GetValue(string.Empty, string.Empty);
                                 // Only a CLSID whose ProgID key names this type is changed, so a
                                 // CLSID registered for something else is not rewritten.
-                                if (CompareADXStrings(typeKey_progID, progID)) {
-                                    using (ADXRegistry rkTypesKey = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + typeGUID.ToString() + @"}\InprocServer32", true)) {
-                                        if (rkTypesKey.CurrentKey != null) {
+                                if (CompareADXStrings(registeredProgID, progID)) {
+                                    using (ADXRegistry inprocServerKey = ADXRegistry.ClassesRoot.OpenKey(@"CLSID\{" + typeGUID.ToString() + @"}\InprocServer32", true)) {
+                                        if (inprocServerKey.CurrentKey != null) {
                                             if (mscoreePath == string.Empty) {
-                                                string str = (string)rkTypesKey.CurrentKey.GetValue(string.Empty, string.Empty);
+                                                string inprocServer = (string)inprocServerKey.CurrentKey.GetValue(string.Empty, string.Empty);
                                                 // Matched on the file name only, ignoring the folder
                                                 // and case.
-                                                if ((str != null) && (str != string.Empty) && (!CompareADXStrings(System.IO.Path.GetFileName(str), "adxloader.dll")))
-                                                    rkTypesKey.CurrentKey.SetValue(string.Empty, System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "mscoree.dll"));
+                                                if ((inprocServer != null) && (inprocServer != string.Empty) && (!CompareADXStrings(System.IO.Path.GetFileName(inprocServer), "adxloader.dll")))
+                                                    inprocServerKey.CurrentKey.SetValue(string.Empty, System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "mscoree.dll"));
                                             }
                                             else {
-                                                rkTypesKey.CurrentKey.SetValue(string.Empty, System.IO.Path.Combine(mscoreePath, "mscoree.dll"));
+                                                inprocServerKey.CurrentKey.SetValue(string.Empty, System.IO.Path.Combine(mscoreePath, "mscoree.dll"));
                                             }
                                         }
                                     }
@@ -354,8 +353,7 @@ namespace ObroVik.Wizard {
                     if (System.IO.Directory.Exists(tempFolder)) {
                         string tempFileName = System.IO.Path.Combine(tempFolder, System.IO.Path.GetFileName(primaryOutput));
                         if (System.IO.File.Exists(tempFileName)) {
-                            System.Reflection.Assembly assemblyToCheck = System.Reflection.Assembly.LoadFrom(tempFileName);
-                            regService.UnregisterAssembly(assemblyToCheck);
+                            regService.UnregisterAssembly(System.Reflection.Assembly.LoadFrom(tempFileName));
                         }
                     }
                 }
@@ -367,7 +365,7 @@ namespace ObroVik.Wizard {
                             else
                                 throw new ApplicationException("The assembly " + primaryAsm.FullName + " contains no eligible types.");
                         }
-                        string Addin_desc = Convert.ToString(addin.GetType().InvokeMember("Description", BindingFlags.GetProperty, null, addin, null));
+                        string description = Convert.ToString(addin.GetType().InvokeMember("Description", BindingFlags.GetProperty, null, addin, null));
                         int loadBehavior = Convert.ToInt32(addin.GetType().InvokeMember("LoadBehavior", BindingFlags.GetProperty, null, addin, null));
                         for (int i = 0x1; i < 1024; i *= 2) {
                             if ((((supportedApps & i) == i) && this.IsHostAppInstalled((ADXOfficeHostApp)i))) {
@@ -375,7 +373,7 @@ namespace ObroVik.Wizard {
                                     using (ADXRegistry rkCU = ADXRegistry.CurrentUser.CreateKey(GetRegKey((ADXOfficeHostApp)i, Progid))) {
                                         if (rkCU.CurrentKey != null) {
                                             rkCU.CurrentKey.SetValue("FriendlyName", (AddinName != string.Empty) ? AddinName : addin.GetType().Name);
-                                            rkCU.CurrentKey.SetValue("Description", Addin_desc);
+                                            rkCU.CurrentKey.SetValue("Description", description);
                                             rkCU.CurrentKey.SetValue("CommandLineSafe", 0);
                                             // The start mode FIRSTSTART is written only to the
                                             // per-user key, never to the HKLM key below.
@@ -391,7 +389,7 @@ namespace ObroVik.Wizard {
                                         using (ADXRegistry rkLM = ADXRegistry.LocalMachine.CreateKey(GetRegKey((ADXOfficeHostApp)i, Progid))) {
                                             if (rkLM.CurrentKey != null) {
                                                 rkLM.CurrentKey.SetValue("FriendlyName", (AddinName != string.Empty) ? AddinName : addin.GetType().Name);
-                                                rkLM.CurrentKey.SetValue("Description", Addin_desc);
+                                                rkLM.CurrentKey.SetValue("Description", description);
                                                 rkLM.CurrentKey.SetValue("CommandLineSafe", 0);
                                                 rkLM.CurrentKey.SetValue("LoadBehavior", loadBehavior);
                                             }
@@ -441,8 +439,7 @@ namespace ObroVik.Wizard {
                 if (System.IO.Directory.Exists(tempFolder)) {
                     string tempFileName = System.IO.Path.Combine(tempFolder, System.IO.Path.GetFileName(primaryOutput));
                     if (System.IO.File.Exists(tempFileName)) {
-                        System.Reflection.Assembly assemblyToCheck = System.Reflection.Assembly.LoadFrom(tempFileName);
-                        regService.UnregisterAssembly(assemblyToCheck);
+                        regService.UnregisterAssembly(System.Reflection.Assembly.LoadFrom(tempFileName));
                     }
                 }
             }
@@ -504,7 +501,7 @@ namespace ObroVik.Wizard {
                     }
                     if (!UseShim) {
                         try {
-                            using (ADXRegistry rkSmartTagActions = ADXRegistry.CurrentUser.CreateKey(@"Software\Microsoft\Office\Common\Smart Tag\Recognizers\" + NativeMethods.ToUpperADXString(recognizerType.GUID.ToString("B")))) {
+                            using (ADXRegistry rkSmartTagRecognizer = ADXRegistry.CurrentUser.CreateKey(@"Software\Microsoft\Office\Common\Smart Tag\Recognizers\" + NativeMethods.ToUpperADXString(recognizerType.GUID.ToString("B")))) {
                             }
                         }
                         catch {

@@ -19,10 +19,10 @@ namespace ObroVik.Wizard {
             string friendlyName = "ADXReg: " + Guid.NewGuid().ToString();
             string fullPath = System.IO.Path.GetFullPath(assemblyfile);
             if (kind == "{8BC9CEB8-8B4A-11D0-8D11-00A0C91BC942}") {
-                string WizardsPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(ADXPrimaryOutput)).Location);
-                string Path = System.IO.Path.Combine(WizardsPath, "ObroVik.RegAddin.2005.exe");
+                string wizardsPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(ADXPrimaryOutput)).Location);
+                string regAddinPath = System.IO.Path.Combine(wizardsPath, "ObroVik.RegAddin.2005.exe");
                 Process p = new Process();
-                p.StartInfo.FileName = Path;
+                p.StartInfo.FileName = regAddinPath;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.RedirectStandardOutput = true;
@@ -32,11 +32,11 @@ namespace ObroVik.Wizard {
                 p.Start();
                 // Reading all output before WaitForExit keeps the child from blocking on a full
                 // output pipe.
-                string sOut = p.StandardOutput.ReadToEnd();
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 p.Close();
-                if (sOut != string.Empty) {
-                    throw new Exception(sOut);
+                if (output != string.Empty) {
+                    throw new Exception(output);
                 }
             }
             else {

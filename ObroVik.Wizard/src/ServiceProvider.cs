@@ -36,9 +36,7 @@ namespace ObroVik.Wizard {
             }
 
             // The type's GUID serves as the service id.
-            object service = this.GetService(serviceType.GUID, serviceType);
-
-            return service;
+            return this.GetService(serviceType.GUID, serviceType);
         }
         public object GetService(Guid guid) {
             return this.GetService(guid, null);
@@ -58,8 +56,8 @@ namespace ObroVik.Wizard {
             IntPtr serviceIntPtr;
             // Only IUnknown is requested; the caller casts the returned object.
             Guid guidService = NativeMethods.IID_IUnknown;
-            int HResult = serviceProvider.QueryService(ref guid, ref guidService, out serviceIntPtr);
-            if (NativeMethods.Succeeded(HResult)) {
+            int hr = serviceProvider.QueryService(ref guid, ref guidService, out serviceIntPtr);
+            if (NativeMethods.Succeeded(hr)) {
                 try {
                     service = Marshal.GetObjectForIUnknown(serviceIntPtr);
                 }
