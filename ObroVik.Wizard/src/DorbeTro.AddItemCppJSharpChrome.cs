@@ -35,12 +35,12 @@ namespace ObroVik.Wizard
 				try
 				{
 					//Add references to a project
-					object prjObject0 = projectItems.ContainingProject.Object;
+					object prjObject = projectItems.ContainingProject.Object;
 									 
 					// The project object is reached by late-bound reflection, so no compile-time
 					// reference to the VC project model is needed. Any member missing at run time
 					// surfaces as an exception caught below.
-					object references =	prjObject0.GetType().InvokeMember("References", System.Reflection.BindingFlags.GetProperty, null, prjObject0, null);
+					object references =	prjObject.GetType().InvokeMember("References", System.Reflection.BindingFlags.GetProperty, null, prjObject, null);
 					references.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, references, new object[]{"Extensibility.dll"});
 					references.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, references, new object[]{"System.Configuration.Install.dll"});
 					// Add returns the new reference object, which is kept only so CopyLocal can be
@@ -58,10 +58,10 @@ namespace ObroVik.Wizard
 			string wizardName = ((string)customParams[0]).Trim();
 			// ManagedExtensions is read from the active configuration, so switching configurations
 			// before running the wizard can change which template pair is chosen.
-			object mp0 = projectItems.ContainingProject.ConfigurationManager.ActiveConfiguration.Object;
+			object activeConfig = projectItems.ContainingProject.ConfigurationManager.ActiveConfiguration.Object;
 			// Every branch below picks between two template ranges depending on whether this value
 			// equals 4. Any other value, including 0, takes the first range.
-			int managedExtensions = System.Convert.ToInt32(mp0.GetType().InvokeMember("ManagedExtensions", System.Reflection.BindingFlags.GetProperty, null, mp0, null));
+			int managedExtensions = System.Convert.ToInt32(activeConfig.GetType().InvokeMember("ManagedExtensions", System.Reflection.BindingFlags.GetProperty, null, activeConfig, null));
 
 			#region OLPROPERTYPAGEWIZ
 			if(NativeMethods.CompareADXStrings(wizardName, "WIZARD_NAME = OLPROPERTYPAGEWIZ"))
@@ -301,9 +301,9 @@ namespace ObroVik.Wizard
 			try
 			{
 				//Add references to a project
-				object prjObject0 = projectItems.ContainingProject.Object;
+				object prjObject = projectItems.ContainingProject.Object;
 									 
-				object references =	prjObject0.GetType().InvokeMember("References", System.Reflection.BindingFlags.GetProperty, null, prjObject0, null);
+				object references =	prjObject.GetType().InvokeMember("References", System.Reflection.BindingFlags.GetProperty, null, prjObject, null);
 				// Each reference is added only when Find returns null, so running the wizard twice
 				// on one project does not add a duplicate.
 				if(references.GetType().InvokeMember("Find", System.Reflection.BindingFlags.InvokeMethod, null, references, new object[]{"Extensibility.dll"}) == null)
@@ -465,10 +465,10 @@ namespace ObroVik.Wizard
 			try
 			{
 				//Add references to a project
-				object prjObject0 = projectItems.ContainingProject.Object;
+				object prjObject = projectItems.ContainingProject.Object;
 				// These references are added unconditionally with no Find check; errors from Add
 				// land in the empty catch below.
-				object references =	prjObject0.GetType().InvokeMember("References", System.Reflection.BindingFlags.GetProperty, null, prjObject0, null);
+				object references =	prjObject.GetType().InvokeMember("References", System.Reflection.BindingFlags.GetProperty, null, prjObject, null);
 				references.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, references, new object[]{"Extensibility.dll"});
 				references.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, references, new object[]{"System.Configuration.Install.dll"});
 				references.GetType().InvokeMember("Add", System.Reflection.BindingFlags.InvokeMethod, null, references, new object[]{"ObroVik.MSO.2005.dll"});
@@ -656,8 +656,8 @@ namespace ObroVik.Wizard
 
 				// The save goes through the VC project object by reflection rather than through
 				// Project.Save as the other add methods do.
-				object mp0 = projectItems.ContainingProject.Object;
-				mp0.GetType().InvokeMember("Save", System.Reflection.BindingFlags.InvokeMethod, null, mp0, null);
+				object prjObject = projectItems.ContainingProject.Object;
+				prjObject.GetType().InvokeMember("Save", System.Reflection.BindingFlags.InvokeMethod, null, prjObject, null);
 				return wizardResult.wizardResultSuccess;
 			}
 			catch(Exception exc)

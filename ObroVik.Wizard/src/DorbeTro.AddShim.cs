@@ -134,9 +134,9 @@ namespace ObroVik.Wizard
                             object Tools = VCConfiguration.GetType().InvokeMember("Tools", BindingFlags.GetProperty, null, VCConfiguration, null);
 
                             object tool = null;
-                            // j holds the tool count, read once before the loop. Tools is also a
+                            // The tool count is read once before the loop. Tools is also a
                             // 1-based collection.
-                            for (int j = Convert.ToInt32(Tools.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, Tools, null)), toolIndex = 1; toolIndex <= j; toolIndex++)
+                            for (int toolCount = Convert.ToInt32(Tools.GetType().InvokeMember("Count", BindingFlags.GetProperty, null, Tools, null)), toolIndex = 1; toolIndex <= toolCount; toolIndex++)
                             {
                                 tool = Tools.GetType().InvokeMember("Item", BindingFlags.InvokeMethod, null, Tools, new object[] { toolIndex });
 
@@ -390,11 +390,11 @@ namespace ObroVik.Wizard
                             VCProject.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, VCProject, new object[] { Path.Combine(prjPath, prjName + ".def") });
                         }
 
-                        object memAllocs = null;
-                        string projectUUID = String.Empty;
-                        string projectUUID2 = string.Empty;
+                        object generatedFilesFilter = null;
+                        string proxyGuid = String.Empty;
+                        string actionProxyGuid = string.Empty;
                         // Each project type writes its own set of .idl, proxy, .rgs, config and
-                        // resource files. Any other type adds only the common files. memAllocs
+                        // resource files. Any other type adds only the common files. generatedFilesFilter
                         // then stays null, so the .bat files written below are not added to the
                         // project.
                         switch (prjType)
@@ -403,12 +403,12 @@ namespace ObroVik.Wizard
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 52 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
                                 // The type library GUID is fresh and used only in the .idl. The
-                                // proxy GUID is kept in projectUUID because the same value must
+                                // proxy GUID is kept in proxyGuid because the same value must
                                 // also appear in Proxy.rgs below; two separate GUIDs there would
                                 // register a class the type library does not describe.
                                 content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
-                                projectUUID = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
-                                content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
+                                proxyGuid = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_PROXY_GUID%", proxyGuid);
 
                                 contentLines = content.Split('\'');
                                 if (contentLines.Length > 0)
@@ -437,7 +437,7 @@ namespace ObroVik.Wizard
 
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 55 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
-                                content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
+                                content = content.Replace("%SAFE_PROXY_GUID%", proxyGuid);
                                 // The .rgs templates are split on ';' rather than on an
                                 // apostrophe. This is probably because registry scripts quote
                                 // values with apostrophes.
@@ -536,12 +536,12 @@ namespace ObroVik.Wizard
                                     // The AddFilter result is the "Generated files" filter. The
                                     // MIDL-produced _i.c files and the registration batch files
                                     // are added to it.
-                                    memAllocs = VCProject.GetType().InvokeMember("AddFilter", BindingFlags.InvokeMethod, null, VCProject, new object[] { "Generated files" });
-                                    if (memAllocs != null)
+                                    generatedFilesFilter = VCProject.GetType().InvokeMember("AddFilter", BindingFlags.InvokeMethod, null, VCProject, new object[] { "Generated files" });
+                                    if (generatedFilesFilter != null)
                                     {
-                                        object memAlloc = memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, @"msaddndr_i.c") });
+                                        object generatedFile = generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, @"msaddndr_i.c") });
 
-                                        object objTmp = memAlloc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, memAlloc, null);
+                                        object objTmp = generatedFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, generatedFile, null);
 
                                         for (int i = 1; i <= 2; i++)
                                         {
@@ -558,9 +558,9 @@ namespace ObroVik.Wizard
                                         // the shim's own .idl output when the project builds.
                                         contentLines = new string[0];
                                         this.WriteStrings(Path.Combine(prjPath, prjName + "_i.c"), contentLines);
-                                        memAlloc = memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, prjName + "_i.c") });
+                                        generatedFile = generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, prjName + "_i.c") });
 
-                                        objTmp = memAlloc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, memAlloc, null);
+                                        objTmp = generatedFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, generatedFile, null);
 
                                         for (int i = 1; i <= 2; i++)
                                         {
@@ -580,8 +580,8 @@ namespace ObroVik.Wizard
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 84 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
                                 content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
-                                projectUUID = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
-                                content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
+                                proxyGuid = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_PROXY_GUID%", proxyGuid);
                                 contentLines = content.Split('\'');
 
                                 if (contentLines.Length > 0)
@@ -609,7 +609,7 @@ namespace ObroVik.Wizard
 
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 55 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
-                                content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
+                                content = content.Replace("%SAFE_PROXY_GUID%", proxyGuid);
                                 contentLines = content.Split(';');
                                 if (contentLines.Length > 0)
                                 {
@@ -687,12 +687,12 @@ namespace ObroVik.Wizard
                                 if (contentLines.Length > 0)
                                 {
                                     this.WriteStrings(Path.Combine(prjPath, @"rtdserver_i.c"), contentLines);
-                                    memAllocs = VCProject.GetType().InvokeMember("AddFilter", BindingFlags.InvokeMethod, null, VCProject, new object[] { "Generated files" });
-                                    if (memAllocs != null)
+                                    generatedFilesFilter = VCProject.GetType().InvokeMember("AddFilter", BindingFlags.InvokeMethod, null, VCProject, new object[] { "Generated files" });
+                                    if (generatedFilesFilter != null)
                                     {
-                                        object memAlloc = memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, @"rtdserver_i.c") });
+                                        object generatedFile = generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, @"rtdserver_i.c") });
 
-                                        object objTmp = memAlloc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, memAlloc, null);
+                                        object objTmp = generatedFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, generatedFile, null);
 
                                         for (int i = 1; i <= 2; i++)
                                         {
@@ -703,9 +703,9 @@ namespace ObroVik.Wizard
 
                                         contentLines = new string[0];
                                         this.WriteStrings(Path.Combine(prjPath, prjName + "_i.c"), contentLines);
-                                        memAlloc = memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, prjName + "_i.c") });
+                                        generatedFile = generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, prjName + "_i.c") });
 
-                                        objTmp = memAlloc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, memAlloc, null);
+                                        objTmp = generatedFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, generatedFile, null);
 
                                         for (int i = 1; i <= 2; i++)
                                         {
@@ -720,18 +720,18 @@ namespace ObroVik.Wizard
 
 
                             // Smart tags need two proxies, a recognizer and an action, so two
-                            // proxy GUIDs are generated. projectUUID goes into
-                            // STRecognizerProxy.rgs and projectUUID2 into STActionProxy.rgs. Both
+                            // proxy GUIDs are generated. proxyGuid goes into
+                            // STRecognizerProxy.rgs and actionProxyGuid into STActionProxy.rgs. Both
                             // must match the GUID1 and GUID2 tokens written into the .idl.
                             case ADXNewProjectType.SmartTags:
                                 // Create the <project>.idl, STRecognizerProxy.cpp, STRecognizerProxy.h, STActionProxy.cpp, STActionProxy.h, STRecognizerProxy.rgs, STActionProxy.rgs, Config.cpp, Config.h, StdAfx.h and <project>.rc files for the smart tags
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 68 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
                                 content = content.Replace("%SAFE_TLB_GUID%", NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
-                                projectUUID = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
-                                content = content.Replace("%SAFE_PROXY_GUID1%", projectUUID);
-                                projectUUID2 = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
-                                content = content.Replace("%SAFE_PROXY_GUID2%", projectUUID2);
+                                proxyGuid = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_PROXY_GUID1%", proxyGuid);
+                                actionProxyGuid = NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString());
+                                content = content.Replace("%SAFE_PROXY_GUID2%", actionProxyGuid);
                                 contentLines = content.Split('\'');
                                 if (contentLines.Length > 0)
                                 {
@@ -776,7 +776,7 @@ namespace ObroVik.Wizard
 
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 73 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
-                                content = content.Replace("%SAFE_PROXY_GUID%", projectUUID);
+                                content = content.Replace("%SAFE_PROXY_GUID%", proxyGuid);
                                 contentLines = content.Split(';');
                                 if (contentLines.Length > 0)
                                 {
@@ -786,7 +786,7 @@ namespace ObroVik.Wizard
 
                                 content = Convert.ToString(utilsObj.GetType().InvokeMember("GetTemplate", BindingFlags.InvokeMethod, null, utilsObj, new object[] { 74 }));
                                 content = content.Replace("%SAFE_PROJECT_NAME%", prjName);
-                                content = content.Replace("%SAFE_PROXY_GUID%", projectUUID2);
+                                content = content.Replace("%SAFE_PROXY_GUID%", actionProxyGuid);
                                 contentLines = content.Split(';');
                                 if (contentLines.Length > 0)
                                 {
@@ -870,13 +870,13 @@ namespace ObroVik.Wizard
                                 if (contentLines.Length > 0)
                                 {
                                     this.WriteStrings(Path.Combine(prjPath, @"mstag_i.c"), contentLines);
-                                    memAllocs = VCProject.GetType().InvokeMember("AddFilter", BindingFlags.InvokeMethod, null, VCProject, new object[] { "Generated files" });
-                                    if (memAllocs != null)
+                                    generatedFilesFilter = VCProject.GetType().InvokeMember("AddFilter", BindingFlags.InvokeMethod, null, VCProject, new object[] { "Generated files" });
+                                    if (generatedFilesFilter != null)
                                     {
 
-                                        object memAlloc = memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, @"mstag_i.c") });
+                                        object generatedFile = generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, @"mstag_i.c") });
 
-                                        object objTmp = memAlloc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, memAlloc, null);
+                                        object objTmp = generatedFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, generatedFile, null);
 
                                         for (int i = 1; i <= 2; i++)
                                         {
@@ -887,9 +887,9 @@ namespace ObroVik.Wizard
 
                                         contentLines = new string[0];
                                         this.WriteStrings(Path.Combine(prjPath, prjName + "_i.c"), contentLines);
-                                        memAlloc = memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, prjName + "_i.c") });
+                                        generatedFile = generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, prjName + "_i.c") });
 
-                                        objTmp = memAlloc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, memAlloc, null);
+                                        objTmp = generatedFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, generatedFile, null);
 
                                         for (int i = 1; i <= 2; i++)
                                         {
@@ -913,8 +913,8 @@ namespace ObroVik.Wizard
                         if (contentLines.Length > 0)
                         {
                             this.WriteStrings(Path.Combine(prjPath, @"StdAfx.cpp"), contentLines);
-                            object objMisc = VCProject.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, VCProject, new object[] { Path.Combine(prjPath, @"StdAfx.cpp") });
-                            object objTmp = objMisc.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, objMisc, null);
+                            object stdAfxFile = VCProject.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, VCProject, new object[] { Path.Combine(prjPath, @"StdAfx.cpp") });
+                            object objTmp = stdAfxFile.GetType().InvokeMember("FileConfigurations", BindingFlags.GetProperty, null, stdAfxFile, null);
 
                             for (int i = 1; i <= 2; i++)
                             {
@@ -944,10 +944,10 @@ namespace ObroVik.Wizard
 
                         // The batch files appear in the project only when one of the project-type
                         // branches created the "Generated files" filter.
-                        if (memAllocs != null)
+                        if (generatedFilesFilter != null)
                         {
-                            memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, @"Pre-Link.bat") });
-                            memAllocs.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, memAllocs, new object[] { Path.Combine(prjPath, @"Post-Build.bat") });
+                            generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, @"Pre-Link.bat") });
+                            generatedFilesFilter.GetType().InvokeMember("AddFile", BindingFlags.InvokeMethod, null, generatedFilesFilter, new object[] { Path.Combine(prjPath, @"Post-Build.bat") });
                         }
                         // The project is saved so the configuration and file changes made through
                         // late binding reach the project file before the shim is handed back.

@@ -115,9 +115,7 @@ namespace ObroVik.Wizard {
 			// assembly\GAC.
 			fullPath = Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), @"..\assembly\GAC"));
 			fullPath = Path.Combine(fullPath, args[0]);
-			string verfolder = args[1];
-			string tokenfolder = args[3];
-			fullPath = Path.Combine(fullPath, verfolder.Split('=')[1] + "__" + tokenfolder.Split('=')[1]);
+			fullPath = Path.Combine(fullPath, args[1].Split('=')[1] + "__" + args[3].Split('=')[1]);
 			fullPath = Path.Combine(fullPath, args[0] + ".dll");
 			return fullPath;
 		}
@@ -129,8 +127,7 @@ namespace ObroVik.Wizard {
 		private string GetDisplayName(string fullName)
 		{
 			fullName = fullName.Replace(" ", string.Empty);
-			string[] args = fullName.Split(',');
-            return args[0];
+            return fullName.Split(',')[0];
 		}
 
 		/// <summary>
@@ -139,7 +136,7 @@ namespace ObroVik.Wizard {
 		/// the GAC. An empty one means an interop assembly is generated with tlbimp. Errors are
 		/// reported through DoError and are not rethrown.
 		/// </summary>
-		private void GeneratePIA(string interopName, string _namespace, ADXProjectLang lang, string piaFullName, object references, string tlbFullPath, string tlbID, int major, int minor, int localID, string snFullPath, bool allowSigh, SortedList piaList)
+		private void GeneratePIA(string interopName, string _namespace, ADXProjectLang lang, string piaFullName, object references, string tlbFullPath, string tlbID, int major, int minor, int localID, string snFullPath, bool allowSign, SortedList piaList)
 		{
 			string displayName;
 			object item = null;
@@ -215,22 +212,22 @@ namespace ObroVik.Wizard {
 				{
                     // Temporary key file used to sign the generated assembly. It is always deleted
                     // in the finally block below.
-                    string sharedDLL = Path.Combine(piaDirectory, "pia.snk");
-                    string tlb = Path.Combine(piaDirectory, interopName);
+                    string keyFile = Path.Combine(piaDirectory, "pia.snk");
+                    string interopPath = Path.Combine(piaDirectory, interopName);
                     // If the generated assembly already exists, the method returns at once.
                     // Nothing is added to the references and nothing is recorded in piaList.
-                    if (File.Exists(tlb))
+                    if (File.Exists(interopPath))
                     {
                         return;
                     }
                     try
 					{
-	                    if (allowSigh)
+	                    if (allowSign)
 	                    {
 	                        // The key file must exist before tlbimp runs, because its path is
 	                        // passed in the /keyfile argument.
 	                        CreateSNKFile(reference, snFullPath, piaDirectory, "pia");
-	                        if (!File.Exists(sharedDLL))
+	                        if (!File.Exists(keyFile))
 	                        {
 	                            throw new ApplicationException("Can't create a new key pair to sign the interop assembly.");
 	                        }
@@ -239,13 +236,13 @@ namespace ObroVik.Wizard {
                         using (System.Diagnostics.Process pr = new System.Diagnostics.Process())
 						{
                             pr.StartInfo.FileName = tlbImpFullName;
-					        if (allowSigh)
+					        if (allowSign)
 					        {
-                                pr.StartInfo.Arguments = "/nologo /silent \"" + tlbFullPath + "\" /keyfile:\"" + sharedDLL + "\" /out:\"" + tlb + "\" /namespace:" + _namespace;
+                                pr.StartInfo.Arguments = "/nologo /silent \"" + tlbFullPath + "\" /keyfile:\"" + keyFile + "\" /out:\"" + interopPath + "\" /namespace:" + _namespace;
                             }
                             else
                             {
-                                pr.StartInfo.Arguments = "/nologo /silent \"" + tlbFullPath + "\" /out:\"" + tlb + "\" /namespace:" + _namespace;
+                                pr.StartInfo.Arguments = "/nologo /silent \"" + tlbFullPath + "\" /out:\"" + interopPath + "\" /namespace:" + _namespace;
                             }
 					        // With shell execution, output is not redirected. WaitForExit blocks
 					        // until tlbimp has finished, so the existence check below sees the
@@ -261,16 +258,16 @@ namespace ObroVik.Wizard {
 					{
 					    // The key is removed even when tlbimp fails or throws, so it does not stay
 					    // in the project folder.
-					    if (File.Exists(sharedDLL))
+					    if (File.Exists(keyFile))
 						{
-					        File.Delete(sharedDLL);
+					        File.Delete(keyFile);
 						}
 					}
 					// tlbimp was run with /silent, so a missing output file is the only sign of
 					// failure here.
-					if (!File.Exists(tlb))
+					if (!File.Exists(interopPath))
 					{
-					    throw new ApplicationException("Can't create the '" + tlb + "' assembly.");
+					    throw new ApplicationException("Can't create the '" + interopPath + "' assembly.");
 					}
 					// Every file in OfficePIAs is considered, not only the one just generated. The
 					// generated assembly is always added. Other assemblies found there are added
@@ -281,7 +278,7 @@ namespace ObroVik.Wizard {
 				        item = null;
 				        if (NativeMethods.CompareADXStrings(Path.GetFileName(files[i]), interopName))
 				        {
-				            item = references.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, references, new object[] {tlb});
+				            item = references.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, references, new object[] {interopPath});
 				            if (item != null)
 				            {
 				                string itemName = Convert.ToString(item.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, item, null));
@@ -289,7 +286,7 @@ namespace ObroVik.Wizard {
 				            }
 				            else
 				            {
-				                throw new ApplicationException("Can't add the '" + tlb + "' assembly to the project.");
+				                throw new ApplicationException("Can't add the '" + interopPath + "' assembly to the project.");
 				            }
 				        }
 				        else
@@ -363,7 +360,7 @@ namespace ObroVik.Wizard {
 		/// Adds interop assemblies for each selected host application. Returns the map of reference
 		/// names to paths. Hosts whose type library FindPIA does not find are skipped.
 		/// </summary>
-		private SortedList AddPIAs(ADXProjectLang lang, ADXOfficeHostApp targetApps, object references, string snFullPath, bool allowSigh)
+		private SortedList AddPIAs(ADXProjectLang lang, ADXOfficeHostApp targetApps, object references, string snFullPath, bool allowSign)
 		{
 			int major;
 			int minor;
@@ -377,82 +374,82 @@ namespace ObroVik.Wizard {
 			{
 			    if (FindPIA("{00020813-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.Excel.dll", "Interop.Excel", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.Excel.dll", "Interop.Excel", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaWord) == ADXOfficeHostApp.ohaWord)
 			{
 			    if (FindPIA("{00020905-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.Word.dll", "Interop.Word", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.Word.dll", "Interop.Word", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaOutlook) == ADXOfficeHostApp.ohaOutlook)
 			{
 			    if (FindPIA("{00062FFF-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.Outlook.dll", "Interop.Outlook", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.Outlook.dll", "Interop.Outlook", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaPowerPoint) == ADXOfficeHostApp.ohaPowerPoint)
 			{
 			    if (FindPIA("{91493440-5A91-11CF-8700-00AA0060263B}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.PowerPoint.dll", "Interop.PowerPoint", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.PowerPoint.dll", "Interop.PowerPoint", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaAccess) == ADXOfficeHostApp.ohaAccess)
 			{
 			    if (FindPIA("{4AFFC9A0-5F99-101B-AF4E-00AA003F0F07}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.Access.dll", "Interop.Access", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.Access.dll", "Interop.Access", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaProject) == ADXOfficeHostApp.ohaProject)
 			{
 			    if (FindPIA("{A7107640-94DF-1068-855E-00DD01075445}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.MSProject.dll", "Interop.MSProject", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.MSProject.dll", "Interop.MSProject", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaFrontPage) == ADXOfficeHostApp.ohaFrontPage)
 			{
 			    if (FindPIA("{3824BCD5-7042-11CE-8E17-0020AF9F9648}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.FrontPage.dll", "Interop.FrontPage", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.FrontPage.dll", "Interop.FrontPage", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaMapPoint) == ADXOfficeHostApp.ohaMapPoint)
 			{
 			    if (FindPIA("{15A40120-24D2-4FDB-8155-5F65FCE7017F}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.MapPoint.dll", "Interop.MapPoint", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.MapPoint.dll", "Interop.MapPoint", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaVisio) == ADXOfficeHostApp.ohaVisio)
 			{
 			    if (FindPIA("{00021A98-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.Visio.dll", "Interop.Visio", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.Visio.dll", "Interop.Visio", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			if ((targetApps & ADXOfficeHostApp.ohaPublisher) == ADXOfficeHostApp.ohaPublisher)
 			{
 			    if (FindPIA("{0002123C-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Interop.Publisher.dll", "Interop.Publisher", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Interop.Publisher.dll", "Interop.Publisher", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			// VBIDE and Office are added whenever at least one host flag is set.
-			if (targetApps != 0)
+			if (targetApps != ADXOfficeHostApp.ohaUnknown)
 			{
 			    if (FindPIA("{0002E157-0000-0000-C000-000000000046}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("VBIDE.dll", "VBIDE", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("VBIDE.dll", "VBIDE", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			    if (FindPIA("{2DF8D04C-5BFA-101B-BDE5-00AA0044DE52}", out tlbFullPath, out tlbID, out major, out minor, out localID, out piaFullName))
 			    {
-			        GeneratePIA("Office.dll", "Office", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSigh, piaList);
+			        GeneratePIA("Office.dll", "Office", lang, piaFullName, references, tlbFullPath, tlbID, major, minor, localID, snFullPath, allowSign, piaList);
 			    }
 			}
 			return piaList;

@@ -22,7 +22,7 @@ namespace ObroVik.Wizard
 	public partial class DorbeTro : EnvDTE.IDTWizard,System.Windows.Forms.IWin32Window 
 		
 	{
-		private string RenderTemplateJSharp(int template, string templateName, string newItemName, string destdir, string projectName, bool shimed, string sdkRoot, string vsVersion)
+		private string RenderTemplateJSharp(int template, string templateName, string newItemName, string destdir, string projectName, bool addShim, string sdkRoot, string vsVersion)
 		{
 		  StreamWriter outStr     = null;
 		  FileStream  outFilestr  = null;
@@ -88,7 +88,7 @@ namespace ObroVik.Wizard
 						  arr[i]=arr[i].Replace("%SAFE_MODULE_NAME%",projectName);
 						  arr[i]=arr[i].Replace("%SAFE_GUID%",NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
 						  arr[i]=arr[i].Replace("%SAFE_PROGID%",projectName + "." + outputFile);
-						  if (shimed)
+						  if (addShim)
 						  {
 							// The shim ProgID is built as project_class + "Shim.Proxy", e.g.
 							// "MyAddin_AddinModule1Shim.Proxy"; it has to match the ProgID of the
@@ -149,7 +149,7 @@ namespace ObroVik.Wizard
 
 				// The shim is added only after the module file exists on disk, so a failed write
 				// never produces a shim project.
-				if (shimed && File.Exists(Path.Combine(destdir, newItemName)))
+				if (addShim && File.Exists(Path.Combine(destdir, newItemName)))
 				{
 					// tGen is passed on to the shim code, and released once that is done.
 					InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.JSharp, projectName, projectItems, outputFile, vsVersion, sdkRoot, tGen);
@@ -185,7 +185,7 @@ namespace ObroVik.Wizard
 
 		}
 
-		private string RenderTemplateChrome(int template, string templateName, string newItemName, string destdir, string projectName, bool shimed, string sdkRoot, string vsVersion)
+		private string RenderTemplateChrome(int template, string templateName, string newItemName, string destdir, string projectName, bool addShim, string sdkRoot, string vsVersion)
 		{
 		  StreamWriter outStr     = null;
 		  FileStream  outFilestr  = null;
@@ -248,7 +248,7 @@ namespace ObroVik.Wizard
 							arr[i]=arr[i].Replace("%SAFE_MODULE_NAME%",projectName);
 							arr[i]=arr[i].Replace("%SAFE_GUID%",NativeMethods.ToUpperADXString(System.Guid.NewGuid().ToString()));
 							arr[i]=arr[i].Replace("%SAFE_PROGID%",projectName + "." + outputFile);
-							if (shimed)
+							if (addShim)
 							{
 							// Same shim ProgID form as the J# branch, written as an Oxygene
 							// assignment with apostrophe-quoted strings; for example
@@ -305,7 +305,7 @@ namespace ObroVik.Wizard
 				outStr.Close();
 				outFilestr.Close();				
 
-				if (shimed && File.Exists(Path.Combine(destdir, newItemName)))
+				if (addShim && File.Exists(Path.Combine(destdir, newItemName)))
 				{
 					InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.Chrome, projectName, projectItems, outputFile, vsVersion, sdkRoot, tGen);
 				}	

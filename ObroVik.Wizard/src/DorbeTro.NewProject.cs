@@ -202,7 +202,7 @@ namespace ObroVik.Wizard
 		/// VB, '^' for Chrome and the apostrophe otherwise, as the item renderers do.
 		/// </summary>
 		private string RenderNewProjectModule(object tGen, int template, ADXProjectLang lang, string fileName, string destdir, string projectName,
-			string nameSpace, ADXNewProjectType prjType, ADXOfficeHostApp targetApps, bool shimed)
+			string nameSpace, ADXNewProjectType prjType, ADXOfficeHostApp targetApps, bool addShim)
 		{
 			string className = Path.GetFileNameWithoutExtension(fileName);
 			char separator = (lang == ADXProjectLang.VB) ? ';' : (lang == ADXProjectLang.Chrome) ? '^' : '\'';
@@ -210,13 +210,13 @@ namespace ObroVik.Wizard
 
 			// The add-in names its shim's ProgID; a smart-tag module says it is loaded by a shim.
 			string shimLine = string.Empty;
-			if (shimed && prjType == ADXNewProjectType.Addin)
+			if (addShim && prjType == ADXNewProjectType.Addin)
 			{
 				string shimProgID = projectName + "Shim.Proxy";
 				shimLine = new string[] { "this.ShimProgID = \"" + shimProgID + "\";", "Me.ShimProgID = \"" + shimProgID + "\"",
 					"this->ShimProgID = S\"" + shimProgID + "\";", "this.set_ShimProgID(\"" + shimProgID + "\");", "self.ShimProgID := '" + shimProgID + "';" }[(int)lang];
 			}
-			else if (shimed && prjType == ADXNewProjectType.SmartTags)
+			else if (addShim && prjType == ADXNewProjectType.SmartTags)
 				shimLine = new string[] { "this.UseShim = true;", "Me.UseShim = True", "this->UseShim = true;", "this.set_UseShim(true);", "self.UseShim := true;" }[(int)lang];
 
 			for (int i = 0; i < arr.Length; i++)

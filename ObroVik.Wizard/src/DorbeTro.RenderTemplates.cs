@@ -17,7 +17,7 @@ namespace ObroVik.Wizard
 		/// NativeMethods.DoError.
 		/// </summary>
 		private string RenderTemplateCSharp(int template, string templateName, string newItemName,
-			string destdir, string projectName, bool shimed, string sdkRoot, string vsVersion, object[] parameters)
+			string destdir, string projectName, bool addShim, string sdkRoot, string vsVersion, object[] parameters)
 		{
 			FileStream fsOutput = null;
 			StreamWriter srOutput = null;
@@ -27,10 +27,10 @@ namespace ObroVik.Wizard
 			{
 				// The generator is late-bound through its ProgID, so every call below goes through
 				// InvokeMember and is checked only at run time.
-				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
-				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
+				Type generatorType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				if (generatorType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
-				TemplateGenerator = Activator.CreateInstance(objClassType);
+				TemplateGenerator = Activator.CreateInstance(generatorType);
 				// check activation
 				if (Convert.ToInt32(TemplateGenerator.GetType().InvokeMember("IsRegistered",
 					BindingFlags.InvokeMethod, null, TemplateGenerator, null)) == 2) throw new Exception("ObroVik library is not activated!");
@@ -56,7 +56,7 @@ namespace ObroVik.Wizard
 				// WriteLine later emits each piece as its own line, so apostrophes never reach the
 				// output file.
 				string[] strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
-							BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template})).Split('\'');
+							BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{template})).Split('\'');
 				// Convert.ToString turns a null template into "", and Split still yields one
 				// element. An empty template therefore produces a file with a single blank line.
 				if (strTemplate.Length > 0)
@@ -83,7 +83,7 @@ namespace ObroVik.Wizard
 								// The shim ProgID joins project and class with an underscore. For
 								// example, "MyAddin" and "Module1" give
 								// "MyAddin_Module1Shim.Proxy".
-								if (shimed)
+								if (addShim)
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "this.ShimProgID = \"" + projectName + "_" + SAFE_CLASS_NAME + "Shim.Proxy\";");
 								else
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", string.Empty);
@@ -136,7 +136,7 @@ namespace ObroVik.Wizard
 					fsOutput.Close();
 					// The shim project is added only for shimmed add-ins, and only once the
 					// generated file is confirmed on disk.
-					if (shimed)
+					if (addShim)
 						if (File.Exists(Path.Combine(destdir, newItemName)))
 							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.CSharp, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
@@ -163,7 +163,7 @@ namespace ObroVik.Wizard
 		/// template on ';' instead of the apostrophe.
 		/// </summary>
 		private string RenderTemplateVB(int template, string templateName, string newItemName,
-			string destdir, string projectName, bool shimed, string sdkRoot, string vsVersion)
+			string destdir, string projectName, bool addShim, string sdkRoot, string vsVersion)
 		{
 			FileStream fsOutput = null;
 			StreamWriter srOutput = null;
@@ -171,10 +171,10 @@ namespace ObroVik.Wizard
 
 			try
 			{
-				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
-				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
+				Type generatorType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				if (generatorType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
-				TemplateGenerator = Activator.CreateInstance(objClassType);
+				TemplateGenerator = Activator.CreateInstance(generatorType);
 				// check activation
 				if (Convert.ToInt32(TemplateGenerator.GetType().InvokeMember("IsRegistered",
 					BindingFlags.InvokeMethod, null, TemplateGenerator, null)) == 2) throw new Exception("ObroVik library is not activated!");
@@ -183,7 +183,7 @@ namespace ObroVik.Wizard
 				// Splitting on ';' keeps apostrophes in the VB output, and the "'AddinModule"
 				// rename further down depends on that.
 				string[] strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
-							BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template})).Split(';');
+							BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{template})).Split(';');
 				if (strTemplate.Length > 0)
 				{
 					for (int i = 0; i < strTemplate.Length; i++)
@@ -202,7 +202,7 @@ namespace ObroVik.Wizard
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_MODULE_NAME%", projectName);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
-								if (shimed)
+								if (addShim)
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "Me.ShimProgID = \"" + projectName + "_" + SAFE_CLASS_NAME + "Shim.Proxy\"");
 								else
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", string.Empty);
@@ -246,7 +246,7 @@ namespace ObroVik.Wizard
 					}
 					srOutput.Close();
 					fsOutput.Close();
-					if (shimed)
+					if (addShim)
 						if (File.Exists(Path.Combine(destdir, newItemName)))
 							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.VB, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);
@@ -272,7 +272,7 @@ namespace ObroVik.Wizard
 		/// implementation renderer does that.
 		/// </summary>
 		private string RenderTemplateCpp(int template70, int template71, string templateName, string newItemName,
-			string destdir, string projectName, bool shimed, string sdkRoot, string vsVersion)
+			string destdir, string projectName, bool addShim, string sdkRoot, string vsVersion)
 		{
 			FileStream fsOutput = null;
 			StreamWriter srOutput = null;
@@ -280,10 +280,10 @@ namespace ObroVik.Wizard
 
 			try
 			{
-				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
-				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
+				Type generatorType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				if (generatorType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
-				TemplateGenerator = Activator.CreateInstance(objClassType);
+				TemplateGenerator = Activator.CreateInstance(generatorType);
 				// check activation
 				if (Convert.ToInt32(TemplateGenerator.GetType().InvokeMember("IsRegistered",
 					BindingFlags.InvokeMethod, null, TemplateGenerator, null)) == 2) throw new Exception("ObroVik library is not activated!");
@@ -298,10 +298,10 @@ namespace ObroVik.Wizard
 				if (NativeMethods.CompareADXStrings(vsVersion, "7.1") ||
 					NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 					strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
-						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template71})).Split('\'');
+						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{template71})).Split('\'');
 				else
 					strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
-						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template70})).Split('\'');
+						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{template70})).Split('\'');
 
 				if (strTemplate.Length > 0)
 				{
@@ -320,7 +320,7 @@ namespace ObroVik.Wizard
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_MODULE_NAME%", projectName);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_GUID%", NativeMethods.ToUpperADXString(Guid.NewGuid().ToString()));
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_PROGID%", projectName + "." + SAFE_CLASS_NAME);
-								if (shimed)
+								if (addShim)
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "this->ShimProgID = S\"" + projectName + "_" + SAFE_CLASS_NAME + "Shim.Proxy\";");
 								else
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "");
@@ -390,7 +390,7 @@ namespace ObroVik.Wizard
 		/// references to the header produced by RenderTemplateCpp in step.
 		/// </summary>
 		private string RenderImplTemplateCpp(int template70, int template71, string templateName, string newItemName,
-			string destdir, string projectName, bool shimed, string sdkRoot, string vsVersion)
+			string destdir, string projectName, bool addShim, string sdkRoot, string vsVersion)
 		{
 			FileStream fsOutput = null;
 			StreamWriter srOutput = null;
@@ -398,10 +398,10 @@ namespace ObroVik.Wizard
 
 			try
 			{
-				Type objClassType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
-				if (objClassType == null) throw new Exception("Class TemplateGenerator is not registered.");
+				Type generatorType = Com.GetTypeFromProgID("OBDELIXUtils.TemplateGenerator");
+				if (generatorType == null) throw new Exception("Class TemplateGenerator is not registered.");
 
-				TemplateGenerator = Activator.CreateInstance(objClassType);
+				TemplateGenerator = Activator.CreateInstance(generatorType);
 				// check activation
 				if (Convert.ToInt32(TemplateGenerator.GetType().InvokeMember("IsRegistered",
 					BindingFlags.InvokeMethod, null, TemplateGenerator, null)) == 2) throw new Exception("ObroVik library is not activated!");
@@ -412,10 +412,10 @@ namespace ObroVik.Wizard
 				if (NativeMethods.CompareADXStrings(vsVersion, "7.1") ||
 					NativeMethods.CompareADXStrings(vsVersion, "8.0"))
 					strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
-						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template71})).Split('\'');
+						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{template71})).Split('\'');
 				else
 					strTemplate = Convert.ToString(TemplateGenerator.GetType().InvokeMember("GetTemplate",
-						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{(int)template70})).Split('\'');
+						BindingFlags.InvokeMethod, null, TemplateGenerator, new object[]{template70})).Split('\'');
 
 				if (strTemplate.Length > 0)
 				{
@@ -430,7 +430,7 @@ namespace ObroVik.Wizard
 							case "WIZARD_NAME = ADDINMODULEWIZ":
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_NAMESPACE_NAME%", SAFE_NAMESPACE_NAME);
 								strTemplate[i] = strTemplate[i].Replace("%SAFE_MODULE_NAME%", projectName);
-								if (shimed)
+								if (addShim)
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "this->ShimProgID = S\"" + projectName + "_" + SAFE_CLASS_NAME + "Shim.Proxy\";");
 								else
 									strTemplate[i] = strTemplate[i].Replace("%SAFE_SHIMPROGID_PROPERTY%", "");
@@ -482,7 +482,7 @@ namespace ObroVik.Wizard
 					fsOutput.Close();
 					// The shim project is added from the implementation renderer, after the .cpp
 					// file exists on disk.
-					if (shimed)
+					if (addShim)
 						if (File.Exists(Path.Combine(destdir, newItemName)))
 							InsertShimProject(ADXNewProjectType.Addin, ADXProjectLang.CPP, projectName, this.projectItems,
 								SAFE_CLASS_NAME, vsVersion, sdkRoot, TemplateGenerator);

@@ -253,17 +253,17 @@ namespace ObroVik.Wizard
                         string prjKind = "";
                         // DTE collections are 1-based, hence the loop from 1 to Count inclusive.
                         // The first project whose name matches wins.
-                        for (int i = 1; i <= ((_Solution)((_DTE)application).Solution).Projects.Count; i++)
+                        for (int i = 1; i <= ((_DTE)application).Solution.Projects.Count; i++)
                         {
-                            if (((_Solution)((_DTE)application).Solution).Projects.Item(i).Name == projName)
+                            if (((_DTE)application).Solution.Projects.Item(i).Name == projName)
                             {
-                                prjKind = ((_Solution)((_DTE)application).Solution).Projects.Item(i).Kind;
+                                prjKind = ((_DTE)application).Solution.Projects.Item(i).Kind;
 
                                 // If the supplied ProjectItems belong to a different parent, they
                                 // are replaced with the matched project's root ProjectItems. The
                                 // new item then lands in that project.
-                                if (projectItems.Parent != ((_Solution)((_DTE)application).Solution).Projects.Item(i))
-                                    projectItems = ((_Solution)((_DTE)application).Solution).Projects.Item(i).ProjectItems;
+                                if (projectItems.Parent != ((_DTE)application).Solution.Projects.Item(i))
+                                    projectItems = ((_DTE)application).Solution.Projects.Item(i).ProjectItems;
                                 break;
                             }
                         }
@@ -368,11 +368,11 @@ namespace ObroVik.Wizard
                 }
                 if (refs.GetType().InvokeMember("Find", BindingFlags.InvokeMethod, null, refs, new object[] { "ObroVik.MSO.2005.dll" }) == null)
                 {
-                    object newRef1 = refs.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, refs, new object[] { "ObroVik.MSO.2005.dll" });
+                    object objMsoRef = refs.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, refs, new object[] { "ObroVik.MSO.2005.dll" });
                     // For this library the new reference is set to not copy locally and to not
                     // require a specific version.
-                    newRef1.GetType().InvokeMember("CopyLocal", BindingFlags.SetProperty, null, newRef1, new object[] { false });
-                    newRef1.GetType().InvokeMember("SpecificVersion", BindingFlags.SetProperty, null, newRef1, new object[] { false });
+                    objMsoRef.GetType().InvokeMember("CopyLocal", BindingFlags.SetProperty, null, objMsoRef, new object[] { false });
+                    objMsoRef.GetType().InvokeMember("SpecificVersion", BindingFlags.SetProperty, null, objMsoRef, new object[] { false });
                 }
             }
             catch {}
@@ -470,9 +470,9 @@ namespace ObroVik.Wizard
                 }
                 if (refs.GetType().InvokeMember("Find", BindingFlags.InvokeMethod, null, refs, new object[] { "ObroVik.MSO.2005.dll" }) == null)
                 {
-                    object newRef1 = refs.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, refs, new object[] { "ObroVik.MSO.2005.dll" });
-                    newRef1.GetType().InvokeMember("CopyLocal", BindingFlags.SetProperty, null, newRef1, new object[] { false });
-                    newRef1.GetType().InvokeMember("SpecificVersion", BindingFlags.SetProperty, null, newRef1, new object[] { false });
+                    object objMsoRef = refs.GetType().InvokeMember("Add", BindingFlags.InvokeMethod, null, refs, new object[] { "ObroVik.MSO.2005.dll" });
+                    objMsoRef.GetType().InvokeMember("CopyLocal", BindingFlags.SetProperty, null, objMsoRef, new object[] { false });
+                    objMsoRef.GetType().InvokeMember("SpecificVersion", BindingFlags.SetProperty, null, objMsoRef, new object[] { false });
                 }
             }
             catch {}
