@@ -312,20 +312,20 @@ namespace ADXModuleWizForm
             // Assigning TbName fires TbName_TextChanged, which fills TbProgID and LbFullLocation,
             // so the ProgID follows the default name before any user edit.
             this.TbName.Text = DefaultName;
-			int c = 1;
-			string FPath;
+			int suffix = 1;
+			string baseName;
 
             if (System.String.Compare(get_Location(), "") != 0)
             {
-                FPath = this.TbName.Text;
+                baseName = this.TbName.Text;
 
                 // Appends 1, 2, 3... to the original name until <location>\<name> is not an
                 // existing folder, e.g. "MyAddin" becomes "MyAddin2" when MyAddin and MyAddin1
                 // exist. Each assignment re-runs TbName_TextChanged.
                 while (System.IO.Directory.Exists(get_Location()))
                 {
-                    this.TbName.Text = FPath + c.ToString();
-                    c = c + 1;
+                    this.TbName.Text = baseName + suffix.ToString();
+                    suffix = suffix + 1;
                 }
             }
 		}
@@ -339,9 +339,9 @@ namespace ADXModuleWizForm
 			DirDialog.Initialized += new System.EventHandler(FolderBrowser_Initialized);
 			DirDialog.Title = "Project Location";
 			DirDialog.BrowseFlags = ShellFolderBrowser.TBrowseFlags.dlgAllowCreateDir | ShellFolderBrowser.TBrowseFlags.dlgOnlyFileSystem | ShellFolderBrowser.TBrowseFlags.dlgEditBox | ShellFolderBrowser.TBrowseFlags.dlgShowWarning;
-			ShellFolderBrowser.TNullWindow FBrowserOwner = new ShellFolderBrowser.TNullWindow();
+			ShellFolderBrowser.TNullWindow browserOwner = new ShellFolderBrowser.TNullWindow();
 
-            if (DirDialog.ShowDialog(FBrowserOwner))
+            if (DirDialog.ShowDialog(browserOwner))
             {
                 // Changing TbLocation here re-runs the name uniqueness check for the new folder.
                 this.TbLocation.Text = DirDialog.FolderPath;
@@ -434,7 +434,7 @@ namespace ADXModuleWizForm
                         RegKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\ObroVik\\RunTimeData\\ADXNETWiz_D2006");
                         if (RegKey != null)
                         {
-                            RegKey.SetValue("ProjectLocation", (System.Object) this.TbLocation.Text.Trim());
+                            RegKey.SetValue("ProjectLocation", this.TbLocation.Text.Trim());
                             RegKey.Close();
                         }
                     }
@@ -458,17 +458,17 @@ namespace ADXModuleWizForm
 		
 		private void TbLocation_TextChanged(object sender, System.EventArgs e)
 		{
-			int c = 1;
+			int suffix = 1;
 			if (System.String.Compare(get_Location(), "") != 0)
 			{
-				string FPath = get_Name();
+				string baseName = get_Name();
 
 				// The loop always restarts from the current name less any extension, so an already
 				// numbered name gains a further suffix, e.g. "MyAddin1" becomes "MyAddin11".
 				while (System.IO.Directory.Exists(get_Location()))
 				{
-					TbName.Text = FPath + c.ToString();
-					c = c + 1;
+					TbName.Text = baseName + suffix.ToString();
+					suffix = suffix + 1;
 				}
 			}
 			LbFullLocation.Text = System.IO.Path.Combine(TbLocation.Text, get_Name() + "\\" + get_Name() + ".bdsproj");

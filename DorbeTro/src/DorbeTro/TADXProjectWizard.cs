@@ -17,22 +17,22 @@ namespace DorbeTro
 		
 		[System.CLSCompliant(false)]
 		[ComVisible(false)]
-		public class bp : Borland.Delphi.TClass
+		public class Meta : Borland.Delphi.TClass
 		{
-			public static TADXProjectWizard.bp en = new TADXProjectWizard.bp();
-			public  bp()
+			public static TADXProjectWizard.Meta Instance = new TADXProjectWizard.Meta();
+			public  Meta()
 			{
 				base.FInstanceTypeHandle = typeof(TADXProjectWizard).TypeHandle;
 			}
 			
-			static  bp()
+			static  Meta()
 			{
 				// Makes sure the outer class's static setup has run before this type's static
 				// instance is used.
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof (TADXProjectWizard).TypeHandle);
 			}
 			
-			public virtual object __n44d8890f883820620ec58307(int Wizard)
+			public virtual object Create(int Wizard)
 			{
 				object result = new TADXProjectWizard(Wizard);
 				return result;
@@ -71,9 +71,9 @@ namespace DorbeTro
 			IOTASplashScreenService splashScreenService = ADXOTAUtils.GetSplashScreenService();
 			splashScreenService.StatusMessage("Loading ObroVik .NET");
 			// The bitmap may be IntPtr.Zero if the resource is missing, and it is passed on as is.
-			splashScreenService.AddPluginBitmap("ObroVik .NET", GetAddinBitmap(TADXProjectWizard.bp.en), false, "", "");
+			splashScreenService.AddPluginBitmap("ObroVik .NET", GetAddinBitmap(TADXProjectWizard.Meta.Instance), false, "", "");
 			IOTAAboutBoxService aboutBoxService = ADXOTAUtils.GetAboutBoxService();
-			aboutBoxService.AddPluginInfo("ObroVik .NET v" + Assembly.GetExecutingAssembly().GetName().Version.ToString(), "Copyright (C) Example Software.\r\n" + "All Rights Reserved.", GetAddinBitmap(TADXProjectWizard.bp.en), false, "", "");
+			aboutBoxService.AddPluginInfo("ObroVik .NET v" + Assembly.GetExecutingAssembly().GetName().Version.ToString(), "Copyright (C) Example Software.\r\n" + "All Rights Reserved.", GetAddinBitmap(TADXProjectWizard.Meta.Instance), false, "", "");
 			IOTAWizardService wizardService = ADXOTAUtils.GetWizardService();
 			int Wizard;
 			Wizard = 0;
@@ -87,18 +87,18 @@ namespace DorbeTro
 			}
 			while(!(Wizard == 4));
 			IOTAMainMenuService mainMenuService = ADXOTAUtils.GetMainMenuService();
-			IOTAMenuItem unregister;
+			IOTAMenuItem menuItem;
 			// Without a main menu service the register and unregister items are skipped, and the
 			// wizards still work.
 			if (mainMenuService != null)
 			{
-				unregister = mainMenuService.AddMenuItem("RunParametersItem", OTAMenuItemLocation.otamlAfter, "OBDELIXUnregister", "Unregister OBDELIX project");
+				menuItem = mainMenuService.AddMenuItem("RunParametersItem", OTAMenuItemLocation.otamlAfter, "OBDELIXUnregister", "Unregister OBDELIX project");
 				// Both items start disabled. Nothing in this class enables them.
-				unregister.Enabled = false;
-				unregister.Executed += new EventHandler(DorbeTro.Units.DorbeTro.UnregisterMenuItem);
-				unregister = mainMenuService.AddMenuItem("RunParametersItem", OTAMenuItemLocation.otamlAfter, "OBDELIXRegister", "Register OBDELIX project");
-				unregister.Enabled = false;
-				unregister.Executed += new EventHandler(DorbeTro.Units.DorbeTro.RegisterMenuItem);
+				menuItem.Enabled = false;
+				menuItem.Executed += new EventHandler(DorbeTro.Units.DorbeTro.UnregisterMenuItem);
+				menuItem = mainMenuService.AddMenuItem("RunParametersItem", OTAMenuItemLocation.otamlAfter, "OBDELIXRegister", "Register OBDELIX project");
+				menuItem.Enabled = false;
+				menuItem.Executed += new EventHandler(DorbeTro.Units.DorbeTro.RegisterMenuItem);
 			}
 			IOTAService service = ADXOTAUtils.GetService();
 			if (service != null)
@@ -113,7 +113,7 @@ namespace DorbeTro
 		/// Returns IntPtr.Zero when the embedded bitmap resource is absent. Otherwise it returns a
 		/// new GDI bitmap handle, and each call creates another one.
 		/// </summary>
-		public static IntPtr GetAddinBitmap(TADXProjectWizard.bp Self)
+		public static IntPtr GetAddinBitmap(TADXProjectWizard.Meta Self)
 		{
 			IntPtr result = IntPtr.Zero;
 			Stream wizImage = Assembly.GetExecutingAssembly().GetManifestResourceStream("ADXCOMAdd-in256.bmp");
@@ -175,16 +175,16 @@ namespace DorbeTro
 							{
 								Directory.CreateDirectory(OBDELIXModuleWizForm.get_Location());
 							}
-							string unitData;
-							string arguments;
+							string projectSource;
+							string moduleSource;
 							// Placeholders are plain text replacements. For example, with Name
 							// "MyAddin", "[!Project]" becomes "MyAddin" in the project template.
-							unitData = GetTemplate(templateGenerator, ProjectTemplate);
-							arguments = GetTemplate(templateGenerator, AddinModuleTemplate);
-							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
-							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
-							arguments = arguments.Replace("[!ModuleName]", OBDELIXModuleWizForm.get_Name());
-							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
+							projectSource = GetTemplate(templateGenerator, ProjectTemplate);
+							moduleSource = GetTemplate(templateGenerator, AddinModuleTemplate);
+							projectSource = projectSource.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
+							moduleSource = moduleSource.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
+							moduleSource = moduleSource.Replace("[!ModuleName]", OBDELIXModuleWizForm.get_Name());
+							moduleSource = moduleSource.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
 							IOTAModuleServices moduleService = ADXOTAUtils.GetModuleServices();
 							if (moduleService == null)
 							{
@@ -203,7 +203,7 @@ namespace DorbeTro
 							}
 							// The references and file name below go to whatever ActiveProject is
 							// after this call.
-							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
+							moduleService.CreateModule(new TADXProjectCreator(projectSource, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
 							IOTAProjectGroup projectGroup = moduleService.MainProjectGroup;
 							IOTADotNetProject project;
 							if (projectGroup != null)
@@ -240,8 +240,7 @@ namespace DorbeTro
 							// "C:\Work\MyAddin.bdsproj".
 							if (projectGroup != null)
 							{
-								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.get_Location()));
-								UnitsAddIn.Save(false, true);
+								moduleService.CreateModule(new TADXUnitCreator(this.FWizard, moduleSource, OBDELIXModuleWizForm.get_Location())).Save(false, true);
 								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name() + ".bdsproj");
 								projectGroup.ActiveProject.Save(false, true);
 							}
@@ -278,8 +277,7 @@ namespace DorbeTro
 								// at this point.
 								unitCreator.UnitData = unitCreator.UnitData.Replace("[!ProgID]", Path.GetFileNameWithoutExtension(projectGroup.ActiveProject.ProjectOptions.TargetName) + "." + Path.GetFileNameWithoutExtension(unitCreator.ImplFileName));
 								unitCreator.UnitData = unitCreator.UnitData.Replace("[!Unit]", Path.GetFileNameWithoutExtension(unitCreator.ImplFileName));
-								IOTAModule UnitsAddIn = moduleService.CreateModule(unitCreator);
-								UnitsAddIn.Save(false, true);
+								moduleService.CreateModule(unitCreator).Save(false, true);
 							}
 						}
 					}
@@ -300,13 +298,13 @@ namespace DorbeTro
 							{
 								Directory.CreateDirectory(OBDELIXModuleWizForm.get_Location());
 							}
-							string unitData;
-							string arguments;
-							unitData = GetTemplate(templateGenerator, ProjectTemplate);
-							arguments = GetTemplate(templateGenerator, RTDModuleTemplate);
-							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
-							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
-							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
+							string projectSource;
+							string moduleSource;
+							projectSource = GetTemplate(templateGenerator, ProjectTemplate);
+							moduleSource = GetTemplate(templateGenerator, RTDModuleTemplate);
+							projectSource = projectSource.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
+							moduleSource = moduleSource.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
+							moduleSource = moduleSource.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
 							IOTAModuleServices moduleService = ADXOTAUtils.GetModuleServices();
 							if (moduleService == null)
 							{
@@ -320,7 +318,7 @@ namespace DorbeTro
 									throw new System.ApplicationException(DorbeTro.Units.DorbeTro.WizardLongNames[this.FWizard] + " error. Failed to create a default project group.");
 								}
 							}
-							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
+							moduleService.CreateModule(new TADXProjectCreator(projectSource, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
 							IOTAProjectGroup projectGroup = moduleService.MainProjectGroup;
 							IOTADotNetProject project;
 							if (projectGroup != null)
@@ -349,8 +347,7 @@ namespace DorbeTro
 							}
 							if (projectGroup != null)
 							{
-								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.get_Location()));
-								UnitsAddIn.Save(false, true);
+								moduleService.CreateModule(new TADXUnitCreator(this.FWizard, moduleSource, OBDELIXModuleWizForm.get_Location())).Save(false, true);
 								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name() + ".bdsproj");
 								projectGroup.ActiveProject.Save(false, true);
 							}
@@ -380,17 +377,17 @@ namespace DorbeTro
 							{
 								Directory.CreateDirectory(OBDELIXModuleWizForm.get_Location());
 							}
-							string unitData;
-							string arguments;
+							string projectSource;
+							string moduleSource;
 							string resources;
-							unitData = GetTemplate(templateGenerator, ProjectTemplate);
-							arguments = GetTemplate(templateGenerator, SmartTagModuleTemplate);
+							projectSource = GetTemplate(templateGenerator, ProjectTemplate);
+							moduleSource = GetTemplate(templateGenerator, SmartTagModuleTemplate);
 							resources = GetTemplate(templateGenerator, SmartTagResourceTemplate);
-							unitData = unitData.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
-							arguments = arguments.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
-							arguments = arguments.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
-							arguments = arguments.Replace("[!ProjectNameToLower]", OBDELIXModuleWizForm.get_Name().ToLower());
-							arguments = arguments.Replace("[!ProjectName]", OBDELIXModuleWizForm.get_Name());
+							projectSource = projectSource.Replace("[!Project]", OBDELIXModuleWizForm.get_Name());
+							moduleSource = moduleSource.Replace("[!Guid]", OBDELIXModuleWizForm.get_Guid());
+							moduleSource = moduleSource.Replace("[!ProgID]", OBDELIXModuleWizForm.get_ProgID());
+							moduleSource = moduleSource.Replace("[!ProjectNameToLower]", OBDELIXModuleWizForm.get_Name().ToLower());
+							moduleSource = moduleSource.Replace("[!ProjectName]", OBDELIXModuleWizForm.get_Name());
 							// Two separate calls give two different GUIDs for the two
 							// placeholders.
 							resources = resources.Replace("[!Guid1]", Guid.NewGuid().ToString().ToUpper());
@@ -408,7 +405,7 @@ namespace DorbeTro
 									throw new System.ApplicationException(DorbeTro.Units.DorbeTro.WizardLongNames[this.FWizard] + " error. Failed to create a default project group.");
 								}
 							}
-							IOTAModule addIn = moduleService.CreateModule(new TADXProjectCreator(unitData, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
+							moduleService.CreateModule(new TADXProjectCreator(projectSource, OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name()));
 							IOTAProjectGroup projectGroup = moduleService.MainProjectGroup;
 							IOTADotNetProject project;
 							if (projectGroup != null)
@@ -440,16 +437,16 @@ namespace DorbeTro
 								// The resource unit is built with FWizard + 1, which is 4, so the
 								// unit creator must accept that index as well. It is saved and
 								// closed before the main unit is created.
-								IOTAModule ResourcesAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard + 1, resources, OBDELIXModuleWizForm.get_Location()));
-								ResourcesAddIn.Save(false, true);
-								ResourcesAddIn.Close(true);
-								IOTAModule UnitsAddIn = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, arguments, OBDELIXModuleWizForm.get_Location()));
-								UnitsAddIn.Save(false, true);
+								IOTAModule resourceModule = moduleService.CreateModule(new TADXUnitCreator(this.FWizard + 1, resources, OBDELIXModuleWizForm.get_Location()));
+								resourceModule.Save(false, true);
+								resourceModule.Close(true);
+								IOTAModule unitModule = moduleService.CreateModule(new TADXUnitCreator(this.FWizard, moduleSource, OBDELIXModuleWizForm.get_Location()));
+								unitModule.Save(false, true);
 								projectGroup.ActiveProject.FileName = Path.Combine(OBDELIXModuleWizForm.get_Location(), OBDELIXModuleWizForm.get_Name() + ".bdsproj");
 								projectGroup.ActiveProject.Save(false, true);
 								// Only the smart tag wizard brings its main unit to the front
 								// after saving.
-								UnitsAddIn.Show();
+								unitModule.Show();
 							}
 						}
 					}
@@ -519,7 +516,7 @@ namespace DorbeTro
 			get
 			{
 				IntPtr result;
-				IntPtr Icon = IntPtr.Zero;
+				IntPtr handle = IntPtr.Zero;
 				Stream wizImage = Assembly.GetExecutingAssembly().GetManifestResourceStream(DorbeTro.Units.DorbeTro.AddInWizBitmapsResource[this.FWizard]);
 				if (wizImage != null)
 				{
@@ -527,10 +524,10 @@ namespace DorbeTro
 					wizImage.Close();
 					if (icon != null)
 					{
-						Icon = icon.Handle;
+						handle = icon.Handle;
 					}
 				}
-				result = Icon;
+				result = handle;
 				return result;
 			}
 		}
@@ -550,55 +547,55 @@ namespace DorbeTro
 			get
 			{
 				IOTAGalleryCategory result;
-				int J;
-				string r;
+				int level;
+				string key;
 				result = null;
-				IOTAGalleryCategoryManager I = ADXOTAUtils.GetGalleryCategoryManager();
-				if (I != null)
+				IOTAGalleryCategoryManager categoryManager = ADXOTAUtils.GetGalleryCategoryManager();
+				if (categoryManager != null)
 				{
 					// The category path is split on backslashes, and each level is looked up by
 					// the parts joined with no separator. For example, "A\B" gives the keys "A"
 					// and "AB". An empty entry gives a single empty level.
-					string[] st = DorbeTro.Units.DorbeTro.WizardCategories[this.FWizard].Split('\\');
-					r = "";
-					int _iend = (st != null?st.Length:0) - 1;
-					J = 0;
-					if (_iend >= J)
+					string[] levels = DorbeTro.Units.DorbeTro.WizardCategories[this.FWizard].Split('\\');
+					key = "";
+					int _iend = (levels != null?levels.Length:0) - 1;
+					level = 0;
+					if (_iend >= level)
 					{
 						_iend = _iend + 1;
 						do
 						{
-							r += st[J];
-							IOTAGalleryCategory o = I.FindCategory(r);
-							if(o == null)	
+							key += levels[level];
+							IOTAGalleryCategory existing = categoryManager.FindCategory(key);
+							if(existing == null)	
 							{
 								// The first level missing becomes a top-level category. Later
 								// missing levels are added under the result of the previous level.
 								if (result == null)
 								{
-									result = I.AddCategory(r, st[J], IntPtr.Zero);
+									result = categoryManager.AddCategory(key, levels[level], IntPtr.Zero);
 								}
 								else
 								{
-									result = I.AddCategory(result, r, st[J], IntPtr.Zero);
+									result = categoryManager.AddCategory(result, key, levels[level], IntPtr.Zero);
 								}
 							}
 							else
 							{
 								// When the key already exists, AddCategory is called with the
 								// found category as its parent.
-								result = I.AddCategory(o, r, st[J], IntPtr.Zero);
+								result = categoryManager.AddCategory(existing, key, levels[level], IntPtr.Zero);
 							}
 							// If any level cannot be made, the whole path falls back to the
 							// standard "Other" category and the loop stops.
 							if (result == null)
 							{
-								result = I.FindCategory(OTAGalleryCategories.sCategoryGalileoOther);
+								result = categoryManager.FindCategory(OTAGalleryCategories.sCategoryGalileoOther);
 								break;
 							}
-							J = J + 1;
+							level = level + 1;
 						}
-						while(!(J == _iend));
+						while(!(level == _iend));
 					}
 				}
 				return result;
@@ -625,37 +622,37 @@ namespace DorbeTro
 			return Borland.Delphi.TObjectHelper.ClassType(this);
 		}
 		
-		public static string ClassName(TADXProjectWizard.bp Self)
+		public static string ClassName(TADXProjectWizard.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassName(Self);
 		}
 		
-		public static bool ClassNameIs(TADXProjectWizard.bp Self, [In] string Name)
+		public static bool ClassNameIs(TADXProjectWizard.Meta Self, [In] string Name)
 		{
 			return Borland.Delphi.TObjectHelper.ClassNameIs(Self, Name);
 		}
 		
-		public static Borland.Delphi.TClass ClassParent(TADXProjectWizard.bp Self)
+		public static Borland.Delphi.TClass ClassParent(TADXProjectWizard.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassParent(Self);
 		}
 		
-		public static System.Type ClassInfo(TADXProjectWizard.bp Self)
+		public static System.Type ClassInfo(TADXProjectWizard.Meta Self)
 		{
 			return Borland.Delphi.TObjectHelper.ClassInfo(Self);
 		}
 		
-		public static bool InheritsFrom(TADXProjectWizard.bp Self, Borland.Delphi.TClass AClass)
+		public static bool InheritsFrom(TADXProjectWizard.Meta Self, Borland.Delphi.TClass AClass)
 		{
 			return Borland.Delphi.TObjectHelper.InheritsFrom(Self, AClass);
 		}
 		
-		public static MemberInfo MethodAddress(TADXProjectWizard.bp Self, [In] string AName)
+		public static MemberInfo MethodAddress(TADXProjectWizard.Meta Self, [In] string AName)
 		{
 			return Borland.Delphi.TObjectHelper.MethodAddress(Self, AName);
 		}
 		
-		public static string MethodName(TADXProjectWizard.bp Self, MemberInfo ACode)
+		public static string MethodName(TADXProjectWizard.Meta Self, MemberInfo ACode)
 		{
 			return Borland.Delphi.TObjectHelper.MethodName(Self, ACode);
 		}

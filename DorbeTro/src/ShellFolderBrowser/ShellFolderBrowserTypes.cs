@@ -64,9 +64,9 @@ namespace ShellFolderBrowser
 
 			// 260 characters matches the MAX_PATH buffer that SHGetPathFromIDList writes into. If
 			// the call writes nothing, the builder stays empty and the result is an empty string.
-			var Temp = new StringBuilder(260);
-			Units.ShellFolderBrowser.SHGetPathFromIDList(FPIdlNewSelect, Temp);
-			Result = Temp.ToString();
+			var path = new StringBuilder(260);
+			Units.ShellFolderBrowser.SHGetPathFromIDList(FPIdlNewSelect, path);
+			Result = path.ToString();
 
 			return Result ;
 		}
@@ -379,7 +379,7 @@ namespace ShellFolderBrowser
 
 		public TNullWindow()
 		{
-			FHandle = new IntPtr(0);
+			FHandle = IntPtr.Zero;
 		}
 
 		static TNullWindow()
